@@ -1,0 +1,223 @@
+using System;
+using System.Linq;
+using uFdiUIP.Core;
+using uFdiUIP.Core.Common;
+using uFdiUIP.Core.Data;
+using uFdiUIP.Core.Delegates;
+using uFdiUIP.Core.Device;
+using uFdiUIP.Core.Localization;
+using uFdiUIP.Core.Log;
+using uFdiUIP.Core.Util;
+using uFdiUIP.DataTypes;
+using uFdiUIP.DataTypes.DataValues;
+
+namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
+{
+    /// <summary>
+    /// Enumeration whose item labels may be read live from the device instead of taken from
+    /// resources. Items are added from device read callbacks, so the list can still be filling
+    /// after RefreshEnumItems returns.
+    /// </summary>
+    public class BindableSpecialEnumVariable : EnumDataItem
+    {
+        #region Constructor
+
+        /// <summary>
+        /// Constructor to Initialize BindableSpecialEnumVariable
+        /// </summary>
+        /// <param name="dataItemDefinition">VariableDefinition</param>
+        /// <param name="device">DeviceModel</param>
+        /// <param name="stringProvider">ResourceProvider</param>
+        /// <param name="logger">Logger</param>
+        /// <param name="mode">OperationMode</param>
+        public BindableSpecialEnumVariable(VariableDefinition dataItemDefinition, IDeviceModel device, IResourceProvider stringProvider, ILogger logger, OperationMode mode)
+            : base(dataItemDefinition, device, stringProvider, logger, mode)
+        {
+            _Log = logger;
+        }
+
+        #endregion Constructor
+
+        /// <summary>
+        /// Refreshes the Enum Items based on its special Enumeration
+        /// </summary>
+        public override void RefreshEnumItems()
+        {
+           // Captured by the read callback. The write-back at the end can run before that callback
+           // has set it, in which case it writes null.
+           object rememberableItemValue = null;
+           // Collects every special-name specifier queued so far. Each later inner callback walks
+           // the whole list, so earlier specifiers are visited again.
+           DpiList<ReadSpecifier> specialNames = new DpiList<ReadSpecifier>();
+            if (_EnumerationDefinition == null || _Device == null)
+            {
+                return;
+            }
+
+            // Items are built only inside this read's callback. Without a rememberable item the
+            // enumeration stays empty.
+            if (!string.IsNullOrEmpty(_EnumerationDefinition.RememberableItem))
+            {
+                DpiList<ReadSpecifier> itemsToRead = new DpiList<ReadSpecifier>();
+                itemsToRead.Add(new ReadSpecifier(_EnumerationDefinition.RememberableItem));
+                // The outer read fetches the rememberable item first, so its value can be written
+                // back once the special-name reads are done.
+                _Device.Read(new OperationContext() { Priority = Priorities.ActiveObject, OperationMode = _OperationMode }, itemsToRead, delegate ( DpiList<ReadResult> readResponse )
+                {
+                    if (readResponse != null)
+                    {
+                        ReadResult readResult = readResponse.FirstOrDefault();
+                        if (readResult != null)
+                        {
+                            rememberableItemValue = readResult.GetValue();
+                        }
+                    }
+                    // The callback can run after disposal, which sets the definition to null. This
+                    // check stops the loop from touching it then.
+                    if (_EnumerationDefinition != null)
+                    {
+                        foreach (EnumItemDefinition itemDefinition in _EnumerationDefinition.Children)
+                        {
+                            if (itemDefinition == null)
+                            {
+                                continue;
+                            }
+
+                            // Items whose IncludeIf feature set does not match the device are left
+                            // out entirely.
+                            if (!string.IsNullOrEmpty(itemDefinition.IncludeIf))
+                            {
+                                if (!_Device.IsFeatureSetMatch(itemDefinition.IncludeIf))
+                                {
+                                    continue;
+                                }
+                            }
+
+                            object offSet;
+                            if (_Definition == null)
+                            {
+                                continue;
+                            }
+
+                            offSet = itemDefinition.Value;
+                            // Converts the textual item value to the variable's data type. For
+                            // example, "3" becomes int 3 for Int16.
+                            SetUnitValue(_Definition.DataType, itemDefinition.Value, out offSet);
+                            string text = string.Empty;
+                            if (!string.IsNullOrEmpty(itemDefinition.SpecialEnumName))
+                            {
+                                // The same list that carried the rememberable item is extended, so
+                                // each inner read also requests it and every earlier special name
+                                // again.
+                                itemsToRead.Add(new ReadSpecifier(itemDefinition.SpecialEnumName));
+                                specialNames.Add(new ReadSpecifier(itemDefinition.SpecialEnumName));
+                                _Device.Read(new OperationContext() { OperationMode = _OperationMode }, itemsToRead, delegate ( DpiList<ReadResult> readCompleted )
+                                {
+                                    if (_Device != null && readCompleted != null)
+                                    {
+                                        foreach (ReadSpecifier readSpecifier in specialNames)
+                                        {
+                                            if (_EnumerationDefinition == null)
+                                            {
+                                                _Log.Error("BindableSpecialEnumVariable :: ReadAsync : EnumerationDefinition is Null", LogType.FILE);
+                                                return;
+                                            }
+
+                                            // Looked up by the specifier's name, which is the
+                                            // SpecialEnumName and not the item name. If no item
+                                            // matches, the whole callback stops.
+                                            EnumItemDefinition definition = _EnumerationDefinition.GetItemMatchingName(readSpecifier.Name);
+                                            if (definition == null)
+                                            {
+                                                return;
+                                            }
+
+                                            // Searches the outer response, not the inner
+                                            // readCompleted one, so a special name missing from
+                                            // the first read is never found.
+                                            ReadResult readResult = readResponse.Find(R => R.Name.Equals(definition.SpecialEnumName));
+                                            if (readResult != null)
+                                            { 
+                                                object dataValue = readResult.GetValue();                                                
+                                                ReadResult specialReadResult = readResponse.Find(R => R.Name.Equals(definition.Name));
+                                                // Any item whose own name has no value in the outer
+                                                // response aborts the rest of this callback.
+                                                if (specialReadResult == null || specialReadResult.GetValue() == null)
+                                                {
+                                                    _Log.Error("BindableSpecialEnumVariable::RefreshEnumItems:Read Response Resultcollection value is Null", LogType.FILE);
+                                                    return;
+                                                }
+                                                if (dataValue != null)
+                                                {
+                                                    text = dataValue.ToString();
+                                                    if (definition != null && !string.IsNullOrEmpty(definition.PrefixLabel))
+                                                    {
+                                                        text = string.Format("{0} {1}", definition.PrefixLabel, text);
+                                                    }
+                                                    // offSet is captured from the enclosing iteration,
+                                                    // so the value comes from the item that issued this
+                                                    // read and not from the item matched by name.
+                                                    EnumItem dataValue2 = new EnumItem(definition.Name, offSet, text, _Log);
+                                                    AddEnumItem(dataValue2);
+                                                }
+                                            }
+                                        }
+                                    }
+                                }, null, null);
+                            }
+                            else
+                            {
+                                // A missing resource provider ends the loop, so later items are
+                                // not added.
+                                if (_ResourceProvider == null)
+                                {
+                                    _Log.Error("BindableSpecialEnumVariable::RefreshEnumItems:Resource Provider is Null", LogType.FILE);
+                                    return;
+                                }
+
+                                text = _ResourceProvider.GetString(itemDefinition.Label);
+                                if (!string.IsNullOrEmpty(itemDefinition.PrefixLabel))
+                                {
+                                    // The prefix is used raw, unlike the base class, which
+                                    // localizes it and adds a delimiter.
+                                    text = string.Format("{0} {1}", itemDefinition.PrefixLabel, text);
+                                }
+                                EnumItem dataValue = new EnumItem(itemDefinition.Name, offSet, text, _Log);
+                                AddEnumItem(dataValue);
+                            }
+                        }
+                    }
+                }, null, null);
+            }            
+
+            // Runs straight after the reads are started, usually before their callbacks have
+            // filled the list.
+            if (CurrentEnumDataValue != null)
+            {
+                if (!Enumeration.Contains(CurrentEnumDataValue))
+                {
+                    CurrentEnumDataValue = null;
+                }
+            }
+
+                // Writes the remembered value back to the device. No null check on
+                // _EnumerationDefinition here, unlike the early return above.
+                if (!string.IsNullOrEmpty(_EnumerationDefinition.RememberableItem))
+                {
+                    DpiList<WriteSpecifier> writeSpecifiers = new DpiList<WriteSpecifier>();                  
+                    VariableDefinition variableDefinition = _Device.FDADeviceConfiguration.GetVariableDefinition(_EnumerationDefinition.RememberableItem);
+                    if (variableDefinition == null) return;
+                    DataType datatype = DPIUtility.GetDataType(variableDefinition.DataType);                 
+                    // Converts the remembered object to the variable's declared data type before
+                    // writing it.
+                    DataValue dataValue = DataValue.GetDataValue(datatype, rememberableItemValue);
+                    writeSpecifiers.Add(new WriteSpecifier(_EnumerationDefinition.RememberableItem, dataValue));
+                    _Device.Write(new OperationContext() { OperationMode = _OperationMode }, writeSpecifiers, delegate ( DpiList<WriteResult> writeResponse )
+                    {
+                        
+                    }, null, null);
+                }
+            
+        }
+    }
+}
