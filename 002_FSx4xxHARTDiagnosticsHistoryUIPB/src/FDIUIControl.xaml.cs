@@ -155,7 +155,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
                 InitializeLogger();
 
                 IFdiDeviceModel fdiDeviceModelService = new FdiDeviceModelService(deviceAccess, _Log);
-                IFrameUi fdiFrameUiServices = new FdiFrameUiServices(frame, _Log);
+                IFrameUiServices fdiFrameUiServices = new FdiFrameUiServices(frame, _Log);
 
                 AssemblyPackageInformation packageAssemblyPackageInformation = GetPackageAssemblyInfo();
 
@@ -188,7 +188,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
                 // Only an online context opens a channel; offline the view runs without device
                 // communication.
                 if (context == Context.Online) {
-                    ICommunicationChannel icommunicationChannel = new FdiCommunicationChannel(deviceAccess, _Log);
+                    FdiCommunicationChannel icommunicationChannel = new FdiCommunicationChannel(deviceAccess, _Log);
                     // The history control is handed the channel before communication is enabled on
                     // the device model.
                     DiagnosticsHistoryControl.CommunicationChannel = icommunicationChannel;

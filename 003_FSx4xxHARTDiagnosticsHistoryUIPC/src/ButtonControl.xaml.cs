@@ -84,7 +84,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         void OnLanguageChanged(string culture)
         {
             this.ApplyLabels();
-            this.SetToolTip();
+            this.SetTooltip();
         }
 
         /// <summary>

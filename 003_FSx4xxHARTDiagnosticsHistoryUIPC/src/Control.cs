@@ -11,9 +11,7 @@ using uFdiUIP.Core.Common;
 using uFdiUIP.Core.Configuration;
 using uFdiUIP.Core.UI;
 using uFdiUIP.Core.Log;
-using uFdiUIP.Core.Instrument.Commands;
 using uFdiUIP.Core.Device;
-using uFdiUIP.Core.Instrument;
 
 namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 {

@@ -12,7 +12,6 @@ using uFdiUIP.Core.Log;
 using uFdiUIP.Core.Device;
 using uFdiUIP.Core.Configuration;
 using System.Windows.Threading;
-using uFdiUIP.Core.Platform.Common;
 using System.IO;
 
 namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
@@ -171,7 +170,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 if (dataItem != null)
                 {
                     String formatter = GetUnitFormatterType();  //Gets the DataFormatter to be applied for a particular label
-                    String formattedValue = dataItem.GetFormatedText();
+                    String formattedValue = dataItem.Text;
 
                     // The unit formatter is applied only when a Device exists, the item has text
                     // and GetUnitFormatterType returned a name; otherwise the raw item text is
@@ -486,6 +485,11 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 OnPropertyChanged("Text");
             }
         }
+
+        /// <summary>
+        /// Layout style (plain, line or wave) a derived control picks from its definition type.
+        /// </summary>
+        protected ControlStyle ControlType { get; set; }
 
         /// <summary>
         /// Allow for a control to be notified after the data item has been read.

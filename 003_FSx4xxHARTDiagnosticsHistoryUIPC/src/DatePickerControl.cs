@@ -3,7 +3,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
     using System.Reflection;
     using System.Windows.Controls;
     using System.Windows.Media;
-    using Microsoft.Windows.Controls.Primitives;
+    using System.Windows.Controls.Primitives;
 
     /// <summary>
     /// DatePicker Control

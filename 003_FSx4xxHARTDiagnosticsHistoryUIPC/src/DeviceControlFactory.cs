@@ -115,6 +115,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 // Initialize can use them.
                 ctrlWidget.Definition = controlDefinition;
                 ctrlWidget.Device = device;
+                ctrlWidget.Logger = _Log;
 
                 IWidget widget = (content as IWidget);
                 widget.Mode = operationMode;

@@ -220,11 +220,11 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         {
 
             //Updating the UI for tabcontrolwidget
-            foreach (TabControlWidget item in ViewModel.WidgetSetLauncherMap)
+            foreach (TabWidget item in ViewModel.WidgetSetLauncherMap)
             {
                 if (item != null)
                 {
-                    item.SetControlState(state);
+                    item.SetEnableState(state);
                 }
             }
 
@@ -331,7 +331,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 {
                     if (ViewModel.SelectedLauncher != null)
                     {
-                        if ((ViewModel.SelectedLauncher as TabControlWidget).IsDirty)
+                        if ((ViewModel.SelectedLauncher as TabWidget).IsDirty)
                         {
                             // The prompt is deferred through the dispatcher so the tree selection
                             // event finishes before the message box opens.
@@ -361,7 +361,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                                     currentMenu.IsLauncher = false;
                                     ViewModel.SelectedMenu.IsLauncher = true;
                                     ViewModel.TreeSelectedItem = ViewModel.SelectedMenu;
-                                    (ViewModel.SelectedLauncher as TabControlWidget).RemoveAll();
+                                    (ViewModel.SelectedLauncher as TabWidget).RemoveAll();
                                     ViewModel.LaunchWidget(ViewModel.SelectedMenu);
                                     ViewModel.SetFocusedTabItem(ViewModel.TabSelectedIndex);
                                     this.viewHost.Focus();
@@ -377,10 +377,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                                     else
                                     {
                                         ViewModel.ClearHotItems();
-                                        if (ViewModel.SelectedLauncher is TabControlWidget && !(ViewModel.SelectedLauncher as TabControlWidget).IsDirty)
-                                            (ViewModel.SelectedLauncher as TabControlWidget).ClearTabControlHotStyle();
+                                        if (ViewModel.SelectedLauncher is TabWidget && !(ViewModel.SelectedLauncher as TabWidget).IsDirty)
+                                            (ViewModel.SelectedLauncher as TabWidget).ClearHotItems();
                                     }
-                                    (ViewModel.SelectedLauncher as TabControlWidget).RemoveAll();
+                                    (ViewModel.SelectedLauncher as TabWidget).RemoveAll();
                                     ViewModel.LaunchWidget(currentMenu);
                                     ViewModel.SetFocusedTabItem(0);
                                 }
@@ -389,7 +389,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                         }
                         else
                         {
-                            (ViewModel.SelectedLauncher as TabControlWidget).RemoveAll();
+                            (ViewModel.SelectedLauncher as TabWidget).RemoveAll();
                             ViewModel.LaunchWidget(currentMenu);
                             ViewModel.SetFocusedTabItem(0);
                         }

@@ -121,8 +121,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <param name="e"></param>
         private void SetTimestamp_Click(object sender, RoutedEventArgs e)
         {            
-            // This handler is not wired to any button in the XAML shown. When it does run, a
-            // successful write is followed by a reload.
+            // A successful write is followed by a reload.
             if ((Controller == null || Controller.Device == null) || (Controller.ResourceProvider == null))
             {
                 _Log.Error("writeToDevice: Controller value is Null", LogType.FileOnly);

@@ -209,7 +209,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             //Define Grid Columns
             for (int i = 0; i < gridDefinition.ColumnCount; i++)
             {
-                var column = new ColumnDefinition();
+                var column = new System.Windows.Controls.ColumnDefinition();
                 // Width -1 gives every column an equal star share, e.g. 4 columns each take a
                 // quarter of the width. Any other width gives each column a fixed 20 pixels.
                 if (this.Definition.Width == -1) //Star means the Layout should be auto adjusted
@@ -224,7 +224,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
 
             //Define one Row to Start with
-            RowDefinition rndef = new RowDefinition();
+            System.Windows.Controls.RowDefinition rndef = new System.Windows.Controls.RowDefinition();
             // Auto rows size to their content, so the empty row added after a final IsLast child
             // takes no height.
             rndef.Height = new GridLength(1, GridUnitType.Auto);
@@ -284,7 +284,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
                 if (CtrlDefIm.IsLast)
                 {
-                    RowDefinition rowdef = new RowDefinition();
+                    System.Windows.Controls.RowDefinition rowdef = new System.Windows.Controls.RowDefinition();
                     rowdef.Height = new GridLength(1, GridUnitType.Auto);
                     this.RowDefinitions.Add(rowdef);
                     curRow++;

@@ -7,7 +7,6 @@ using uFdiUIP.Core.Log;
 using System.Windows.Threading;
 using uFdiUIP.Core.Common;
 using System.Windows.Media;
-using uFdiUIP.Core.DataTypes;
 
 namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 {

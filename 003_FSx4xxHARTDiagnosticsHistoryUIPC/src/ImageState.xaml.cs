@@ -5,7 +5,7 @@ using System.Windows.Threading;
 using System.Windows.Media;
 using System.Linq;
 using FSx4xx_HART_DiagnosticsHistoryUIP.Control;
-using uFdiUIP.Core.DataTypes;
+using uFdiUIP.Core.Log;
 using uFdiUIP.Core.Common;
 using System.ComponentModel;
 using System.IO;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using uFdiUIP.Core.Localization;
-using uFdiUIP.Definitions.Core;
 
 // {GeMS:BEGIN:Usings}
 // {GeMS:END:Usings}

@@ -7,9 +7,7 @@ using System.Windows.Controls;
 using uFdiUIP.Core.Common;
 using uFdiUIP.Core.Device;
 using uFdiUIP.Core.Log;
-using uFdiUIP.Core.Method;
 using uFdiUIP.Core.UI;
-using uFdiUIP.Core.Widget;
 namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 {
     /// <summary>

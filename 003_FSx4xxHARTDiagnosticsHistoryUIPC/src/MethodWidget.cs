@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-using FSx4xx_HART_DiagnosticsHistoryUIP.Service;
 
 using uFdiUIP.Core.UI;
 using uFdiUIP.Core;

@@ -10,12 +10,12 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
+using MessageBoxResult = uFdiUIP.Core.Common.MessageBoxResult;
 
 using uFdiUIP.Core;
 using uFdiUIP.Core.Device;
 using uFdiUIP.Core.UI;
 using uFdiUIP.Core.Data;
-using uFdiUIP.Core.Enums;
 using uFdiUIP.Core.Log;
 using uFdiUIP.Core.Common;
 using uFdiUIP.DataTypes;
@@ -304,9 +304,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
         }
 
-        private TabControlWidget _SelectedLauncher = null;
+        private TabWidget _SelectedLauncher = null;
 
-        public TabControlWidget SelectedLauncher
+        public TabWidget SelectedLauncher
         {
             get { return _SelectedLauncher; }
             set { _SelectedLauncher = value; }
@@ -365,16 +365,16 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             (selectedWidget as IControl).Logger = _Log;
 
             // A widget that is already a tab control is used as it is. Any other widget is wrapped
-            // in a new TabControlWidget holding a single page, so the rest of the class always
+            // in a new TabWidget holding a single page, so the rest of the class always
             // works with a launcher.
-            if (selectedWidget is TabControlWidget)
+            if (selectedWidget is TabWidget)
             {
-                _SelectedLauncher = selectedWidget as TabControlWidget;
+                _SelectedLauncher = selectedWidget as TabWidget;
                 _SelectedLauncher.BuildWidget(widgetName);
             }
             else
             {
-                _SelectedLauncher = new TabControlWidget() { Device = _Device };
+                _SelectedLauncher = new TabWidget() { Device = _Device };
                 _SelectedLauncher.AddWidget(selectedWidget);
             }
             _SelectedLauncher.SelectionChanged += OnWidgetSelectionChanged;
@@ -506,7 +506,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             {
                 return;
             }
-            IController controller = (widget as IControl).Controller;
+            IWidgetController controller = (widget as IControl).Controller;
             if (controller == null)
             {
                 _Log.Error("Overlay::WriteWidgetItem: Failed to write the parameters. Widget Controller object is Null", LogType.FILE);
@@ -596,9 +596,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             {
                 return invalidItemExist;
             }
-            // The loop casts every entry to Widget, so a list entry that is an IWidget but not a
-            // Widget throws here.
-            foreach (Widget widget in widgets)
+            // The loop casts every entry to WidgetControl, so a list entry that is an IWidget but not a
+            // WidgetControl throws here.
+            foreach (WidgetControl widget in widgets)
             {
                 if (widget == null || widget.Controller == null || widget.Controller.BindableItemCollection == null)
                 {
@@ -669,7 +669,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
 
         /// <summary>
-        /// Dispose the TabControlWidget object.
+        /// Dispose the TabWidget object.
         /// </summary>
         public void DisposeTabControlWidget()
         {

@@ -31,9 +31,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         #region Private Variables
 
         /// <summary>
-        /// Object of type <see cref="TabControlWidget"/> represents the tab control widget
+        /// Object of type <see cref="TabWidget"/> represents the tab control widget
         /// </summary>
-        private TabControlWidget _SelectedLauncher = null;
+        private TabWidget _SelectedLauncher = null;
 
         /// <summary>
         /// Field to keep track of number of widgets for which write is currently in progress
@@ -650,9 +650,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 return isHotItemsExist;
             }
 
-            // The loop casts each entry to Widget; an IWidget of another type would throw here
+            // The loop casts each entry to WidgetControl; an IWidget of another type would throw here
             // rather than be skipped by the null check.
-            foreach (Widget eachWidget in widgets)
+            foreach (WidgetControl eachWidget in widgets)
             {
                 if (eachWidget == null || eachWidget.Controller == null || eachWidget.Controller.BindableItemCollection == null)
                 {
@@ -848,7 +848,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         }
 
         /// <summary>
-        /// To Dispose TabControlWidget and deregister widget events
+        /// To Dispose TabWidget and deregister widget events
         /// </summary>
         public void DisposeTabControlWidget()
         {

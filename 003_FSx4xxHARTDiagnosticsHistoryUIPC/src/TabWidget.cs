@@ -1,11 +1,9 @@
-using uFdiUIP.Common.Core.Helper;
 using System;
 using System.Linq;
 using uFdiUIP.Core.Common;
 using uFdiUIP.Core.Configuration;
 using uFdiUIP.Core.Log;
 using uFdiUIP.Core.UI;
-using uFdiUIP.Core.OD;
 
 namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 {
@@ -135,6 +133,35 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             // Runs for both true and false.
             base.Dispose(isDisposable);
+        }
+        #endregion
+
+        #region "Launcher"
+        /// <summary>
+        /// The widget shown: this widget once built, or the widget added to it.
+        /// </summary>
+        public IWidget ActiveWidget { get; private set; }
+
+        public void BuildWidget(string widgetName)
+        {
+            WidgetName = widgetName;
+            ActiveWidget = this;
+        }
+
+        public void AddWidget(IWidget widget)
+        {
+            if (Widgets == null)
+            {
+                Widgets = new UIWidgetCollection();
+            }
+            Widgets.Add(widget);
+            Content = widget;
+            ActiveWidget = widget;
+        }
+
+        public void ClearTabItemHotStyle(IWidget widget)
+        {
+            ClearHotItems();
         }
         #endregion
 

@@ -610,7 +610,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 this._Log.Error("WidgetController :: ResumeSubscription : Failed to pause subscription, subscription is null");
                 return;
             }
-            subscription.Unsubscribe();
+            subscription.Subscribe();
         }
 
         /// <summary>

@@ -14,6 +14,9 @@ using uFdiUIP.Core.Device;
 using uFdiUIP.Core.Log;
 using uFdiUIP.Core.Util;
 using uFdiUIP.DataTypes;
+using VT5_HART_ImportExportUIP;
+using Command = VT5_HART_ImportExportUIP.Command;
+using Print = VT5_HART_ImportExportUIP.ImportExport;
 namespace VT5_HART_PrintUIP
 {
     /// <summary>
@@ -269,7 +272,7 @@ namespace VT5_HART_PrintUIP
             DpiList<ReadSpecifier> readSpecifiers = new DpiList<ReadSpecifier>();
 
             List<Group> group = ItemCollection?.GroupItems.Group;
-            ConditionList = ItemCollection.Conditions.Condition;
+            ConditionList = ItemCollection.Conditions.ConditionList;
             List<Command> Commands = ItemCollection.CommandSection.Commands;
             // CommandResponseDictionary is not created in the constructor, so it must be assigned
             // before this runs.

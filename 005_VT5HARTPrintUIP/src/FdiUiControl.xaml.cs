@@ -16,7 +16,7 @@ using uFdiUIP.Core.Log;
 using uFdiUIP.Core.Util;
 using uFdiUIP.Service;
 using uFdiUIP.DataTypes;
-using uFdiUIP.HART;
+using VT5_HART_ImportExportUIP;
 
 namespace VT5_HART_PrintUIP
 {

@@ -367,6 +367,9 @@ namespace DTMFSx400HART.Ui.ViewModel
             // because loading a page and the Apply and Revert commands all go through it.
             this._EditContextManager = new EditContextManager(this, accessOnline, accessOffline, this._Log);
 
+            // The UI manager renders the page of each selected menu (CreateUIDRenderer), tracing to the log.
+            this._DeviceInstanceUiManager = new DeviceInstanceUiManager(trace, this._Log);
+
             // The progress view is shown here, and each load path below hides it again when it
             // ends, whether it succeeds or fails.
             PerformActionOnUiThread(() => {

@@ -337,10 +337,13 @@ namespace DTMFSx400HART.Ui.ViewModel
                                 // so each id's specifier is removed at the id's position. This
                                 // must happen before the id itself is removed. Example: ids
                                 // [a,b,c] and unsubscribing b gives index 1, which leaves ids
-                                // [a,c] with their specifiers still aligned.
+                                // [a,c] with their specifiers still aligned. An id this entry does not
+                                // hold is skipped.
                                 foreach (var id in monitoredItemIds)
                                 {
                                     var index = info.MonitoredItemIds.IndexOf(id);
+                                    if (index < 0)
+                                        continue;
                                     info.MonitoredItemIds.Remove(id);
                                     info.MonitoredItemSpecifiers.RemoveAt(index);
                                 }

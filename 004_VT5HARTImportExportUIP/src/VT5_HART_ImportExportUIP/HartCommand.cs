@@ -165,7 +165,7 @@ namespace VT5_HART_ImportExportUIP
                 // the same code. In that case its MessageID is reported instead.
                 if (_CommandDefinition != null && _CommandDefinition.CommandStatus != null)
                 {
-                    var error = _CommandDefinition?.CommandStatus.Errors?.Find(C => C.Code.Equals(hartResponse.Status.CommandStatus));
+                    var error = _CommandDefinition?.CommandStatus.Errors?.Find(C => C.Code.Equals(hartResponse.Status.CommandStatus.ToString()));
                     if (error != null)
                     {
                         errorInfo = error.MessageID;
@@ -419,6 +419,7 @@ namespace VT5_HART_ImportExportUIP
 
                         currentPacketIndex += param.Length;
                         currentPosition = param.Position;
+                        requestParameterValueCount = _Requests.Count(P => P != null && P.Position == param.Position);
                         requestParameterBytesValues = new int[requestParameterValueCount];
                         // This marks the end of the run's first span. The Byte and Bit branches
                         // step back by the container's length to find its start.

@@ -18,6 +18,7 @@ using uFdiUIP.DataTypes.Communication.HART;
 using uFdiUIP.DataTypes.DataValues;
 using uFdiUIP.DataTypes.DataValues.Structures;
 using uFdiUIP.Service;
+using VT5_HART_PrintUIP;
 
 namespace VT5_HART_ImportExportUIP
 {

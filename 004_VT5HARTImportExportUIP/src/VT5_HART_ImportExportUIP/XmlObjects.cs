@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using uFdiUIP.Core;
 using System.IO;
+using VT5_HART_PrintUIP;
 namespace VT5_HART_ImportExportUIP
 {
 
@@ -589,7 +590,7 @@ namespace VT5_HART_ImportExportUIP
             }
         }
 
-        public ObservableCollection<Parameter> ImportExportParameters
+        public ObservableCollection<ImportExportParameter> ImportExportParameters
         {
             get;
             set;
@@ -599,7 +600,7 @@ namespace VT5_HART_ImportExportUIP
     /// One row comparing a parameter's current value with its saved value. Every property raises
     /// change notification so bound views stay in step.
     /// </summary>
-    public class Parameter : Base
+    public class ImportExportParameter : Base
     {
         private string _Name;
         public string Name

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
+using VT5_HART_PrintUIP;
 
 namespace VT5_HART_ImportExportUIP
 {

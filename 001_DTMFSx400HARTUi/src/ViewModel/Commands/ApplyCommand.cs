@@ -122,7 +122,7 @@ namespace DTMFSx400HART.Ui.ViewModel.Commands
                         }
                         catch (System.Exception exception)
                         {
-                            this._Log.Exception("ApplyCommand::Execute:not able to load editContext manager.EditContextManager is null {ex.Message}", exception);
+                            this._Log.Exception($"ApplyCommand::Execute:not able to load editContext manager.EditContextManager is null {exception.Message}", exception);
                         }
                         finally
                         {

@@ -1,0 +1,170 @@
+using System;
+using System.Linq;
+using Jigfdt.fdt100;
+using uDTM.DataTypes;
+using uDTMBase.Dtm;
+using uFDI.Infrastructure.Datatypes;
+using uFDI.Infrastructure.DeviceAccess;
+using uFdiDtm.DataContracts.ActionManagement;
+using Xunit;
+
+namespace DTMFSx400HART.Ui.Tests
+{
+    /// <summary>The device access bridge: UiDmsHandler's requests answered by the stand-in DTM.</summary>
+    public class UiDmsHandlerTests : ConnectedDtmTests
+    {
+        private uDTMList<SubscribeResult> Subscribe(SubscriptionId id, params string[] nodePaths)
+        {
+            var items = List(nodePaths.Select(p => new MonitoredItemSpecifier { NodePath = p }).ToArray());
+            return _Handler.EndSubscribe(_Handler.BeginSubscribe(_InstanceId, id, items, false, null, null));
+        }
+
+        [Fact]
+        public void WriteAndReadGoThroughTheDtmToTheDevice()
+        {
+            var write = List(new WriteSpecifier { NodePath = "/ParameterSet/damping", Value = new DataValue("3.5") });
+            var written = _Handler.EndWrite(_Handler.BeginWrite(_InstanceId, EditContextReference.OnlineParameters, write, false, null, null));
+
+            var read = _Handler.EndRead(_Handler.BeginRead(_InstanceId, EditContextReference.OnlineParameters, List(new ReadSpecifier { NodePath = "/ParameterSet/damping" }), false, 0, null, null));
+
+            Assert.True(written.Single().Succeeded);
+            Assert.Equal(3.5, _Dtm.Device.DeviceValues["/ParameterSet/damping"]);
+            Assert.Equal(3.5, read.Single().Value.Value);
+        }
+
+        [Fact]
+        public void AnEditContextKeepsWritesUntilCommittedAndDropsThemWhenReverted()
+        {
+            var editContext = _Handler.EndCreateEditContext(_Handler.BeginCreateEditContext(_InstanceId, EditContextReference.OnlineParameters, null, null));
+            Action<string> edit = value => _Handler.EndWrite(_Handler.BeginWrite(_InstanceId, editContext, List(new WriteSpecifier { NodePath = "/ParameterSet/tag", Value = new DataValue(value) }), false, null, null));
+
+            edit("FT-505");
+            Assert.Equal("FT-101", _Dtm.Device.DeviceValues["/ParameterSet/tag"]);
+            var committed = _Handler.EndCommitEditContext(_Handler.BeginCommitEditContext(_InstanceId, editContext, true, null, null));
+            edit("FT-606");
+            var reverted = _Handler.EndCommitEditContext(_Handler.BeginCommitEditContext(_InstanceId, editContext, false, null, null));
+            _Handler.EndCloseEditContext(_Handler.BeginCloseEditContext(_InstanceId, editContext, null, null));
+
+            Assert.Equal(1, committed.ChangedNodes);
+            Assert.Equal(0, reverted.ChangedNodes);
+            Assert.Equal("FT-505", _Dtm.Device.DeviceValues["/ParameterSet/tag"]);
+        }
+
+        [Fact]
+        public void BrowseAndDirectAccessTransferAnswerFromTheDevice()
+        {
+            var nodes = _Handler.EndBrowse(_Handler.BeginBrowse(_InstanceId, EditContextReference.OfflineParameters, new NodeSpecifier("offline_root_menu", false), null, null));
+            _Handler.EndInitDirectAccess(_Handler.BeginInitDirectAccess(_InstanceId, "test", null, null));
+            string answer = _Handler.EndTransfer(_Handler.BeginTransfer(_InstanceId, "/ParameterSet/tag=FT-202", null, null));
+            _Handler.EndExitDirectAccess(_Handler.BeginExitDirectAccess(_InstanceId, false, null, null));
+
+            Assert.Equal(_Dtm.Device.Menus["offline_root_menu"], nodes.Select(n => n.NodePath));
+            Assert.Equal("FT-202", answer);
+            Assert.Equal("FT-202", _Dtm.Device.DeviceValues["/ParameterSet/tag"]);
+        }
+
+        [Fact]
+        public void AUipPackageStreamArrivesWithItsContent()
+        {
+            string packagePath = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllBytes(packagePath, new byte[] { 1, 2, 3 });
+
+            var download = _Handler.EndGetUipPackageStream(_Handler.BeginGetUipPackageStream(_InstanceId, Guid.NewGuid(), "uip", packagePath, null, null));
+
+            Assert.Equal("uip", download.PackageId);
+            Assert.Equal(new byte[] { 1, 2, 3 }, ((System.IO.MemoryStream)download.PackageStream).ToArray());
+        }
+
+        [Fact]
+        public void SubscribedDataChangesReachTheEventUntilUnsubscribed()
+        {
+            var changes = new System.Collections.Concurrent.BlockingCollection<ChangeNotificationData>();
+            _Handler.DataChangeCallback += (id, values) => values.ForEach(changes.Add);
+            var subscription = _Handler.EndCreateSubscription(_Handler.BeginCreateSubscription(_InstanceId, EditContextReference.OnlineParameters, 500, null, null));
+            var items = Subscribe(subscription.SubscriptionId, "/ParameterSet/tag", "/ParameterSet/PV");
+            var write = List(new WriteSpecifier { NodePath = "/ParameterSet/tag", Value = new DataValue("FT-303") });
+
+            _Handler.EndWrite(_Handler.BeginWrite(_InstanceId, EditContextReference.OnlineParameters, write, false, null, null));
+            ChangeNotificationData change;
+            Assert.True(changes.TryTake(out change, 5000));
+            Assert.Equal(items[0].MonitoredItemId, change.MonitoredItemId);
+            Assert.Equal("FT-303", change.Value.Value);
+
+            var unsubscribed = _Handler.EndUnsubscribe(_Handler.BeginUnsubscribe(_InstanceId, subscription.SubscriptionId, List(items[0].MonitoredItemId), null, null));
+            _Handler.EndWrite(_Handler.BeginWrite(_InstanceId, EditContextReference.OnlineParameters, write, false, null, null));
+
+            Assert.True(unsubscribed.Single().Succeeded);
+            Assert.False(changes.TryTake(out change, 500));
+        }
+
+        [Fact]
+        public void UnsubscribingAnIdTheSubscriptionDoesNotHoldLeavesTheOthers()
+        {
+            var subscription = _Handler.EndCreateSubscription(_Handler.BeginCreateSubscription(_InstanceId, EditContextReference.OnlineParameters, 500, null, null));
+            var items = Subscribe(subscription.SubscriptionId, "/ParameterSet/tag");
+
+            var results = _Handler.EndUnsubscribe(_Handler.BeginUnsubscribe(_InstanceId, subscription.SubscriptionId, List(new MonitoredItemId { Id = 999 }, items[0].MonitoredItemId), null, null));
+
+            Assert.Equal(new[] { false, true }, results.Select(r => r.Succeeded));
+        }
+
+        [Fact]
+        public void AnUnknownSubscriptionIdEndsWithTheDtmsError()
+        {
+            var unknown = new SubscriptionId { Id = Guid.NewGuid() };
+
+            var error = Assert.Throws<InvalidOperationException>(() => Subscribe(unknown, "/ParameterSet/tag"));
+
+            Assert.Contains(unknown.Id.ToString(), error.Message);
+        }
+
+        [Fact]
+        public void AnErrorResponseFailsTheRequest()
+        {
+            var asyncResult = _Handler.BeginBrowse(_InstanceId, EditContextReference.OnlineParameters, new NodeSpecifier("no_such_menu", true), null, null);
+
+            Assert.Throws<InvalidOperationException>(() => _Handler.EndBrowse(asyncResult));
+        }
+
+        [Fact]
+        public void AnActionRequestReachesTheEventAndItsAnswerEndsTheAction()
+        {
+            var requests = new System.Collections.Concurrent.BlockingCollection<BuiltinArgs>();
+            _Handler.HandleActionRequest += (sender, args) => requests.Add(args);
+            var action = _Handler.BeginInvokeAction(_InstanceId, EditContextReference.OnlineParameters, Guid.NewGuid(), new NodeSpecifier(InMemoryDevice.ResetTotalizer, true), null, null);
+
+            BuiltinArgs request;
+            Assert.True(requests.TryTake(out request, 5000));
+            _Handler.EndSendActionResponse(_Handler.BeginSendActionResponse(_InstanceId, request.TransactionId, new ActionResponseInfo { Accepted = true }, null, null));
+
+            Assert.Equal(0.0, _Handler.EndInvokeAction(action).Value);
+            Assert.Equal(0.0, _Dtm.Device.DeviceValues["/ParameterSet/totalizer"]);
+        }
+
+        [Fact]
+        public void CancelEndsTheRunningActionAsCancelled()
+        {
+            var requests = new System.Collections.Concurrent.BlockingCollection<BuiltinArgs>();
+            _Handler.HandleActionRequest += (sender, args) => requests.Add(args);
+            var action = _Handler.BeginInvokeAction(_InstanceId, EditContextReference.OnlineParameters, Guid.NewGuid(), new NodeSpecifier(InMemoryDevice.ResetTotalizer, true), null, null);
+            BuiltinArgs request;
+            Assert.True(requests.TryTake(out request, 5000));
+
+            _Handler.Cancel(_InstanceId, action);
+
+            Assert.Throws<OperationCanceledException>(() => _Handler.EndInvokeAction(action));
+            Assert.Equal(3840.0, _Dtm.Device.DeviceValues["/ParameterSet/totalizer"]);
+        }
+
+        [Fact]
+        public void DisposingTheModelFailsTheRequestsStillWaiting()
+        {
+            var action = _Handler.BeginInvokeAction(_InstanceId, EditContextReference.OnlineParameters, Guid.NewGuid(), new NodeSpecifier(InMemoryDevice.ResetTotalizer, true), null, null);
+
+            _Model.Dispose();
+
+            Assert.True(action.AsyncWaitHandle.WaitOne(5000));
+            Assert.Throws<InvalidOperationException>(() => _Handler.EndInvokeAction(action));
+        }
+    }
+}
