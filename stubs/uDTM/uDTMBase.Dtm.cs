@@ -8,6 +8,7 @@ namespace uDTMBase.Dtm
     using System.Globalization;
     using System.IO;
     using System.Linq;
+    using System.Text;
     using System.Threading;
     using DeviceTypeMgr.DataContracts;
     using FdiDataTypes;
@@ -27,10 +28,14 @@ namespace uDTMBase.Dtm
     using uFdiDtm.DataContracts.Catalog;
     using uFdiDtm.DataContracts.PackageInstanceManagement;
 
-    /// <summary>The device's parameters by node path: values in the device (online) and in the DTM's dataset (offline), and the menus listing them.</summary>
+    /// <summary>
+    /// The device's parameters by node path: values in the device (online) and in the DTM's dataset (offline), the menus listing
+    /// them, and the UIPs of the device's package.
+    /// </summary>
     public class InMemoryDevice
     {
         public const string ResetTotalizer = "/Methods/ResetTotalizer";
+        public const string DiagnosticsHistoryUip = "/UIPs/DiagnosticsHistory";
 
         public InMemoryDevice()
         {
@@ -42,7 +47,8 @@ namespace uDTMBase.Dtm
                 { "/ParameterSet/PV_unit", "Flow unit" },
                 { "/ParameterSet/damping", "Damping" },
                 { "/ParameterSet/totalizer", "Totalizer" },
-                { ResetTotalizer, "Reset the totalizer" }
+                { ResetTotalizer, "Reset the totalizer" },
+                { DiagnosticsHistoryUip, "Diagnostics history" }
             };
             this.DeviceValues = new Dictionary<string, object>
             {
@@ -56,9 +62,11 @@ namespace uDTMBase.Dtm
             this.DatasetValues = new Dictionary<string, object>(this.DeviceValues);
             this.Menus = new Dictionary<string, List<string>>
             {
-                { "root_menu", new List<string> { "/ParameterSet/tag", "/ParameterSet/descriptor", "/ParameterSet/PV", "/ParameterSet/PV_unit", "/ParameterSet/damping", "/ParameterSet/totalizer" } },
+                { "root_menu", new List<string> { "/ParameterSet/tag", "/ParameterSet/descriptor", "/ParameterSet/PV", "/ParameterSet/PV_unit", "/ParameterSet/damping", "/ParameterSet/totalizer", DiagnosticsHistoryUip } },
                 { "offline_root_menu", new List<string> { "/ParameterSet/tag", "/ParameterSet/descriptor", "/ParameterSet/PV_unit", "/ParameterSet/damping" } }
             };
+            this.Uips = new Dictionary<string, Guid> { { DiagnosticsHistoryUip, Guid.NewGuid() } };
+            this.UipPackages = this.Uips.ToDictionary(u => u.Value, u => Encoding.UTF8.GetBytes(u.Key));
         }
 
         public Dictionary<string, string> Labels { get; private set; }
@@ -68,6 +76,12 @@ namespace uDTMBase.Dtm
         public Dictionary<string, object> DatasetValues { get; private set; }
 
         public Dictionary<string, List<string>> Menus { get; private set; }
+
+        /// <summary>The UIP each UIP node opens.</summary>
+        public Dictionary<string, Guid> Uips { get; private set; }
+
+        /// <summary>The package content of each UIP.</summary>
+        public Dictionary<Guid, byte[]> UipPackages { get; private set; }
 
         /// <summary>NE 107 health the device reports (0 good).</summary>
         public int Health { get; set; }
@@ -133,18 +147,12 @@ namespace uDTMBase.Dtm
         /// <summary>The frame container handed to the UI at OnActiveXInit.</summary>
         public IFdtContainer FdtContainer { get; set; }
 
-        /// <summary>The last message shown through the frame.</summary>
-        public FDTUserMessage LastUserMessage { get; private set; }
-
-        public bool IsReleased { get; private set; }
-
         #region IUDtmUIConnector
         public string OnActiveXInit(string invokeId, string functionCall, IUDtmBOConnector boConnector, ref IFdtContainer fdtContainer, ref int operationMode)
         {
             this._BOConnector = boConnector;
             // The view asks for data while it is built, before OnActiveXInit of the second connector: answers go to the same object.
             this._BOConnector2 = boConnector as IUDtmBOConnector2;
-            this.IsReleased = false;
             fdtContainer = this.FdtContainer;
             operationMode = (int)this.OperationMode;
             return functionCall == AboutFunction ? AboutFunction : DataContractSerializer<List<EntryPoint>>.Serialize(this.RootMenu, null);
@@ -153,7 +161,6 @@ namespace uDTMBase.Dtm
         public void OnActiveXRelease(string invokeId)
         {
             this._BOConnector = null;
-            this.IsReleased = true;
         }
 
         public string GetDtmInfo()
@@ -165,7 +172,6 @@ namespace uDTMBase.Dtm
         public string ShowUserDialog(string userMessage)
         {
             FDTUserMessage message = Serializer<FDTUserMessage>.Deserialize(userMessage);
-            this.LastUserMessage = message;
             ResultMessage[] buttons;
             switch (message.MessageButtons)
             {
@@ -220,7 +226,7 @@ namespace uDTMBase.Dtm
             }
 
             var results = new uDTMList<BrowseResult>();
-            results.AddRange(paths.Select(p => new BrowseResult { NodePath = p, Label = this.Device.Labels[p] }));
+            results.AddRange(paths.Select(p => new BrowseResult { NodePath = p, Label = this.Device.Labels[p], UipId = this.Device.Uips.ContainsKey(p) ? this.Device.Uips[p] : Guid.Empty }));
             this.Respond(invokeId, FdiResponseTypes.Browse, results);
         }
 
@@ -523,15 +529,17 @@ namespace uDTMBase.Dtm
             }
         }
 
+        /// <summary>Answers a UIP of this DTM's package with its content; the DTM holds the package itself, so packagePath is not needed.</summary>
         public void GetUipPackageStream(string invokeId, Guid uuid, string packageId, string packagePath)
         {
-            if (!File.Exists(packagePath))
+            byte[] package;
+            if (packageId != this.PackageInfo.CatalogItem.PackageId || !this.Device.UipPackages.TryGetValue(uuid, out package))
             {
-                this.Fail(invokeId, "No UIP package at " + packagePath);
+                this.Fail(invokeId, "No UIP " + uuid + " in package " + packageId);
                 return;
             }
 
-            var result = new UipDownloadResult { PackageId = packageId, PackageStream = new MemoryStream(File.ReadAllBytes(packagePath)), Style = new UipStyle { Name = "Standard" } };
+            var result = new UipDownloadResult { PackageId = packageId, PackageStream = new MemoryStream(package), Style = new UipStyle { Name = "Standard" } };
             this.Respond(invokeId, FdiResponseTypes.GetUipPackageStream, DataContractSerializer<UipDownloadResult>.Serialize(result, new[] { typeof(MemoryStream), typeof(UipStyle) }));
         }
 

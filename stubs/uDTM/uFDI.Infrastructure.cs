@@ -64,6 +64,10 @@ namespace uFDI.Infrastructure.DeviceAccess
 
         [DataMember]
         public string Label { get; set; }
+
+        /// <summary>The UIP the node opens; empty for a parameter.</summary>
+        [DataMember]
+        public Guid UipId { get; set; }
     }
 
     [DataContract]

@@ -96,8 +96,6 @@ namespace uFdiDtm.DeviceUI.ViewModel
         protected string _PackagePath;
         private UidView _SelectedUidView;
         private bool _IsShowProgressView;
-        private bool _IsOverlayShown;
-        private bool _IsMethodOverlayShown;
 
         public DeviceUiHostViewModelBase(IUiDmsHandler uiDmsHandler, PackageInfo packageInfo, Dispatcher dispatcher, List<EntryPoint> rootMenuList, ILogger log)
         {
@@ -148,34 +146,15 @@ namespace uFdiDtm.DeviceUI.ViewModel
         /// <summary>True while an action (method) of the device runs.</summary>
         public bool IsActionInProgress { get; set; }
 
-        public bool IsOverlayShown
-        {
-            get { return this._IsOverlayShown; }
-            set
-            {
-                this._IsOverlayShown = value;
-                this.OnPropertyChanged("OvelayVisibility");
-            }
-        }
-
-        public bool IsMethodOverlayShown
-        {
-            get { return this._IsMethodOverlayShown; }
-            set
-            {
-                this._IsMethodOverlayShown = value;
-                this.OnPropertyChanged("MethodOvelayVisibility");
-            }
-        }
-
+        /// <summary>The popup and method overlays; the stand-in's pages open none.</summary>
         public Visibility OvelayVisibility
         {
-            get { return this._IsOverlayShown ? Visibility.Visible : Visibility.Collapsed; }
+            get { return Visibility.Collapsed; }
         }
 
         public Visibility MethodOvelayVisibility
         {
-            get { return this._IsMethodOverlayShown ? Visibility.Visible : Visibility.Collapsed; }
+            get { return Visibility.Collapsed; }
         }
 
         public virtual bool Initialize(int languageID)

@@ -66,13 +66,13 @@ namespace DTMFSx400HART.Ui.Tests
         [Fact]
         public void AUipPackageStreamArrivesWithItsContent()
         {
-            string packagePath = System.IO.Path.GetTempFileName();
-            System.IO.File.WriteAllBytes(packagePath, new byte[] { 1, 2, 3 });
+            Guid uip = _Dtm.Device.Uips[InMemoryDevice.DiagnosticsHistoryUip];
+            string packageId = _Dtm.PackageInfo.CatalogItem.PackageId;
 
-            var download = _Handler.EndGetUipPackageStream(_Handler.BeginGetUipPackageStream(_InstanceId, Guid.NewGuid(), "uip", packagePath, null, null));
+            var download = _Handler.EndGetUipPackageStream(_Handler.BeginGetUipPackageStream(_InstanceId, uip, packageId, _Dtm.DtmInfo.AppDataPath, null, null));
 
-            Assert.Equal("uip", download.PackageId);
-            Assert.Equal(new byte[] { 1, 2, 3 }, ((System.IO.MemoryStream)download.PackageStream).ToArray());
+            Assert.Equal(packageId, download.PackageId);
+            Assert.Equal(_Dtm.Device.UipPackages[uip], ((System.IO.MemoryStream)download.PackageStream).ToArray());
         }
 
         [Fact]
@@ -95,6 +95,27 @@ namespace DTMFSx400HART.Ui.Tests
 
             Assert.True(unsubscribed.Single().Succeeded);
             Assert.False(changes.TryTake(out change, 500));
+        }
+
+        [Fact]
+        public void SubscriptionsPauseWhileAUipRunsAndResumeWhenItEnds()
+        {
+            var changes = new System.Collections.Concurrent.BlockingCollection<ChangeNotificationData>();
+            _Handler.DataChangeCallback += (id, values) => values.ForEach(changes.Add);
+            _Handler.ActiveMenu = "root_menu";
+            var subscription = _Handler.EndCreateSubscription(_Handler.BeginCreateSubscription(_InstanceId, EditContextReference.OnlineParameters, 500, null, null));
+            Subscribe(subscription.SubscriptionId, "/ParameterSet/tag");
+            Action<string> write = value => _Handler.EndWrite(_Handler.BeginWrite(_InstanceId, EditContextReference.OnlineParameters, List(new WriteSpecifier { NodePath = "/ParameterSet/tag", Value = new DataValue(value) }), false, null, null));
+            ChangeNotificationData change;
+
+            _Handler.OnUipActivated(_InstanceId, "root_menu", true);
+            write("FT-707");
+            Assert.False(changes.TryTake(out change, 500));
+
+            _Handler.OnUipActivated(_InstanceId, "root_menu", false);
+            write("FT-808");
+            Assert.True(changes.TryTake(out change, 5000));
+            Assert.Equal("FT-808", change.Value.Value);
         }
 
         [Fact]

@@ -367,8 +367,13 @@ namespace DTMFSx400HART.Ui.ViewModel
             // because loading a page and the Apply and Revert commands all go through it.
             this._EditContextManager = new EditContextManager(this, accessOnline, accessOffline, this._Log);
 
+            // The UIP manager starts the UIPs a page opens; OnUipCreated keeps each one until it ends,
+            // and ShutdownUips stops those still running at release.
+            this._UIPManager = new UipManager(this._UiDmsHandler, this._PackageInfo, this._PackagePath, this._Log);
+            this._UIPManager.UipCreated += this.OnUipCreated;
+
             // The UI manager renders the page of each selected menu (CreateUIDRenderer), tracing to the log.
-            this._DeviceInstanceUiManager = new DeviceInstanceUiManager(trace, this._Log);
+            this._DeviceInstanceUiManager = new DeviceInstanceUiManager(trace, this._UIPManager, this._Log);
 
             // The progress view is shown here, and each load path below hides it again when it
             // ends, whether it succeeds or fails.
