@@ -135,7 +135,9 @@ namespace VT5_HART_PrintUIP
             catch (Exception ex)
             {
                 Log?.Exception("FDIUIControlViewModel::LoadDeviceConfiguration:Failed to load the device configuration", ex);
-                UpdateLoggerInfo(string.Format("Failed to load the device configuration from {0}: {1}", FilePath, ex.Message));
+                string message = string.Format("Failed to load the device configuration from {0}: {1}", FilePath, ex.Message);
+                UpdateLoggerInfo(message);
+                _Frame?.FrameUi.ShowMessageBox(message);
             }
             finally
             {

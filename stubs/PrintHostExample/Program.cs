@@ -20,7 +20,8 @@ namespace PrintHostExample
             FDIUIControl control = new FDIUIControl();
             window.Content = control;
             window.Closed += (sender, e) => control.EndClose(control.BeginClose(info => { }, null, null));
-            control.Init(DemoDevice.Create(), new Frame(), () => window.Close(), Context.Online, RegionInfo.CurrentRegion, CultureInfo.CurrentCulture);
+            // The host calls Init on its UI thread once the window is up.
+            window.Loaded += (sender, e) => control.Init(DemoDevice.Create(), new Frame(), () => window.Close(), Context.Online, RegionInfo.CurrentRegion, CultureInfo.CurrentCulture);
             application.Run(window);
         }
     }

@@ -95,6 +95,22 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
         }
 
         [Fact]
+        public void FixedUnitDataItem_ShowsItsLocalizedLabelWhateverItsValue()
+        {
+            using (var host = new TestHost())
+            {
+                var definition = host.AddVariable("unit_percent", (byte)0, "UInt8", null, "FSx4xx_HART_DiagnosticsHistoryUIP.Control.BindableFixedUnitDataItem, FSx4xx_HART_DiagnosticsHistoryUIP.Control");
+                definition.Label = "res_Parameter";
+                IDataItem item = host.Controller.GetOrCreateBindableDataItem("unit_percent");
+
+                item.SetValue(42);
+
+                Assert.IsType<BindableFixedUnitDataItem>(item);
+                Assert.Equal("Parameter", item.Text);
+            }
+        }
+
+        [Fact]
         public void BadRead_IsReportedWithItsParameterAndLeavesTheItemValue()
         {
             using (var host = new TestHost())

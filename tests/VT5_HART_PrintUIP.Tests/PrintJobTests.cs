@@ -120,7 +120,7 @@ namespace VT5_HART_PrintUIP.Tests
             Assert.False(output.ContainsKey("Range unit"));
             Assert.Equal("Sensor failure, Simulation active", Rows(viewModel, "Device status")["Device status"]);
             // The device doesn't implement command 140: the configured message of response code 64 stands in for the value.
-            Assert.Equal("Command not implemented by the device", Rows(viewModel, "Square root output")["lowFlowCutoff"]);
+            Assert.Equal("Command not implemented by the device", Rows(viewModel, "Square root output")["Low flow cutoff"]);
             Assert.Contains(viewModel.ErrorCollection, E => E.EndsWith("lowFlowCutoff: Command not implemented by the device"));
         }
 
@@ -143,6 +143,7 @@ namespace VT5_HART_PrintUIP.Tests
         {
             FDIUIControlViewModel viewModel = CreateViewModel();
             viewModel.FilePath = Path.Combine(_Folder, "PrintConfiguration.xml");
+            Directory.CreateDirectory(_Folder);
             if (content != null)
             {
                 File.WriteAllText(viewModel.FilePath, content);
@@ -152,6 +153,7 @@ namespace VT5_HART_PrintUIP.Tests
 
             Assert.Empty(viewModel.ParameterGroups);
             Assert.Contains(viewModel.ErrorCollection, E => E.Contains("Failed to load the device configuration"));
+            Assert.Contains(_Frame.Messages, M => M.StartsWith("Failed to load the device configuration"));
             Assert.False(viewModel.ReadingDeviceValue);
         }
 
