@@ -80,6 +80,41 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // The theme dictionary is merged before Initialize builds the view model, so widgets
             // created later can resolve styles from it.
             InitializeControlDictionary();
+            // Popup and method widgets that a control asks the device model for are shown over the view.
+            _Device.PopupRequested += OnLaunchPopup;
+            _Device.MethodRequested += OnLaunchMethod;
+        }
+
+        /// <summary>
+        /// Shows the popup widget over the view (ctcPopup).
+        /// </summary>
+        private void OnLaunchPopup(string widgetName)
+        {
+            Overlay overlay = new Overlay(_Device, _Log);
+            overlay.CloseOverlayClicked += OnCloseOverlay;
+            overlay.Launch(widgetName, "Online");
+            ctcPopup.Content = overlay;
+        }
+
+        /// <summary>
+        /// Runs the method widget over the view (ctcPopup); its Finish closes it.
+        /// </summary>
+        private void OnLaunchMethod(string widgetName)
+        {
+            MethodOverlay overlay = new MethodOverlay(_Device, _Log);
+            overlay.CloseMethodOverlayClicked += OnCloseOverlay;
+            ctcPopup.Content = overlay;
+            overlay.LaunchMethodWidget(widgetName, "Online");
+        }
+
+        /// <summary>
+        /// Removes the popup or method overlay and activates the widget shown again (the control deactivated it).
+        /// </summary>
+        private void OnCloseOverlay(object sender)
+        {
+            (ctcPopup.Content as IDisposable)?.Dispose();
+            ctcPopup.Content = null;
+            (ViewModel?.SelectedLauncher as IWidget)?.ActivateWidget();
         }
 
         /// <summary>
@@ -614,6 +649,11 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 {
                     ViewModel.Dispose();
                     ViewModel = null;
+                }
+                if (_Device != null)
+                {
+                    _Device.PopupRequested -= OnLaunchPopup;
+                    _Device.MethodRequested -= OnLaunchMethod;
                 }
                 _Device = null;
                 _Package = null;

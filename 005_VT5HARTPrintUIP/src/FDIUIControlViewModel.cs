@@ -147,9 +147,9 @@ namespace VT5_HART_PrintUIP
         }
 
         /// <summary>
-        /// Writes the log to a new text file in LogFolder and returns its path (null on failure).
+        /// Writes the log to a new text file in LogFolder.
         /// </summary>
-        public string SaveLog()
+        public void SaveLog()
         {
             string path = Path.Combine(LogFolder, string.Format("VT5_HART_PrintUIP_Log_{0:yyyyMMdd_HHmmss}.txt", DateTime.Now));
             try
@@ -157,13 +157,11 @@ namespace VT5_HART_PrintUIP
                 Directory.CreateDirectory(LogFolder);
                 File.WriteAllLines(path, ErrorCollection.ToArray());
                 Log?.Info("FDIUIControlViewModel::SaveLog:Log saved to " + path);
-                return path;
             }
             catch (Exception ex)
             {
                 Log?.Exception("FDIUIControlViewModel::SaveLog:Failed to save the log", ex);
                 UpdateLoggerInfo("Failed to save the log: " + ex.Message);
-                return null;
             }
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for Prism 4's Microsoft.Practices.Prism.Commands.DelegateCommand<T>: an ICommand that
-// calls the given delegates.
+// calls the given delegate.
 using System;
 using System.Windows.Input;
 
@@ -8,43 +8,22 @@ namespace Microsoft.Practices.Prism.Commands
     public class DelegateCommand<T> : ICommand
     {
         private readonly Action<T> _ExecuteMethod;
-        private readonly Func<T, bool> _CanExecuteMethod;
 
-        public DelegateCommand(Action<T> executeMethod) : this(executeMethod, null)
-        {
-        }
-
-        public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod)
+        public DelegateCommand(Action<T> executeMethod)
         {
             _ExecuteMethod = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
-            _CanExecuteMethod = canExecuteMethod;
         }
 
-        public event EventHandler CanExecuteChanged;
-
-        public bool CanExecute(T parameter)
-        {
-            return _CanExecuteMethod == null || _CanExecuteMethod(parameter);
-        }
-
-        public void Execute(T parameter)
-        {
-            _ExecuteMethod(parameter);
-        }
-
-        public void RaiseCanExecuteChanged()
-        {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-        }
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
         bool ICommand.CanExecute(object parameter)
         {
-            return CanExecute((T)parameter);
+            return true;
         }
 
         void ICommand.Execute(object parameter)
         {
-            Execute((T)parameter);
+            _ExecuteMethod((T)parameter);
         }
     }
 }

@@ -55,14 +55,10 @@ namespace uFdiUIP.Core.DataAccess
         public DPIReadRequest(DpiList<ReadSpecifier> readSpecifiers, OperationContext operationContext, object userState, IAsyncResult asyncResult)
         {
             ReadSpecifiers = readSpecifiers;
-            OperationContext = operationContext;
-            UserState = userState;
             AsyncResult = asyncResult;
         }
 
         public DpiList<ReadSpecifier> ReadSpecifiers { get; }
-        public OperationContext OperationContext { get; }
-        public object UserState { get; }
         public IAsyncResult AsyncResult { get; }
     }
 
@@ -71,14 +67,10 @@ namespace uFdiUIP.Core.DataAccess
         public DPIWriteRequest(DpiList<WriteSpecifier> writeSpecifiers, OperationContext operationContext, object userState, IAsyncResult asyncResult)
         {
             WriteSpecifiers = writeSpecifiers;
-            OperationContext = operationContext;
-            UserState = userState;
             AsyncResult = asyncResult;
         }
 
         public DpiList<WriteSpecifier> WriteSpecifiers { get; }
-        public OperationContext OperationContext { get; }
-        public object UserState { get; }
         public IAsyncResult AsyncResult { get; }
     }
 
@@ -111,7 +103,7 @@ namespace uFdiUIP.Core.DataAccess
         }
 
         /// <summary>How long a cached value stays valid.</summary>
-        public TimeSpan CacheLifetime { get; set; } = TimeSpan.FromSeconds(5);
+        private static readonly TimeSpan CacheLifetime = TimeSpan.FromSeconds(5);
 
         /// <summary>Runs the request on a worker thread through the derived source's override; completes it empty when there is none.</summary>
         protected virtual void Read(DPIReadRequest readRequest)

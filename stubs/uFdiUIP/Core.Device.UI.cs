@@ -50,6 +50,12 @@ namespace uFdiUIP.Core.Device
         void NotifyAuditTrailEvents(DpiList<AuditTrailNotification> events, string reason, bool isSuccessful);
         void LaunchPopup(string widgetName);
         void LaunchMethod(string widgetName);
+
+        /// <summary>Raised by LaunchPopup: the view that hosts the widgets shows the popup widget of that name.</summary>
+        event Action<string> PopupRequested;
+
+        /// <summary>Raised by LaunchMethod: the view that hosts the widgets runs the method widget of that name.</summary>
+        event Action<string> MethodRequested;
     }
 
     /// <summary>Feature (and formatter) subscriptions of a widget; the stand-in device model has none.</summary>
@@ -73,8 +79,8 @@ namespace uFdiUIP.Core.Device
 
         public event OnlineStateChangeEventDelegate OnlineStateChangedEvent;
 
-        /// <summary>Raised when a widget asks for a popup or method widget to be shown.</summary>
         public event Action<string> PopupRequested;
+        public event Action<string> MethodRequested;
 
         public ILogger Logger
         {
@@ -345,7 +351,7 @@ namespace uFdiUIP.Core.Device
 
         public void LaunchMethod(string widgetName)
         {
-            PopupRequested?.Invoke(widgetName);
+            MethodRequested?.Invoke(widgetName);
         }
     }
 

@@ -181,9 +181,13 @@ namespace uFdiUIP.Core.UI
         void GetFlow(GenericCallback callback);
     }
 
-    /// <summary>What a method page sees of the method widget that runs it.</summary>
+    /// <summary>What a method page sees of the method widget that runs it: its buttons, the abort methods queued for a Cancel, error pages.</summary>
     public interface IWizard
     {
+        void SetActionButtonState(MethodPageButtonState state);
+        void AddAbortMethod(string name, bool hasGUI);
+        void RemoveAbortMethod(string name);
+        void LoadAbortOrErrorPageAfterWriteFail(DpiList<WriteResult> writeResponse, string customErrorMsg, string abortPage, string errorPage, LoadNextCallback resultCallback);
     }
 
     /// <summary>Base of the framework's view models: property change notification.</summary>

@@ -20,12 +20,10 @@ namespace uFdiUIP.Service
     public class FdiDeviceModelService : IFdiDeviceModel
     {
         private readonly IDeviceAccess _DeviceAccess;
-        private readonly ILogger _Logger;
 
         public FdiDeviceModelService(IDeviceAccess deviceAccess, ILogger logger)
         {
             _DeviceAccess = deviceAccess;
-            _Logger = logger;
         }
 
         /// <summary>Reads the nodes on a worker thread; an attribute other than VALUE is read from the node's "/ATTRIBUTE" child.</summary>
@@ -90,12 +88,10 @@ namespace uFdiUIP.Service
     public class FdiFrameUiServices : IFrameUiServices
     {
         private readonly IFrame _Frame;
-        private readonly ILogger _Logger;
 
         public FdiFrameUiServices(IFrame frame, ILogger logger)
         {
             _Frame = frame;
-            _Logger = logger;
         }
 
         public void ShowMessageBox(string message)

@@ -19,7 +19,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
             {
                 var menu = host.Model.UIConfiguration.GetMenuGroupDefinition("OnlineMenuGroup").Children.OfType<MenuDefinition>().Single();
                 var widget = (TabWidgetDefinition)host.Model.UIConfiguration.GetWidgetDefinition(menu.Widget);
-                var tabItem = (TabItemDefinition)((TabControlDefinition)widget.View.Children.Single()).Children.Single();
+                var tabItem = (TabItemDefinition)((TabControlDefinition)widget.View.Children.Single()).GetElement("DiagnosticsHistoryTab");
                 var body = (TabBodyDefinition)tabItem.GetElement("Body");
 
                 Assert.Equal("TabWidget", widget.TypeOf);

@@ -60,6 +60,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
             Device = new DiagnosticsHistoryDevice();
             Frame = new Frame();
             Logger = new Logger("FSx4xx_HART_DiagnosticsHistoryUIP.Tests", Path.GetTempPath(), string.Empty);
+            // The host has loaded the plug-in (FDIUIControl's assembly, which holds the package's method pages).
+            Assembly.Load("FSx4xx_HART_DiagnosticsHistoryUIP.BL");
             string location = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
             Model = (DeviceModel)DeviceFactory.CreateDeviceModel(1033, "FSx4xx_HART_DiagnosticsHistoryUIP.BL",
                 new AssemblyPackageInformation("FSx4xx_HART_DiagnosticsHistoryUIP.Package", "1.0.0.1", "6a89a77a1cacc8d6", location),

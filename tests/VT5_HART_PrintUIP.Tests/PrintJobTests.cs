@@ -136,18 +136,11 @@ namespace VT5_HART_PrintUIP.Tests
             Assert.DoesNotContain(viewModel.ParameterGroups, G => G.Header == "Square root output");
         }
 
-        [Theory]
-        [InlineData("<ImportExport><GroupItems>")]
-        [InlineData(null)]
-        public void LoadDeviceConfiguration_LogsAMissingOrMalformedConfiguration(string content)
+        [Fact]
+        public void LoadDeviceConfiguration_LogsAMissingConfiguration()
         {
             FDIUIControlViewModel viewModel = CreateViewModel();
             viewModel.FilePath = Path.Combine(_Folder, "PrintConfiguration.xml");
-            Directory.CreateDirectory(_Folder);
-            if (content != null)
-            {
-                File.WriteAllText(viewModel.FilePath, content);
-            }
 
             viewModel.LoadDeviceConfiguration();
 

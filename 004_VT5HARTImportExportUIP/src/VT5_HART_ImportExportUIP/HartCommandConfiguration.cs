@@ -20,7 +20,6 @@ namespace VT5_HART_ImportExportUIP
         private ILogger _Log;
         private List<Command> _Commands;
         private Dictionary<string, VariableDefinition> _VariableDefinitions;
-        private AssemblyPackageInformation _AssemblyInfo;
         private Dictionary<string, HartCommand> _HartCommands = new Dictionary<string, HartCommand>();
 
         /// <summary>
@@ -32,7 +31,6 @@ namespace VT5_HART_ImportExportUIP
             _Log = logger;
             _Commands = commands ?? new List<Command>();
             _VariableDefinitions = variableDefinitions ?? new Dictionary<string, VariableDefinition>();
-            _AssemblyInfo = assemblyInfo;
         }
 
         /// <summary>
