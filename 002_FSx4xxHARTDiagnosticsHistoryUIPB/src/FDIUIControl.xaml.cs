@@ -80,6 +80,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
                 throw new Fdi.FdiException();
             }
 
+            // Changes not yet written are offered for writing before communication ends.
+            _DeviceUiView?.PrepareToRelease();
+
             // Returned at once; the host waits on it through EndClose.
             DpiAsyncOperation asyncOperation = new DpiAsyncOperation(callback, asyncState);
             // Runs on a thread-pool thread through delegate BeginInvoke. It completes even when no
@@ -275,6 +278,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
                 }
 
                 _DeviceUiView.Close += OnDeviceUiViewClose;
+                _DeviceModel.OnlineStateChangedEvent += _DeviceUiView.OnOnlineStateChanged;
                 gridRoot.Children.Add(_DeviceUiView as System.Windows.Controls.UserControl);
             });
         }
@@ -300,6 +304,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
             // References are set to null after release, so a second call to Dispose does nothing.
             if (isDisposable) {
                 if (_DeviceModel != null) {
+                    if (_DeviceUiView != null)
+                        _DeviceModel.OnlineStateChangedEvent -= _DeviceUiView.OnOnlineStateChanged;
                     _DeviceModel.Dispose();
                     _DeviceModel = null;
                 }

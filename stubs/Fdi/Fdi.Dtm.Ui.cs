@@ -32,8 +32,6 @@ namespace Fdi.Dtm.Ui
 
     public class ProgressInfo
     {
-        public int Percent { get; set; }
-        public string Text { get; set; }
     }
 
     public delegate void ProgressCallback(ProgressInfo progressInfo);

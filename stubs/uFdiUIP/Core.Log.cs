@@ -46,7 +46,8 @@ namespace uFdiUIP.Core.Log
     /// <summary>Writes "time level message" lines to &lt;logDirectory&gt;/&lt;name&gt;.log.</summary>
     public class Logger : ILogger
     {
-        private readonly object _Lock = new object();
+        // One lock for all loggers: several loggers of a plug-in (and its device model) append to the same file.
+        private static readonly object _Lock = new object();
 
         public Logger(string name, string logDirectory, string configPath)
         {

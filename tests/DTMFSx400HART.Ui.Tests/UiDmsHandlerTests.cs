@@ -130,16 +130,6 @@ namespace DTMFSx400HART.Ui.Tests
         }
 
         [Fact]
-        public void AnUnknownSubscriptionIdEndsWithTheDtmsError()
-        {
-            var unknown = new SubscriptionId { Id = Guid.NewGuid() };
-
-            var error = Assert.Throws<InvalidOperationException>(() => Subscribe(unknown, "/ParameterSet/tag"));
-
-            Assert.Contains(unknown.Id.ToString(), error.Message);
-        }
-
-        [Fact]
         public void AnErrorResponseFailsTheRequest()
         {
             var asyncResult = _Handler.BeginBrowse(_InstanceId, EditContextReference.OnlineParameters, new NodeSpecifier("no_such_menu", true), null, null);

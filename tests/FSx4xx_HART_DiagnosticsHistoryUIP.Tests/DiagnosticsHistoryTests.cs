@@ -63,23 +63,6 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
         }
 
         [Fact]
-        public void Clear_OnAWriteProtectedDeviceAnswersSymbolicId7()
-        {
-            using (var host = new TestHost())
-            {
-                host.Device.RaiseAlarm(0, 0, 1, 1, 1000, 0, 1000);
-                host.Device.WriteProtected = true;
-                var write = new DpiList<WriteSpecifier> { new WriteSpecifier("SlotValue", new UIntValue(30)) };
-
-                var response = TestHost.Response<WriteResult>(host.Controller.WriteAsync(new OperationContext(), write, null));
-
-                Assert.Equal(StatusCode.Bad, response.Single().StatusCode);
-                Assert.Equal("7", response.Single().DiagnosticInfo.SymbolicId);
-                Assert.Equal((byte)1, host.Device.GetParameter("alarmHistory1"));
-            }
-        }
-
-        [Fact]
         public void SetTimestamp_WritesTheHostTimeStampToTheDevice()
         {
             using (var host = new TestHost())

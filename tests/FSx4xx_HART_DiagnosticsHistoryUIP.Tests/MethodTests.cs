@@ -40,6 +40,19 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
         }
     }
 
+    /// <summary>A control of a method page without a view: what the controller registers it by.</summary>
+    public class TestControl : IControl
+    {
+        public ControlDefinition Definition { get; set; }
+        public IDeviceModel Device { get; set; }
+        public IWidgetController Controller { get; set; }
+        public ILogger Logger { get; set; }
+        public bool Enabled { get; set; }
+        public bool Visible { get; set; }
+        public void Initialize() { }
+        public void Dispose() { }
+    }
+
     /// <summary>The package's method ClearHistoryMethod and the method layer that runs it, up to the WPF method widget.</summary>
     public class MethodTests
     {
@@ -57,8 +70,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
         private static IMethodPage EnterPage(TestHost host, IWidgetController controller, IWizard wizard, string name)
         {
             MethodWidgetDefinition method = ClearHistoryMethod(host);
-            Type type = host.Model.TypeLoader.LoadType(Page(method, name).Type);
-            var page = type == null ? new MethodPage(host.Logger) : (IMethodPage)Activator.CreateInstance(type, host.Logger);
+            var page = (IMethodPage)Activator.CreateInstance(host.Model.TypeLoader.LoadType(Page(method, name).Type), host.Logger);
             page.Wizard = wizard;
             page.Controller = controller;
             page.PageDefinition = (LayoutDefinition)method.View.GetElement(name);
@@ -125,6 +137,23 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
                 abort.ExecuteAbortMethod(abort, "Dispose", results.Add);
 
                 Assert.Equal(new[] { true }, results);
+            }
+        }
+
+        [Fact]
+        public void ErrorPage_ItsMessageControlIsTheLastOneRegisteredUnderTheName()
+        {
+            using (var host = new TestHost())
+            {
+                var controller = new TestMethodWidgetController(host.Model, host.Logger);
+                var first = new TestControl { Definition = new ControlDefinition { Name = "ErrorMessage" } };
+                var again = new TestControl { Definition = new ControlDefinition { Name = "ErrorMessage" } };
+                controller.AddControl(first);
+                controller.AddControl(again);
+
+                Assert.Same(again, controller.GetControl("ErrorMessage"));
+                controller.ClearControlDictionary();
+                Assert.Null(controller.GetControl("ErrorMessage"));
             }
         }
 

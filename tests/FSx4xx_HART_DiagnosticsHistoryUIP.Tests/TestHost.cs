@@ -1,3 +1,6 @@
+// The hosts load the package assembly from the same file; Mono's LoadFrom fails when two do it at once.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
 {
     using System;

@@ -29,8 +29,8 @@ namespace VT5_HART_ImportExportUIP
         {
             _DataSource = dataSource;
             _Log = logger;
-            _Commands = commands ?? new List<Command>();
-            _VariableDefinitions = variableDefinitions ?? new Dictionary<string, VariableDefinition>();
+            _Commands = commands;
+            _VariableDefinitions = variableDefinitions;
         }
 
         /// <summary>
