@@ -107,19 +107,21 @@ namespace VT5_HART_PrintUIP.Tests
         [Fact]
         public void LoadDeviceConfiguration_BuildsTheGroupsToPrint()
         {
+            // The device implements neither command 13, read first, nor 140, read last.
+            _Device.Device.CommandData.Remove(13);
             FDIUIControlViewModel viewModel = CreateViewModel();
 
             viewModel.LoadDeviceConfiguration();
 
             Assert.Equal(new[] { "Identification", "Output", "Device status", "Square root output" }, viewModel.ParameterGroups.Select(G => G.Header));
-            Assert.Equal("TANK01", Rows(viewModel, "Identification")["Tag"]);
+            // The configured message of response code 64 stands in for the value, also where a later command succeeds.
+            Assert.Equal("Command not implemented by the device", Rows(viewModel, "Identification")["Tag"]);
             var output = Rows(viewModel, "Output");
             Assert.Equal("Square root", output["Transfer function"]);
             Assert.Equal(100f.ToString(CultureInfo.CurrentCulture) + " bar", output["Upper range value"]);
             Assert.Equal(2.5f.ToString(CultureInfo.CurrentCulture) + " s", output["Damping"]);
             Assert.False(output.ContainsKey("Range unit"));
             Assert.Equal("Sensor failure, Simulation active", Rows(viewModel, "Device status")["Device status"]);
-            // The device doesn't implement command 140: the configured message of response code 64 stands in for the value.
             Assert.Equal("Command not implemented by the device", Rows(viewModel, "Square root output")["Low flow cutoff"]);
             Assert.Contains(viewModel.ErrorCollection, E => E.EndsWith("lowFlowCutoff: Command not implemented by the device"));
         }

@@ -289,15 +289,14 @@ namespace VT5_HART_ImportExportUIP
                             {
                                 _Logger.Error($"HartDataSource::Read:Command {cmd} execution fail, Invalid Transaction Response Received, Data Conversion failed");
                                 UpdateReadResultsWithStatus(StatusCode.BadUnexpectedError, string.Empty, "Invalid Transaction Response Received", ref result, items);
-                                UpdateReadResults(StatusCode.BadConfigurationError, hartResponse, parameters, ref result);
+                                UpdateReadResults(StatusCode.BadConfigurationError, hartResponse, parameters, ref result, items);
                             }
                             else
                             {
-                                // UpdateReadResults walks the whole result list, not just this
-                                // command's items. Every result, including cached and local ones,
-                                // takes this status code. Values are replaced only for names
-                                // present in parameters.
-                                UpdateReadResults(StatusCode.Ok, hartResponse, parameters, ref result);
+                                // Only this command's items take this status code, so an item of
+                                // a command that failed earlier keeps its error. Values are
+                                // replaced only for names present in parameters.
+                                UpdateReadResults(StatusCode.Ok, hartResponse, parameters, ref result, items);
                                 UpdateCacheValues(result);
                             }
                         }
@@ -709,14 +708,18 @@ namespace VT5_HART_ImportExportUIP
             return commandMap;
         }
         /// <summary>
-        /// Sets statusCode, transaction status and diagnostics on every result in readResults. A
-        /// value is replaced only where a parameter of the same name is in responses. A null
-        /// responses list changes statuses only.
+        /// Sets statusCode, transaction status and diagnostics on the results whose name appears in
+        /// itemList. A value is replaced only where a parameter of the same name is in responses. A
+        /// null responses list changes statuses only.
         /// </summary>
-        private void UpdateReadResults(StatusCode statusCode, HartTransactionResponse transResponse, DpiList<Parameter> responses, ref DpiList<ReadResult> readResults)
+        private void UpdateReadResults(StatusCode statusCode, HartTransactionResponse transResponse, DpiList<Parameter> responses, ref DpiList<ReadResult> readResults, List<string> itemList)
         {
             foreach (ReadResult readResult in readResults)
             {
+                if (!itemList.Contains(readResult.Name))
+                {
+                    continue;
+                }
                 readResult.StatusCode = statusCode;
                 var status = transResponse?.Status;
                 if (status != null)
