@@ -1,6 +1,5 @@
 namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL
 {
-    using System;
     using System.Linq;
     using FSx4xx_HART_DiagnosticsHistoryUIP.Control;
     using uFdiUIP.Core.Common;
@@ -11,8 +10,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL
 
     /// <summary>
     /// Page of the package's method ClearHistoryMethod that clears the device's diagnostics history: Next writes
-    /// SlotValue 30, Back returns to the page before. Until the device has cleared it, a Cancel runs the abort method
-    /// ReadHistory.
+    /// SlotValue 30, Back returns to the page before.
     /// </summary>
     public class ClearHistoryMethodPage : MethodPage
     {
@@ -22,7 +20,6 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL
         {
             base.Enter();
             Wizard.SetActionButtonState(MethodPageButtonState.EnableNext);
-            Wizard.AddAbortMethod("ReadHistory", false);
         }
 
         public override void ReEnter()
@@ -45,26 +42,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL
                     Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, null, "ClearHistoryCancelled", "ClearHistoryError", callback);
                     return;
                 }
-                Wizard.RemoveAbortMethod("ReadHistory");
                 callback();
             });
-        }
-    }
-
-    /// <summary>
-    /// The abort methods of the package's methods (the method widget's abortMethodType), run when a method is cancelled.
-    /// </summary>
-    public class DTMAbortMethods : AbortMethod
-    {
-        public DTMAbortMethods(IWidgetController controller, ILogger log) : base(controller, log) { }
-
-        /// <summary>
-        /// Reads the alarm history again, so the method's items hold what the device keeps after the cancel.
-        /// </summary>
-        public IAsyncResult ReadHistory()
-        {
-            DpiList<ReadSpecifier> items = new DpiList<ReadSpecifier>(Enumerable.Range(1, 6).Select(I => new ReadSpecifier("alarmHistory" + I)));
-            return _Controller.ReadAsync(new OperationContext() { OperationMode = OperationMode.Online }, items, (DpiList<ReadResult> readResponse) => { });
         }
     }
 }

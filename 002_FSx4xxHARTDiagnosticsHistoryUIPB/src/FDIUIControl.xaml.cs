@@ -80,9 +80,6 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
                 throw new Fdi.FdiException();
             }
 
-            // Changes not yet written are offered for writing before communication ends.
-            _DeviceUiView?.PrepareToRelease();
-
             // Returned at once; the host waits on it through EndClose.
             DpiAsyncOperation asyncOperation = new DpiAsyncOperation(callback, asyncState);
             // Runs on a thread-pool thread through delegate BeginInvoke. It completes even when no

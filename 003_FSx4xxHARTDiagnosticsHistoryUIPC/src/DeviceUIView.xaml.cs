@@ -108,13 +108,16 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         }
 
         /// <summary>
-        /// Removes the popup or method overlay and activates the widget shown again (the control deactivated it).
+        /// Removes the popup or method overlay and activates the widget shown again (the control deactivated it); the
+        /// popup or method may have changed the device, so the diagnostics history is read again.
         /// </summary>
         private void OnCloseOverlay(object sender)
         {
             (ctcPopup.Content as IDisposable)?.Dispose();
             ctcPopup.Content = null;
-            (ViewModel?.SelectedLauncher as IWidget)?.ActivateWidget();
+            IWidget widget = ViewModel?.SelectedLauncher as IWidget;
+            widget?.ActivateWidget();
+            (widget?.Controller?.GetControl("DiagnosticsHistory") as DiagnosticsHistoryControl)?.LoadDiagnosticsHistory();
         }
 
         /// <summary>

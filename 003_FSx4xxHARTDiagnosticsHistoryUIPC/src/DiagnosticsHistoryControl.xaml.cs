@@ -301,7 +301,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// Reads alarm history details - TimeStamp,Duration and Totalizer from device.
         /// Then adds data to the grid - Time Stamp, Error Code, Alarm Description, Possible Cause, Suggested Action, Totalizer, Alarm Duration
         /// </summary>
-        private void LoadDiagnosticsHistory()
+        internal void LoadDiagnosticsHistory()
         {
             if ((Controller == null || Controller.Device == null) || (Controller.ResourceProvider == null))
             {

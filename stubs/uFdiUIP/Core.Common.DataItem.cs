@@ -159,11 +159,15 @@ namespace uFdiUIP.Core.Common
             OnPropertyChanged("Text");
         }
 
-        /// <summary>A user's edit: the item turns hot until it is written or the change is cancelled.</summary>
+        /// <summary>
+        /// A user's edit: the item turns hot until it is written or the change is cancelled. A new value is validated
+        /// anew, so it clears the mark a refused write left.
+        /// </summary>
         public virtual void SetUserValue(object value)
         {
             OldValue = _UserValue;
             _UserValue = value;
+            IsInvalidData = false;
             IsHot = true;
             OnPropertyChanged("Value");
             OnPropertyChanged("Text");

@@ -1,6 +1,6 @@
 // Stand-in for the maker's device model, UI side (namespace uFdiUIP.Core.Device): what a widget asks of the device
 // model - the package's device definition, variable and UI configuration (DeviceModel.xml in the package), the
-// control factory it names, data items, and reads and writes passed to the host's device model service.
+// control factory it names, data items, and reads and writes passed through the communication channel to the device.
 namespace uFdiUIP.Core.Device
 {
     using System;
@@ -14,6 +14,7 @@ namespace uFdiUIP.Core.Device
     using System.Xml;
     using Fdi.DeviceAccess;
     using uFdiUIP.Core.Common;
+    using uFdiUIP.Core.Communication;
     using uFdiUIP.Core.Configuration;
     using uFdiUIP.Core.Data;
     using uFdiUIP.Core.DataAccess;
@@ -23,6 +24,8 @@ namespace uFdiUIP.Core.Device
     using uFdiUIP.Core.UI;
     using uFdiUIP.Core.Util;
     using uFdiUIP.DataTypes;
+    using uFdiUIP.DataTypes.Communication;
+    using uFdiUIP.DataTypes.DataValues;
 
     public partial interface IDeviceModel
     {
@@ -229,7 +232,8 @@ namespace uFdiUIP.Core.Device
 
         /// <summary>
         /// Reads on a worker thread: "Local"/"Application" variables from their device-wide data item, all others from the
-        /// device through the device model service (node /ParameterSet/name). The callback gets one result per item.
+        /// device (node /ParameterSet/name) through the communication channel; while communication is disabled they are
+        /// read as Bad. The callback gets one result per item.
         /// </summary>
         public IAsyncResult Read(OperationContext context, DpiList<ReadSpecifier> itemsToRead, DeviceReadCallback callback, AsyncCallback asyncCallback = null, object asyncState = null)
         {
@@ -237,26 +241,21 @@ namespace uFdiUIP.Core.Device
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 var results = new DpiList<ReadResult>();
-                var deviceItems = new DpiList<ReadSpecifier>();
                 foreach (ReadSpecifier item in itemsToRead ?? new DpiList<ReadSpecifier>())
                 {
                     IDataItem local = IsLocal(item.Name) ? GetOrCreateDataItem(item.Name, context?.OperationMode ?? OperationMode.Online) : null;
                     if (local != null)
-                        results.Add(new ReadResult { Name = item.Name, StatusCode = StatusCode.Ok, Value = DataTypes.DataValues.DataValue.GetDataValue(DPIUtility.GetDataType(local.Definition.DataType), local.Value) });
-                    else
-                        deviceItems.Add(new ReadSpecifier(HartDevice.ParameterPath(item.Name)));
-                }
-                if (deviceItems.Count > 0)
-                {
-                    DpiList<ReadResult> deviceResults = DeviceModelService == null ? null
-                        : DeviceModelService.EndRead(DeviceModelService.BeginRead(context, deviceItems, true, 0, null, null));
-                    foreach (ReadSpecifier item in deviceItems)
                     {
-                        ReadResult result = deviceResults?.FirstOrDefault(r => r.Name == item.Name)
-                            ?? new ReadResult { Name = item.Name, StatusCode = StatusCode.Bad };
-                        result.Name = item.Name.Substring(HartDevice.ParameterPath(string.Empty).Length);
-                        results.Add(result);
+                        results.Add(new ReadResult { Name = item.Name, StatusCode = StatusCode.Ok, Value = DataTypes.DataValues.DataValue.GetDataValue(DPIUtility.GetDataType(local.Definition.DataType), local.Value) });
+                        continue;
                     }
+                    ParameterTransactionResponse response = TransferParameter(item.Name, false, null);
+                    var result = new ReadResult { Name = item.Name, StatusCode = response?.ResponseCode == 0 ? StatusCode.Ok : StatusCode.Bad };
+                    if (result.StatusCode == StatusCode.Ok)
+                        result.Value = response.Value as DataValue ?? new DataValue(response.Value is string ? DataType.String : DataType.Unknown, response.Value);
+                    else
+                        result.DiagnosticInfo = Diagnostic(response, item.Name, "read");
+                    results.Add(result);
                 }
                 var ordered = new DpiList<ReadResult>(itemsToRead.Select(i => results.First(r => r.Name == i.Name)));
                 try
@@ -279,7 +278,6 @@ namespace uFdiUIP.Core.Device
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 var results = new DpiList<WriteResult>();
-                var deviceItems = new DpiList<WriteSpecifier>();
                 foreach (WriteSpecifier item in itemsToWrite ?? new DpiList<WriteSpecifier>())
                 {
                     IDataItem local = IsLocal(item.Name) ? GetOrCreateDataItem(item.Name, context?.OperationMode ?? OperationMode.Online) : null;
@@ -287,20 +285,11 @@ namespace uFdiUIP.Core.Device
                     {
                         local.SetValue(item.GetValue());
                         results.Add(new WriteResult(item.Name, StatusCode.Ok, null));
+                        continue;
                     }
-                    else
-                        deviceItems.Add(new WriteSpecifier(HartDevice.ParameterPath(item.Name), item.Value));
-                }
-                if (deviceItems.Count > 0)
-                {
-                    DpiList<WriteResult> deviceResults = DeviceModelService == null ? null
-                        : DeviceModelService.EndWrite(DeviceModelService.BeginWrite(context, deviceItems, null, null));
-                    foreach (WriteSpecifier item in deviceItems)
-                    {
-                        WriteResult result = deviceResults?.FirstOrDefault(r => r.Name == item.Name) ?? new WriteResult(item.Name, StatusCode.Bad, null);
-                        result.Name = item.Name.Substring(HartDevice.ParameterPath(string.Empty).Length);
-                        results.Add(result);
-                    }
+                    ParameterTransactionResponse response = TransferParameter(item.Name, true, item.GetValue());
+                    results.Add(response?.ResponseCode == 0 ? new WriteResult(item.Name, StatusCode.Ok, null)
+                        : new WriteResult(item.Name, StatusCode.Bad, Diagnostic(response, item.Name, "written")));
                 }
                 var ordered = new DpiList<WriteResult>(itemsToWrite.Select(i => results.First(r => r.Name == i.Name)));
                 try
@@ -314,6 +303,24 @@ namespace uFdiUIP.Core.Device
                 operation.Complete(ordered);
             });
             return operation;
+        }
+
+        /// <summary>Reads or writes one device parameter through the communication channel; null while communication is disabled.</summary>
+        private ParameterTransactionResponse TransferParameter(string name, bool write, object value)
+        {
+            IOnlineCommunicationChannel channel = CommunicationChannel;
+            if (channel == null)
+                return null;
+            var request = new ParameterTransactionRequest { Id = Guid.NewGuid().ToString(), NodePath = HartDevice.ParameterPath(name), IsWrite = write, Value = value };
+            return channel.EndTransaction(channel.BeginTransaction(request, null, null)) as ParameterTransactionResponse;
+        }
+
+        /// <summary>The device's response code as SymbolicId, or why no transaction took place.</summary>
+        private static DiagnosticInformation Diagnostic(ParameterTransactionResponse response, string name, string access)
+        {
+            if (response == null)
+                return new DiagnosticInformation("CommunicationDisabled", new LocalizedText(name + " could not be " + access + ": communication is disabled", string.Empty));
+            return new DiagnosticInformation(response.ResponseCode.ToString(), new LocalizedText(name + " could not be " + access, string.Empty));
         }
 
         private bool IsLocal(string name)

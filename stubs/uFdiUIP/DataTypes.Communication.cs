@@ -28,6 +28,24 @@ namespace uFdiUIP.DataTypes.Communication
         public byte[] CommunicationData { get; set; }
         public ErrorInformation ErrorInformation { get; set; }
     }
+
+    /// <summary>
+    /// This stand-in's own transaction: the device model's read (or write) of one device parameter by node path, which
+    /// the channel passes to the host's device access.
+    /// </summary>
+    public class ParameterTransactionRequest : TransactionRequest
+    {
+        public string NodePath { get; set; }
+        public bool IsWrite { get; set; }
+        public object Value { get; set; }
+    }
+
+    /// <summary>The device's answer to a ParameterTransactionRequest: its HART response code and the value read.</summary>
+    public class ParameterTransactionResponse : TransactionResponse
+    {
+        public int ResponseCode { get; set; }
+        public object Value { get; set; }
+    }
 }
 
 namespace uFdiUIP.DataTypes.Communication.HART

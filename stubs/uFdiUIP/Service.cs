@@ -100,7 +100,10 @@ namespace uFdiUIP.Service
         }
     }
 
-    /// <summary>Carries HART transactions through the host's device access to the device, one at a time.</summary>
+    /// <summary>
+    /// Carries HART transactions, and the device model's parameter reads and writes, through the host's device access to
+    /// the device, one at a time.
+    /// </summary>
     public class FdiCommunicationChannel : IOnlineCommunicationChannel
     {
         private readonly IDeviceAccess _DeviceAccess;
@@ -128,12 +131,21 @@ namespace uFdiUIP.Service
         private TransactionResponse Execute(TransactionRequest request)
         {
             var hartRequest = request as HartTransactionRequest;
-            if (hartRequest == null)
+            var parameterRequest = request as ParameterTransactionRequest;
+            if (hartRequest == null && parameterRequest == null)
             {
                 return new TransactionResponse { Id = request?.Id, ErrorInformation = new ErrorInformation { Error = CommunicationErrors.TransactionFailed, ErrorDescriptor = "Not a HART transaction" } };
             }
             try
             {
+                if (parameterRequest != null)
+                {
+                    object value = parameterRequest.Value;
+                    int code;
+                    lock (_Lock)
+                        code = parameterRequest.IsWrite ? _DeviceAccess.WriteNode(parameterRequest.NodePath, value) : _DeviceAccess.ReadNode(parameterRequest.NodePath, out value);
+                    return new ParameterTransactionResponse { Id = request.Id, ResponseCode = code, Value = value, ErrorInformation = new ErrorInformation { Error = CommunicationErrors.TransactionSuccess } };
+                }
                 int responseCode;
                 byte deviceStatus;
                 byte[] reply;
@@ -151,7 +163,7 @@ namespace uFdiUIP.Service
             catch (Exception ex)
             {
                 _Logger?.Exception("FdiCommunicationChannel::Execute:Transaction failed", ex);
-                return new TransactionResponse { Id = hartRequest.Id, ErrorInformation = new ErrorInformation { Error = CommunicationErrors.DeviceNotConnected, ErrorDescriptor = ex.Message } };
+                return new TransactionResponse { Id = request.Id, ErrorInformation = new ErrorInformation { Error = CommunicationErrors.DeviceNotConnected, ErrorDescriptor = ex.Message } };
             }
         }
     }

@@ -1,9 +1,7 @@
 namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
 {
     using System;
-    using System.Collections.Generic;
     using System.Linq;
-    using System.Threading;
     using Fdi.DeviceAccess;
     using FSx4xx_HART_DiagnosticsHistoryUIP.BL;
     using FSx4xx_HART_DiagnosticsHistoryUIP.Control;
@@ -15,16 +13,15 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
     using uFdiUIP.DataTypes;
     using Xunit;
 
-    /// <summary>What a method page asks of the method widget (MethodWidget is a WPF control): its buttons, the abort queue.</summary>
+    /// <summary>What a method page asks of the method widget (MethodWidget is a WPF control): its buttons.</summary>
     public class TestWizard : IWizard
     {
-        public List<string> AbortMethods { get; } = new List<string>();
         public MethodPageButtonState Buttons { get; private set; }
 
         public void SetActionButtonState(MethodPageButtonState state) { Buttons = state; }
 
-        public void AddAbortMethod(string name, bool hasGUI) { AbortMethods.Add(name); }
-        public void RemoveAbortMethod(string name) { AbortMethods.Remove(name); }
+        public void AddAbortMethod(string name, bool hasGUI) { }
+        public void RemoveAbortMethod(string name) { }
         public void LoadAbortOrErrorPageAfterWriteFail(DpiList<WriteResult> writeResponse, string customErrorMsg, string abortPage, string errorPage, LoadNextCallback resultCallback) { }
     }
 
@@ -100,43 +97,24 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
                 Assert.True(Page(method, "ClearHistoryDone").IsLast);
                 Assert.True(Page(method, "ClearHistoryCancelled").IsCancelPage);
                 Assert.IsType<MethodPageLayoutDefinition>(method.View.GetElement("ClearHistoryError"));
-                Assert.Equal(typeof(DTMAbortMethods), host.Model.TypeLoader.LoadType(method.AbortMethodType));
                 Assert.Equal(typeof(ClearHistoryMethodPage), host.Model.TypeLoader.LoadType(Page(method, "ClearHistoryConfirm").Type));
             }
         }
 
         [Fact]
-        public void Next_ClearsTheDeviceHistoryWhileTheAbortMethodIsQueued()
+        public void Next_ClearsTheDeviceHistory()
         {
             using (var host = new TestHost())
             {
                 host.Device.RaiseAlarm(0, 0, 1, 1, 1000, 0, 1000);
                 var wizard = new TestWizard();
                 IMethodPage page = EnterPage(host, new TestMethodWidgetController(host.Model, host.Logger), wizard, "ClearHistoryConfirm");
-                Assert.Equal(new[] { "ReadHistory" }, wizard.AbortMethods);
                 Assert.Equal(MethodPageButtonState.EnableNext, wizard.Buttons);
 
                 page.OnNext(() => { });
 
                 Assert.True(TestHost.Eventually(() => (byte)0 == (byte)host.Device.GetParameter("alarmHistory1")));
                 Assert.Equal(DiagnosticsHistoryDevice.ClearHistory, host.Device.GetParameter("SlotValue"));
-            }
-        }
-
-        [Fact]
-        public void Cancel_RunsTheQueuedAbortMethodOfTheMethodsAbortType()
-        {
-            using (var host = new TestHost())
-            {
-                var controller = new TestMethodWidgetController(host.Model, host.Logger);
-                var abort = (AbortMethod)Activator.CreateInstance(host.Model.TypeLoader.LoadType(ClearHistoryMethod(host).AbortMethodType), controller, host.Logger);
-                var results = new List<bool>();
-
-                abort.ExecuteAbortMethod(abort, "ReadHistory", results.Add);
-                abort.ExecuteAbortMethod(abort, "NoSuchAbortMethod", results.Add);
-                abort.ExecuteAbortMethod(abort, "Dispose", results.Add);
-
-                Assert.Equal(new[] { true }, results);
             }
         }
 

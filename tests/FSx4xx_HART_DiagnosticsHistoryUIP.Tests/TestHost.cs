@@ -53,8 +53,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
     }
 
     /// <summary>
-    /// The plug-in as the host starts it: the in-memory device behind the host's device access, the device model of the
-    /// plug-in's package, and a widget controller whose callbacks run on a UI dispatcher thread.
+    /// The plug-in as the host starts it online: the in-memory device behind the host's device access, the device model of
+    /// the plug-in's package with its communication channel, and a widget controller whose callbacks run on a UI dispatcher thread.
     /// </summary>
     public sealed class TestHost : IDisposable
     {
@@ -71,6 +71,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
                 null, new FdiFrameUiServices(Frame, Logger), new FdiDeviceModelService(new DeviceAccess(Device), Logger));
             Model.Logger = Logger;
             Model.Initialize();
+            // Online, as FDIUIControl.Init enables it.
+            Model.EnableCommunication(new FdiCommunicationChannel(new DeviceAccess(Device), Logger));
             Widget = new TestWidget();
             Controller = new TestWidgetController(Model, Logger, Widget);
         }

@@ -57,7 +57,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
         }
 
         [Fact]
-        public void HotItems_ARefusedWriteLeavesTheItemHotButNoLongerWritten()
+        public void HotItems_ARefusedWriteLeavesTheItemHotUntilANewEditIsWritten()
         {
             using (var host = new TestHost())
             {
@@ -73,6 +73,14 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
                 Assert.True(item.IsHot && item.IsInvalidData);
                 Assert.True(host.Controller.IsInValidHotItemsExist());
                 Assert.Empty(host.Controller.GetHotItems());
+
+                host.Device.WriteProtected = false;
+                item.SetUserValue(6u);
+                response = TestHost.Response<WriteResult>(host.Controller.WriteHotItemsAsync(Priorities.UserRequest));
+
+                Assert.False(response.Single().IsStatusBad());
+                Assert.Equal(6u, host.Device.GetParameter("damping"));
+                Assert.False(item.IsHot);
             }
         }
 
@@ -156,7 +164,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
         }
 
         [Fact]
-        public void Close_DisablingCommunicationPausesTheActiveWidgetsSubscriptions()
+        public void Close_DisablingCommunicationPausesTheActiveWidgetsSubscriptionsAndEndsReads()
         {
             using (var host = new TestHost())
             {
@@ -165,12 +173,13 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
                 host.Controller.IsSubscribable = true;
                 var subscription = host.Controller.CreateSubscription("pv_subscription", 50, new List<string> { "pv" }, Priorities.Normal);
                 host.Controller.Activate();
-                host.Model.EnableCommunication(new FdiCommunicationChannel(null, host.Logger));
                 Assert.True(subscription.IsSubscribed);
 
                 host.Model.DisableCommunication();
 
                 Assert.False(subscription.IsSubscribed);
+                var read = TestHost.Response<ReadResult>(host.Controller.ReadAsync(new OperationContext(), new DpiList<ReadSpecifier> { new ReadSpecifier("pv") }, null));
+                Assert.Equal("CommunicationDisabled", read.Single().DiagnosticInfo.SymbolicId);
             }
         }
     }
