@@ -25,7 +25,7 @@ namespace uFdiUIP.Core.Device
     using uFdiUIP.Core.Util;
     using uFdiUIP.DataTypes;
     using uFdiUIP.DataTypes.Communication;
-    using uFdiUIP.DataTypes.DataValues;
+    using uFdiUIP.Service;
 
     public partial interface IDeviceModel
     {
@@ -252,7 +252,7 @@ namespace uFdiUIP.Core.Device
                     ParameterTransactionResponse response = TransferParameter(item.Name, false, null);
                     var result = new ReadResult { Name = item.Name, StatusCode = response?.ResponseCode == 0 ? StatusCode.Ok : StatusCode.Bad };
                     if (result.StatusCode == StatusCode.Ok)
-                        result.Value = response.Value as DataValue ?? new DataValue(response.Value is string ? DataType.String : DataType.Unknown, response.Value);
+                        result.Value = FdiDeviceModelService.ToDataValue(response.Value);
                     else
                         result.DiagnosticInfo = Diagnostic(response, item.Name, "read");
                     results.Add(result);

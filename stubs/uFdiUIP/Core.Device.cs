@@ -30,7 +30,6 @@ namespace uFdiUIP.Core.Device
             ApplicationName = applicationName;
             PackageInformation = packageInformation;
             FrameUiServices = frameUiServices;
-            DeviceModelService = deviceModelService;
             FDADeviceConfiguration = parentContainer?.FDADeviceConfiguration ?? new FDAConfiguration();
         }
 
@@ -38,7 +37,6 @@ namespace uFdiUIP.Core.Device
         public string ApplicationName { get; }
         public AssemblyPackageInformation PackageInformation { get; }
         public IFrameUiServices FrameUiServices { get; }
-        public IFdiDeviceModel DeviceModelService { get; }
         public IFDAConfiguration FDADeviceConfiguration { get; }
         public IDPIPackage Package { get; private set; }
         public IResourceProvider ResourceProvider { get; private set; }

@@ -40,7 +40,7 @@ namespace uFdiUIP.Service
                     int code = _DeviceAccess.ReadNode(path, out value);
                     var result = new ReadResult { Name = specifier.Name, StatusCode = code == 0 ? StatusCode.Ok : StatusCode.Bad };
                     if (code == 0)
-                        result.Value = value as DataValue ?? new DataValue(value is string ? DataType.String : DataType.Unknown, value);
+                        result.Value = ToDataValue(value);
                     else
                         result.DiagnosticInfo = new DiagnosticInformation(code.ToString(), new LocalizedText("Node " + path + " could not be read", string.Empty));
                     results.Add(result);
@@ -48,6 +48,12 @@ namespace uFdiUIP.Service
                 operation.Complete(results);
             });
             return operation;
+        }
+
+        /// <summary>A node's value as a DataValue: a string keeps its type, other plain values are of unknown type.</summary>
+        public static DataValue ToDataValue(object value)
+        {
+            return value as DataValue ?? new DataValue(value is string ? DataType.String : DataType.Unknown, value);
         }
 
         public DpiList<ReadResult> EndRead(IAsyncResult asyncResult)
