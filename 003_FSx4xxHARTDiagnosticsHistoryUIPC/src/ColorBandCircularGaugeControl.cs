@@ -97,9 +97,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             else
             {
-                // A value equal to MaxValue is used unshifted rather than offset by MinValue. This
-                // gives the same angle as the offset path only when MinValue is zero.
-                double value2 = LowOptimalRangeStartValue == MaxValue ? LowOptimalRangeStartValue : LowOptimalRangeStartValue - MinValue;
+                // Every value is offset by MinValue, so a value equal to MaxValue lands at the end
+                // of the sweep.
+                double value2 = LowOptimalRangeStartValue == MaxValue ? MaxValue - MinValue : LowOptimalRangeStartValue - MinValue;
                 lowOptimalRangeStartAngle = value2 * singleValueAngle;
             }
             double _LowOptimalRangeStartAngle = ScaleStartAngle + lowOptimalRangeStartAngle;
@@ -111,7 +111,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             else
             {
-                double value2 = LowOptimalRangeEndValue == MaxValue ? LowOptimalRangeEndValue : LowOptimalRangeEndValue - MinValue;
+                double value2 = LowOptimalRangeEndValue == MaxValue ? MaxValue - MinValue : LowOptimalRangeEndValue - MinValue;
                 lowOptimalRangeEndAngle = value2 * singleValueAngle;
             }
             double _LowOptimalRangeEndAngle = ScaleStartAngle + lowOptimalRangeEndAngle;
@@ -125,7 +125,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             else
             {
-                double value2 = OptimalRangeStartValue == MaxValue ? OptimalRangeStartValue : OptimalRangeStartValue - MinValue;
+                double value2 = OptimalRangeStartValue == MaxValue ? MaxValue - MinValue : OptimalRangeStartValue - MinValue;
                 optimalRangeStartAngle = value2 * singleValueAngle;
             }
             double _OptimalRangeStartAngle = ScaleStartAngle + optimalRangeStartAngle;
@@ -137,7 +137,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             else
             {
-                double value2 = OptimalRangeEndValue == MaxValue ? OptimalRangeEndValue : OptimalRangeEndValue - MinValue;
+                double value2 = OptimalRangeEndValue == MaxValue ? MaxValue - MinValue : OptimalRangeEndValue - MinValue;
                 optimalRangeEndAngle = value2 * singleValueAngle;
             }
             double _OptimalRangeEndAngle = ScaleStartAngle + optimalRangeEndAngle;
@@ -151,7 +151,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             else
             {
-                double value2 = HighOptimalRangeStartValue == MaxValue ? HighOptimalRangeStartValue : HighOptimalRangeStartValue - MinValue;
+                double value2 = HighOptimalRangeStartValue == MaxValue ? MaxValue - MinValue : HighOptimalRangeStartValue - MinValue;
                 highOptimalRangeStartAngle = value2 * singleValueAngle;
             }
             double _HighOptimalRangeStartAngle = ScaleStartAngle + highOptimalRangeStartAngle;
@@ -163,7 +163,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             else
             {
-                double value2 = HighOptimalRangeEndValue == MaxValue ? HighOptimalRangeEndValue : HighOptimalRangeEndValue - MinValue;
+                double value2 = HighOptimalRangeEndValue == MaxValue ? MaxValue - MinValue : HighOptimalRangeEndValue - MinValue;
                 highOptimalRangeEndAngle = value2 * singleValueAngle;
             }
             double _HighOptimalRangeEndAngle = ScaleStartAngle + highOptimalRangeEndAngle;

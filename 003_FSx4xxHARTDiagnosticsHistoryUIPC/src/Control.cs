@@ -150,9 +150,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             SetMargin(item);
 
             KeyboardNavigation.SetTabNavigation(this, KeyboardNavigationMode.Continue);
-            // IsEnabled is set directly here, so the Enabled property and its notification are
-            // skipped, and _Enabled keeps its default of false until Enabled is assigned.
-            IsEnabled = Definition.Enabled;
+            // Set through Enabled, so the getter and its notification follow the definition.
+            Enabled = Definition.Enabled;
         }
 
         private void SetAlignments(StackLayoutDefinition stackLayout)
@@ -496,7 +495,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             SetMargin(item);
 
             BuildLayout(item);
-            IsEnabled = Definition.Enabled;
+            Enabled = Definition.Enabled;
         }
 
         /// <summary>
@@ -606,12 +605,19 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
         public virtual void Dispose(bool disposable)
         {
+            // The items and their header and content belong to the UI thread, so a call from
+            // another thread runs the whole dispose there and blocks until it is done.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(() => Dispose(disposable));
+                return;
+            }
             if (disposable)
             {
                 if (Items != null)
                 {
                     // Every item is cast to IControl, so an item of any other type would throw
-                    // here. The children are disposed on the calling thread.
+                    // here.
                     foreach (IControl control in Items)
                     {
                         if (control == null)
@@ -762,7 +768,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 BuildLayout(item);
                 SetMargin(item);
 
-                IsEnabled = Definition.Enabled;
+                Enabled = Definition.Enabled;
                 // Unlike the other two controls, initial visibility also comes from the
                 // definition. The Visible getter is not updated and stays false.
                 Visibility = (Definition.Visible) ? Visibility.Visible : Visibility.Collapsed;

@@ -174,9 +174,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             SetMargin(layout);
 
-            // IsEnabled is set directly, so the Enabled property and its field stay false and
-            // raise no notification.
-            this.IsEnabled = this.Definition.Enabled;
+            // Set through Enabled, so the getter and its notification follow the definition.
+            this.Enabled = this.Definition.Enabled;
         }
 
         /// <summary>
@@ -332,6 +331,13 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// </remarks>
         private void Dispose(bool disposable)
         {
+            // The children belong to the UI thread, so a call from another thread runs the whole
+            // dispose there and blocks until it is done.
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(new Action(() => Dispose(disposable)));
+                return;
+            }
             if (disposable)
             {
                 if (this.Children != null)

@@ -132,9 +132,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             SetMargin(Layoutdefinition);
 
-            // Sets IsEnabled directly, so _Enabled keeps its old value and no PropertyChanged is
-            // raised.
-            this.IsEnabled = this.Definition.Enabled;
+            // Set through Enabled, so the getter and its notification follow the definition.
+            this.Enabled = this.Definition.Enabled;
         }
 
         /// <summary>
@@ -310,6 +309,13 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <param name="disposable">bool to determine final cleanup to be done</param>
         public virtual void Dispose(bool disposable)
         {
+            // The children belong to the UI thread, so a call from another thread runs the whole
+            // dispose there and blocks until it is done.
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.Invoke(new Action(() => Dispose(disposable)));
+                return;
+            }
             if (disposable == true)
             {
                 //Call Dispose on every child control of the grid

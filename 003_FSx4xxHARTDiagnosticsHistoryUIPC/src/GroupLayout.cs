@@ -141,9 +141,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             // Children are added before expanding so the group opens with its full content.
             this.IsExpanded = true;
-            // Uses Definition.Enabled directly, so _Enabled and Enabled stay at their old value
-            // and no change is raised.
-            this.IsEnabled = Definition.Enabled;
+            // Set through Enabled, so the getter and its notification follow the definition.
+            this.Enabled = Definition.Enabled;
             // Local tab navigation keeps Tab cycling among this group's children before leaving
             // the group.
             System.Windows.Input.KeyboardNavigation.SetTabNavigation(this, KeyboardNavigationMode.Local);
@@ -199,6 +198,13 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// </summary>
         public virtual void Dispose(bool disposable)
         {
+            // The items belong to the UI thread, so a call from another thread runs the whole
+            // dispose there and blocks until it is done.
+            if (this.Dispatcher.CheckAccess() == false)
+            {
+                this.Dispatcher.Invoke(new Action(() => Dispose(disposable)));
+                return;
+            }
             if (disposable)
             {
                 if (this.Items != null)

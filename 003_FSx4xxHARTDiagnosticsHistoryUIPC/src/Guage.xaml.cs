@@ -85,8 +85,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     return;
                 }
             }
-            // CurrentValue is written on the UI thread. Invoke blocks until that write is done, so
-            // this method only continues afterwards.
+            // CurrentValue is written on the UI thread. Off it, this method runs again there
+            // through Invoke, which blocks until it is done.
             if (Dispatcher.CheckAccess())
             {
               GuageText.CurrentValue = value;
@@ -96,9 +96,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             {
                 Dispatcher.Invoke((Action)(() =>
                 {
-                    GuageText.CurrentValue = value;
-                    GuageText.UpdateLayout();
+                    ValueChanged(newValue);
                 }));
+                return;
             }
             GuageText.CurrentValue = ((value != GuageText.CurrentValue) && (value != 0)) ? GuageText.CurrentValue : GuageText.CurrentValue += 0.00001;
             GuageText.UpdateLayout();
@@ -253,7 +253,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                                 // The scale is rebuilt only when this pair differs from the last
                                 // pair applied here. Both start at 0 and any accepted pair has
                                 // lower < upper, so the first accepted pair always applies. A
-                                // fallback to 0–100 does not update them.
+                                // fallback to 0–100 resets them, so a pair applied before it
+                                // applies again.
                                 if ((_OldLowerLimit != lowerLimit) || (_OldUpperLimit != upperLimit))
                                 {
                                     _OldLowerLimit = lowerLimit;
@@ -279,6 +280,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // limits are unusable.
             MinimumValue = 0.0F;
             MaximumValue = 100.0F;
+            _OldLowerLimit = _OldUpperLimit = 0.0F;
             GuageText.MinValue = MinimumValue;
             GuageText.MaxValue = MaximumValue;
             GuageText._CanApplyScale = true;
