@@ -22,6 +22,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
         private IApplicationSpecificActions _ApplicationSpecificActions;
         private IDeviceUIView _DeviceUiView;
         private UipState _UipState;
+        private System.Threading.Tasks.Task _InitTask;
+        private readonly System.Threading.CancellationTokenSource _InitCancellation = new System.Threading.CancellationTokenSource();
         #endregion
         #region Constructor
         public FDIUIControl() {
@@ -82,8 +84,12 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
 
             // Returned at once; the host waits on it through EndClose.
             DpiAsyncOperation asyncOperation = new DpiAsyncOperation(callback, asyncState);
-            // Runs on a thread-pool thread through delegate BeginInvoke. It completes even when no
-            // device model exists, for example before the Init work has created one.
+            // The Init work's UI-thread steps still pending are cancelled: EndClose holds the UI
+            // thread, so they could not run before the close.
+            _InitCancellation.Cancel();
+            // Runs on a thread-pool thread once the Init work has ended, so the device model it
+            // creates and the communication it enables are released by this close. It completes
+            // even when no device model exists, for example when the Init work failed first.
             Action MyDelegate = () => {
                 if (_DeviceModel == null) {
                     asyncOperation.Complete();
@@ -96,7 +102,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
 
                 asyncOperation.Complete();
             };
-            MyDelegate.BeginInvoke(null, null);
+            _InitTask.ContinueWith(t => MyDelegate());
             return asyncOperation;
         }
 
@@ -148,7 +154,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
 
             // The setup runs in the background and Init does not wait for it. The state below
             // becomes Active as soon as the task is queued.
-            var task = System.Threading.Tasks.Task.Run(() => {
+            _InitTask = System.Threading.Tasks.Task.Run(() => {
                 _CloseMeRequestCallback = closeMeRequestCallback;
                 _Context = context;
 
@@ -170,7 +176,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
 
                 bool bSucccessInit = false;
                 // Initialize runs on the UI thread, and Invoke blocks this task until it returns,
-                // so bSucccessInit holds its result by the check below.
+                // so bSucccessInit holds its result by the check below; a close that comes first
+                // cancels it, and the task ends.
                 this.Dispatcher.Invoke(() => {
                     bSucccessInit = _DeviceModel.Initialize();
                     // The new task calls Dispatcher.Invoke itself, so building the view queues
@@ -178,7 +185,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
                     System.Threading.Tasks.Task.Factory.StartNew(() => {
                         InitializeGUI();
                     });
-                });
+                }, System.Windows.Threading.DispatcherPriority.Send, _InitCancellation.Token);
 
                 if (!bSucccessInit) {
                     _Log.Error("FDIUIControl::Init:Failed to launch the UIP, device initialization failed", LogType.File);
@@ -199,6 +206,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
 
                 SystemGuiLabel = "FSx4xx_HART_DiagnosticsHistoryUIP.BL";
             });
+            // A failure of the setup is logged, as a failed device initialization is.
+            _InitTask.ContinueWith(t => _Log?.Error("FDIUIControl::Init:Failed to launch the UIP: " + t.Exception.InnerException.Message, LogType.File),
+                System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
 
             _UipState = UipState.Active;
         }
@@ -261,6 +271,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
         }
 
         private void InitializeGUI() {
+            // Cancelled, like the Init work's other UI-thread step, by a close that comes first.
             Dispatcher.Invoke(() => {
                 // Everything here runs on the UI thread, because the view is a WPF control added
                 // to gridRoot.
@@ -277,7 +288,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
                 _DeviceUiView.Close += OnDeviceUiViewClose;
                 _DeviceModel.OnlineStateChangedEvent += _DeviceUiView.OnOnlineStateChanged;
                 gridRoot.Children.Add(_DeviceUiView as System.Windows.Controls.UserControl);
-            });
+            }, System.Windows.Threading.DispatcherPriority.Send, _InitCancellation.Token);
         }
 
         private void OnDeviceUiViewClose() {

@@ -106,9 +106,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 return null;
             }
 
-            // The element must implement both IControl and IWidget, because the IWidget cast below
-            // is not checked for null.
-            if (content is IControl)
+            // The element must implement both IControl and IWidget; any other element is logged
+            // and no widget is returned.
+            if (content is IControl && content is IWidget)
             {
                 IControl ctrlWidget = (content as IControl);
                 // The definition and the device are assigned before Initialize is called, so that
@@ -126,7 +126,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 return widget;
             }
 
-            _Log.Error(String.Format("ControlFactory::CreateWidget:Control is not a IControl: Name = {0}, type = {1}", controlDefinition.Name, controlDefinition.TypeOf));
+            _Log.Error(String.Format("ControlFactory::CreateWidget:Control is not a IControl and IWidget: Name = {0}, type = {1}", controlDefinition.Name, controlDefinition.TypeOf));
             return null;
 
            

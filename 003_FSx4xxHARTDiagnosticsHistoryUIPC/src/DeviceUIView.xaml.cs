@@ -376,12 +376,12 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                             Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal,
                             new Action(() =>
                             {
-                                // This flag is set and never cleared here, so once a dirty
-                                // navigation prompt has run, the tree and tab selection handlers
-                                // stop reacting.
+                                // While the prompt and its answer are handled the tree and tab
+                                // selection handlers do not react; the flag is cleared afterwards.
                                 _CheckNavigation = true;
                                 if (_Device == null || _Device.ResourceProvider == null)
                                 {
+                                    _CheckNavigation = false;
                                     return;
                                 }
                                 string message = _Device.ResourceProvider.GetString("res_ApplyMsgbox");
@@ -422,6 +422,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                                     ViewModel.LaunchWidget(currentMenu);
                                     ViewModel.SetFocusedTabItem(0);
                                 }
+                                _CheckNavigation = false;
                             }));
 
                         }
@@ -483,10 +484,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                             menu.Children[0].IsLauncher = true;
                             ViewModel.SelectedMenu.IsLauncher = false;
                         }
-                        else if (!menu.IsMenuItem)
+                        else if (!menu.IsMenuItem && menu.Children.Count > 0)
                         {
                             // A non-item group reached by keyboard navigates to its first child; a
-                            // group with no children would throw here.
+                            // group with no children is left as it is.
                             this._MenuSelected(menu.Children[0]);
                         }
                     }

@@ -162,11 +162,14 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 // Device has been closed
                 if (Controller == null || Controller.Device == null) return;
 
-                // When the response is null, only a log entry is written. The status label and
-                // progress bar keep their "in progress" state, and the buttons stay disabled.
+                // When the response is null, a log entry is written, the progress bar is hidden and
+                // the buttons are enabled again.
                 if (writeResponse == null)
                 {
                     _Log.Error("WriteDevice : writeAsync or WriteAsync.ResultCollection is Null.", LogType.FileOnly);
+                    pbIndicator.Visibility = System.Windows.Visibility.Hidden;
+                    btnLoadData.IsEnabled = true;
+                    btnClearDiagHist.IsEnabled = true;
                 }
                 else if (writeResponse.Count > 0 && writeResponse[0].StatusCode == StatusCode.Bad)
                 {
@@ -236,7 +239,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             dpiWriteSpecifierList.Add(new WriteSpecifier("SlotValue", new UIntValue(30)));
 
            
-            Controller.WriteAsync(new OperationContext() { OperationMode = OperationMode.Offline }, dpiWriteSpecifierList, (DpiList<WriteResult> writeResponse) =>
+            Controller.WriteAsync(new OperationContext() { OperationMode = OperationMode.Offline }, dpiWriteSpecifierList, async (DpiList<WriteResult> writeResponse) =>
             {
                 // Device has been closed
                 if (Controller == null || Controller.Device == null) return;
@@ -244,6 +247,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 if (writeResponse == null)
                 {
                     _Log.Error("WriteDevice : writeAsync or WriteAsync.ResultCollection is Null.", LogType.FileOnly);
+                    pbIndicator.Visibility = System.Windows.Visibility.Hidden;
+                    btnLoadData.IsEnabled = true;
+                    btnClearDiagHist.IsEnabled = true;
                 }
                 else if (writeResponse.Count > 0 && writeResponse[0].StatusCode == StatusCode.Bad)
                 {
@@ -279,8 +285,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 }
                 else
                 {                    
-                    // The returned task is not awaited, so the reload starts immediately.
-                    Task.Delay(10000);                    
+                    // The reload waits for the device to finish clearing; the callback runs on the
+                    // UI thread, and so does the reload after the wait.
+                    await Task.Delay(10000);                    
                     LoadDiagnosticsHistory();                  
                 }
             });
@@ -382,6 +389,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 if (readResponse == null)
                 {
                     _Log.Error("Load Diagnostics History : ReadAsync or ReadAsync.ResultCollection is Null.", LogType.FileOnly);
+                    pbIndicator.Visibility = System.Windows.Visibility.Collapsed;
+                    btnLoadData.IsEnabled = true;
+                    btnClearDiagHist.IsEnabled = true;
                 }
                 else if (readResponse.Count > 0 && readResponse[0].StatusCode == StatusCode.Bad)
                 {

@@ -172,6 +172,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                         Subscriptions = Controller.CreateDDSubscription(SubscriptionDef as DDSubscriptionDefinition);
                     }
 
+                    if (Subscriptions == null)
+                        continue;
                     Controller.Subscribe(Subscriptions);
                     // Each subscription is recorded as it is subscribed, so Leave and ReEnter act
                     // on the same objects.

@@ -437,7 +437,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         public void AddFirst(string pageName)
         {
             // Create pageNode
-            PageNode newNode = GetPageNode(pageName);
+            PageNode newNode = GetNode(pageName)?.Value ?? CreatePageNode(pageName);
             if (newNode == null)
             {
                 Logger.Error($"MethodWidget::AddFirst:Failed to create page node for {pageName}. Page Node is null", LogType.UserLogType);
@@ -489,9 +489,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <param name="pageName"></param>
         public void AddAfter(string pageName)
         {
-                // GetNode returns null for an unknown name, so .Value is read on null here.
-                // Callers must pass a page already in the list.
-                PageNode pageNode = GetNode(pageName).Value;
+                // A page already in the list is linked again; any other page is created.
+                PageNode pageNode = GetNode(pageName)?.Value ?? CreatePageNode(pageName);
                 if (_CurrentPage != null && pageNode != null)
                 {
                     _PageList.AddAfter(_CurrentPage, pageNode);
@@ -547,7 +546,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <param name="pageName">NodeName</param>
         public void AddBefore(string pageName)
         {
-            PageNode pageNode = GetPageNode(pageName);
+            PageNode pageNode = GetNode(pageName)?.Value ?? CreatePageNode(pageName);
             if (_CurrentPage != null && pageNode != null)
             {
                     _PageList.AddBefore(_CurrentPage, pageNode);
@@ -569,8 +568,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             LinkedListNode<PageNode> beforePageNode = GetNode(beforePage);
             if (beforePageNode != null)
             {
-                // Add page to the linkedlist
-                PageNode newNode = GetNode(pageName).Value;
+                // Add page to the linkedlist; a page not yet in it is created
+                PageNode newNode = GetNode(pageName)?.Value ?? CreatePageNode(pageName);
                 if (newNode != null)
                 {
                     _PageList.AddBefore(beforePageNode, newNode);
@@ -1071,8 +1070,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         public void LoadNextCallbackHandler()
         {
             // Re-enabled before the cancel check, so a cancelled method still gets Next back.
-            // SetActionButtonState may hide it afterwards.
-            btnNext.IsEnabled = true;
+            // SetActionButtonState may hide it afterwards. The button is set on the UI thread.
+            this.Dispatcher.Invoke(new Action(() => btnNext.IsEnabled = true));
             if (_IsMethodCancelled && !_ProcessingAbortMethods)
             {
                 return;

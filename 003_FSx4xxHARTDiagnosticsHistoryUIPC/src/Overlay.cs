@@ -537,7 +537,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 bool response = controller.HandleErrorWarningMessages(writeResponse);
                 // The callback may run on any thread; the hot-style and button updates touch UI
                 // state, so they are posted through the dispatcher when this thread has no access.
-                if (Dispatcher.CurrentDispatcher.CheckAccess())
+                if (this.Dispatcher.CheckAccess())
                 {
                     if (!widget.IsDirty)
                     {
@@ -550,7 +550,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 }
                 else
                 {
-                    Dispatcher.CurrentDispatcher.BeginInvoke((System.Action)delegate()
+                    this.Dispatcher.BeginInvoke((System.Action)delegate()
                     {
                         if (!widget.IsDirty)
                         {
@@ -697,7 +697,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // If this thread has no access, the whole method runs again through the dispatcher.
             // The flags were already cleared above, so the buttons are briefly disabled until that
             // call runs.
-            if (Dispatcher.CurrentDispatcher.CheckAccess())
+            if (this.Dispatcher.CheckAccess())
             {
                 if (_SelectedLauncher != null)
                 {
@@ -728,7 +728,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             else
             {
-                Dispatcher.CurrentDispatcher.BeginInvoke((System.Action)delegate()
+                this.Dispatcher.BeginInvoke((System.Action)delegate()
                 {
                     SetButtonEnableStatus();
                 });

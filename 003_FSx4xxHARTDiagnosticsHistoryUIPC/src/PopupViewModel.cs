@@ -90,6 +90,12 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// </summary>
         private BitmapFrame _Icon = null;
 
+        /// <summary>
+        /// The dispatcher of the UI thread, which creates the view model and its window; write
+        /// callbacks and hot-state changes from other threads are passed to it
+        /// </summary>
+        private readonly Dispatcher _Dispatcher = Dispatcher.CurrentDispatcher;
+
         #region Events
 
         /// <summary>
@@ -576,7 +582,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 // The callback may arrive off the UI thread; the same error routing and tab-style
                 // clearing run either inline or marshalled through BeginInvoke, so both branches
                 // must be kept in step.
-                if (Dispatcher.CurrentDispatcher.CheckAccess())
+                if (_Dispatcher.CheckAccess())
                 {
                     if (errorExist)
                     {
@@ -596,7 +602,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 }
                 else
                 {
-                    Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                    _Dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (errorExist)
                         {
@@ -751,7 +757,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             // When not on the dispatcher thread the method re-queues itself through BeginInvoke
             // and the UI-bound properties are set there.
-            if (Dispatcher.CurrentDispatcher.CheckAccess())
+            if (_Dispatcher.CheckAccess())
             {
                 if (_SelectedLauncher != null)
                 {
@@ -783,7 +789,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             else
             {
-                Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
+                _Dispatcher.BeginInvoke(new Action(() =>
                 {
                     SetButtonEnableStatus();
                 }));
@@ -819,11 +825,38 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 return false;
             }
 
-            // The launcher is used as it stands with no null check; the handlers subscribed here
-            // are removed in DisposeTabControlWidget.
+            WidgetDefinition widgetDef = _Device.UIConfiguration.GetWidgetDefinition(widgetSetName) as WidgetDefinition;
+            if (widgetDef == null)
+            {
+                _Log.Error("PopupViewModel :: Launch : Failed to get widget definition. WidgetDefinition is null.", LogType.General);
+                return false;
+            }
+
+            IWidget selectedWidget = _Device.ControlFactory.CreateWidget(_Device, widgetDef, OperationMode.Online);
+            if (selectedWidget == null)
+            {
+                _Log.Error("PopupViewModel :: Launch : Failed to create widget. Widget is null.", LogType.General);
+                return false;
+            }
+
+            // A widget that is already a tab control is used as it is. Any other widget is wrapped
+            // in a new TabWidget holding a single page.
+            if (selectedWidget is TabWidget)
+            {
+                _SelectedLauncher = selectedWidget as TabWidget;
+                _SelectedLauncher.BuildWidget(widgetSetName);
+            }
+            else
+            {
+                _SelectedLauncher = new TabWidget() { Device = _Device };
+                _SelectedLauncher.AddWidget(selectedWidget);
+            }
+
+            // The handlers subscribed here are removed in DisposeTabControlWidget.
             _SelectedLauncher.SelectionChanged += this.OnWidgetSelectionChanged;
             _SelectedLauncher.WidgetHotStateChanged += this.OnWidgetHotStateChanged;   
             
+            InitializeTitle(widgetDef.Label);
             SetButtonEnableStatus();
 
             return true;

@@ -170,7 +170,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
         public virtual void Close()
         {
-            if (_Closed && this == null) return;
+            if (_Closed) return;
             if (Controller != null) Controller.Close();
             _Closed = true;
         }

@@ -2325,20 +2325,20 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     if (writeResponse != null)
                     {
                         // The order is: mediators, then item results, then the device copy, then
-                        // the queued UI callback, then the audit trail. The last three run only
-                        // when a callback is supplied.
+                        // the queued UI callback, then the audit trail. Only the UI callback needs
+                        // a callback to be supplied.
                         this.OnAfterWrite(writeResponse);
 
                         this.UpdateItemsWriteResult(writeResponse);
 
+                        this.UpdateVariableCollection(valueCollection, writeResponse);
                         if (callback != null)
                         {
-                            this.UpdateVariableCollection(valueCollection, writeResponse);
                             // BeginInvoke only queues the callback, so OnWriteCompleted can finish
                             // before the callback runs.
                             this._Dispatcher.BeginInvoke(callback, writeResponse);
-                            OnWriteCompleted(writeResponse);
                         }
+                        OnWriteCompleted(writeResponse);
                     }
 
                 }, null, null);
@@ -3379,17 +3379,14 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             if (this._Device != null)
             {
-				if (this._Device.FeatureManager == null)
-					return;
-				this._Device.FeatureManager.Unsubscribe(this._FeatureSubscriptionId);
+				if (this._Device.FeatureManager != null)
+					this._Device.FeatureManager.Unsubscribe(this._FeatureSubscriptionId);
 
-				if (this._Device.FormatterManager == null)
-					return;
-				this._Device.FormatterManager.Unsubscribe(this._FormatterSubscriptionId);
+				if (this._Device.FormatterManager != null)
+					this._Device.FormatterManager.Unsubscribe(this._FormatterSubscriptionId);
 					
-				if (this._Device.ValidatorManager == null)
-					return;
-				this._Device.ValidatorManager.Unsubscribe(this._ValidatorSubscriptionId);
+				if (this._Device.ValidatorManager != null)
+					this._Device.ValidatorManager.Unsubscribe(this._ValidatorSubscriptionId);
 			}
 
 

@@ -4,10 +4,30 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
     using System.Linq;
     using System.Threading;
     using FSx4xx_HART_DiagnosticsHistoryUIP.Control;
+    using uFdiUIP.Core.Common;
     using uFdiUIP.Core.Data;
+    using uFdiUIP.Core.UI;
     using uFdiUIP.DataTypes;
     using uFdiUIP.Service;
     using Xunit;
+
+    /// <summary>A widget mediator that counts the deactivations it is told of.</summary>
+    public class TestMediator : IWidgetMediator
+    {
+        public string Name { get { return "counter"; } }
+        public int Deactivations { get; private set; }
+        public void Initialize() { }
+        public void OnPreEditAction(object sender, DataItemEventArgs eventArgs) { }
+        public void OnPostEditAction(object sender, DataItemEventArgs eventArgs) { }
+        public void OnPreReadAction(object sender, ReadItemsEventArgs eventArgs) { }
+        public void OnPostReadAction(object sender, ReadResultItemsEventArgs eventArgs) { }
+        public void OnPreWriteAction(object sender, WriteItemsEventArgs eventArgs) { }
+        public void OnPostWriteAction(object sender, WriteResultItemsEventArgs eventArgs) { }
+        public void OnDeviceValueChanged(object sender, DataItemEventArgs eventArgs) { }
+        public void OnWidgetActivate() { }
+        public void OnWidgetDeactivate() { Deactivations++; }
+        public void Dispose() { }
+    }
 
     /// <summary>The widget layer the page rests on: reads, edits (hot items), writes, subscriptions and enumerations.</summary>
     public class WidgetControllerTests
@@ -30,6 +50,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
                 Assert.Equal(5u, host.Device.GetParameter("damping"));
                 Assert.False(host.Controller.IsDirty);
                 Assert.Equal(5u, item.DeviceValue);
+                // Written without a callback, the device model's own item has the new value too.
+                Assert.Equal(5u, host.Model.GetOrCreateDataItem("damping", OperationMode.Online).Value);
             }
         }
 
@@ -160,6 +182,21 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Tests
 
                 Assert.True(subscription.IsSubscribed);
                 Assert.True(TestHost.Eventually(() => 2.5f.Equals(item.Value)));
+            }
+        }
+
+        [Fact]
+        public void Deactivate_TellsTheMediatorsOnADeviceWithoutFeatureManagers()
+        {
+            using (var host = new TestHost())
+            {
+                var mediator = new TestMediator();
+                host.Controller.RegisterMediator(mediator);
+                host.Controller.Activate();
+
+                host.Controller.Deactivate();
+
+                Assert.Equal(1, mediator.Deactivations);
             }
         }
 
