@@ -126,7 +126,9 @@ namespace DTMFSx400HART.Ui
             _UIDeviceModel = new UIDeviceModel(_DtmUIConnector2);
 
             // With a handle and a call from another thread, the load is only posted, so Init
-            // returns before the view exists. On the owning thread it runs synchronously.
+            // returns before the view exists. On the owning thread it runs synchronously. Without a
+            // handle there is nothing to invoke on yet: the handle is created first, on the calling
+            // thread, which then owns the panel.
             if (_Panel.IsHandleCreated)
             {
                 if (_Panel.InvokeRequired)
@@ -141,6 +143,7 @@ namespace DTMFSx400HART.Ui
             }
             else
             {
+                IntPtr handle = _Panel.Handle;
                 _Panel.Invoke(new InvokeDelegate(InvokeActiveX));
             }
             // Failures inside InvokeActiveX are only logged and are not reflected in this result.
@@ -254,8 +257,8 @@ namespace DTMFSx400HART.Ui
             {
                 if (_IsDtmCloseCalled)
                 {
-                    _DtmUIConnector.OnActiveXRelease(_InvokeID);
-                    _DtmUIConnector2.OnActiveXRelease2(_InvokeID);
+                    _DtmUIConnector?.OnActiveXRelease(_InvokeID);
+                    _DtmUIConnector2?.OnActiveXRelease2(_InvokeID);
                     return retVal;
                 }
                 else
@@ -283,8 +286,9 @@ namespace DTMFSx400HART.Ui
             if (retVal == true)
             {
                 //Sending the message to the DTM Driver saying this activex control is releasing
-                _DtmUIConnector.OnActiveXRelease(_InvokeID);
-                _DtmUIConnector2.OnActiveXRelease2(_InvokeID);
+                //(to each connector interface the DTM implements)
+                _DtmUIConnector?.OnActiveXRelease(_InvokeID);
+                _DtmUIConnector2?.OnActiveXRelease2(_InvokeID);
             }
             return retVal;
         }

@@ -147,6 +147,12 @@ namespace uDTMBase.Dtm
         /// <summary>The frame container handed to the UI at OnActiveXInit.</summary>
         public IFdtContainer FdtContainer { get; set; }
 
+        /// <summary>True: each answer is given within the request's call, on the caller's thread (a DTM may answer so).</summary>
+        public bool AnswersAtOnce { get; set; }
+
+        /// <summary>Answers and notifications on worker threads wait while this is reset (a slow device); set at first.</summary>
+        public ManualResetEvent Answering { get; } = new ManualResetEvent(true);
+
         #region IUDtmUIConnector
         public string OnActiveXInit(string invokeId, string functionCall, IUDtmBOConnector boConnector, ref IFdtContainer fdtContainer, ref int operationMode)
         {
@@ -621,11 +627,15 @@ namespace uDTMBase.Dtm
             this.Send(new FdiResponse { InvokeId = invokeId, IsErrorResponse = true, IsCancelled = cancelled, ErrorMessage = message });
         }
 
-        /// <summary>Answers on a worker thread (each on its own: an answer's callbacks may wait for the next answer).</summary>
+        /// <summary>Answers on a worker thread (each on its own: an answer's callbacks may wait for the next answer), or at once.</summary>
         private void Send(FdiResponse response)
         {
             IUDtmBOConnector2 ui = this._BOConnector2;
-            if (ui != null)
+            if (ui != null && this.AnswersAtOnce)
+            {
+                ui.InvokeFdiResponse(response);
+            }
+            else if (ui != null)
             {
                 this.Post(() => ui.InvokeFdiResponse(response));
             }
@@ -633,7 +643,7 @@ namespace uDTMBase.Dtm
 
         private void Post(Action callback)
         {
-            ThreadPool.QueueUserWorkItem(s => callback());
+            ThreadPool.QueueUserWorkItem(s => { this.Answering.WaitOne(); callback(); });
         }
 
         private class EditContextState

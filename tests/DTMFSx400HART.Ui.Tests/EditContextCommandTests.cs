@@ -53,6 +53,19 @@ namespace DTMFSx400HART.Ui.Tests
             Assert.True(done.WaitOne(5000));
         }
 
+        /// <summary>Executes the command while the DTM holds its answers, runs meanwhile, then lets the answers go and waits until the progress view is hidden.</summary>
+        private void ExecuteWhileTheDeviceIsSlow(System.Windows.Input.ICommand command, System.Action meanwhile)
+        {
+            var hidden = new ManualResetEvent(false);
+            var viewModel = _EditContext.DeviceUiHostViewModel;
+            viewModel.PropertyChanged += (sender, e) => { if (!viewModel.IsShowProgressView) hidden.Set(); };
+            _Dtm.Answering.Reset();
+            command.Execute(null);
+            meanwhile();
+            _Dtm.Answering.Set();
+            Assert.True(hidden.WaitOne(5000));
+        }
+
         [NotOnMonoFact]
         public void ApplyCommitsTheActiveEditContextsChangesToTheDevice()
         {
@@ -84,6 +97,31 @@ namespace DTMFSx400HART.Ui.Tests
             Assert.Equal("m3/h", read[0].Value.Value);
             Assert.Equal("m3/h", _Dtm.Device.DeviceValues["/ParameterSet/PV_unit"]);
             Assert.False(revert.CanExecute(null));
+        }
+
+        [NotOnMonoFact]
+        public void ApplyEndsTheCommitOfItsContextWhenDisposedWhileTheCommitRuns()
+        {
+            var apply = new ApplyCommand(Dispatcher.CurrentDispatcher, _Manager, _Log);
+            _Manager.SelectActiveEditContext(_EditContext);
+            Edit("/ParameterSet/tag", "FT-404");
+
+            ExecuteWhileTheDeviceIsSlow(apply, apply.Dispose);
+
+            Assert.False(_EditContext.HasChanges);
+        }
+
+        [NotOnMonoFact]
+        public void RevertEndsTheRevertOfItsContextWhenAnotherPageIsSelectedWhileItRuns()
+        {
+            var revert = new RevertCommand(Dispatcher.CurrentDispatcher, _Manager, _Log);
+            var otherPage = _Manager.EndCreateEntryPointEditContext(_Manager.BeginCreateEntryPointEditContext(new NodeSpecifier("offline_root_menu", false), null));
+            _Manager.SelectActiveEditContext(_EditContext);
+            Edit("/ParameterSet/PV_unit", "l/s");
+
+            ExecuteWhileTheDeviceIsSlow(revert, () => _Manager.SelectActiveEditContext(otherPage));
+
+            Assert.False(_EditContext.HasChanges);
         }
     }
 }

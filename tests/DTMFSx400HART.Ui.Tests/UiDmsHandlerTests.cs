@@ -1,10 +1,13 @@
 using System;
 using System.Linq;
+using DTMFSx400HART.Ui.ViewModel;
 using Jigfdt.fdt100;
+using uDTM.Core2;
 using uDTM.DataTypes;
 using uDTMBase.Dtm;
 using uFDI.Infrastructure.Datatypes;
 using uFDI.Infrastructure.DeviceAccess;
+using uFdiDtm.DataContracts;
 using uFdiDtm.DataContracts.ActionManagement;
 using Xunit;
 
@@ -116,6 +119,70 @@ namespace DTMFSx400HART.Ui.Tests
             write("FT-808");
             Assert.True(changes.TryTake(out change, 5000));
             Assert.Equal("FT-808", change.Value.Value);
+        }
+
+        [Fact]
+        public void ASubscriptionAnsweredWithinItsRequestAndEndedInItsCallbackIsPausedWhileAUipRuns()
+        {
+            var changes = new System.Collections.Concurrent.BlockingCollection<ChangeNotificationData>();
+            _Handler.DataChangeCallback += (id, values) => values.ForEach(changes.Add);
+            _Handler.ActiveMenu = "root_menu";
+            var subscription = _Handler.EndCreateSubscription(_Handler.BeginCreateSubscription(_InstanceId, EditContextReference.OnlineParameters, 500, null, null));
+            _Dtm.AnswersAtOnce = true;
+            _Handler.BeginSubscribe(_InstanceId, subscription.SubscriptionId, List(new MonitoredItemSpecifier { NodePath = "/ParameterSet/tag" }), false, asyncResult => _Handler.EndSubscribe(asyncResult), null);
+
+            _Handler.OnUipActivated(_InstanceId, "root_menu", true);
+            _Handler.EndWrite(_Handler.BeginWrite(_InstanceId, EditContextReference.OnlineParameters, List(new WriteSpecifier { NodePath = "/ParameterSet/tag", Value = new DataValue("FT-909") }), false, null, null));
+
+            ChangeNotificationData change;
+            Assert.False(changes.TryTake(out change, 500));
+        }
+
+        [Fact]
+        public void AnItemUnsubscribedAfterAUipEndedIsNotSubscribedAgainByTheNextUip()
+        {
+            var changes = new System.Collections.Concurrent.BlockingCollection<ChangeNotificationData>();
+            _Handler.DataChangeCallback += (id, values) => values.ForEach(changes.Add);
+            _Handler.ActiveMenu = "root_menu";
+            _Dtm.AnswersAtOnce = true;
+            var subscription = _Handler.EndCreateSubscription(_Handler.BeginCreateSubscription(_InstanceId, EditContextReference.OnlineParameters, 500, null, null));
+            Subscribe(subscription.SubscriptionId, "/ParameterSet/tag");
+            Action<string> write = value => _Handler.EndWrite(_Handler.BeginWrite(_InstanceId, EditContextReference.OnlineParameters, List(new WriteSpecifier { NodePath = "/ParameterSet/tag", Value = new DataValue(value) }), false, null, null));
+            Action runUip = () => { _Handler.OnUipActivated(_InstanceId, "root_menu", true); _Handler.OnUipActivated(_InstanceId, "root_menu", false); };
+            ChangeNotificationData change;
+
+            runUip();
+            write("FT-111");
+            Assert.True(changes.TryTake(out change, 5000));
+            _Handler.EndUnsubscribe(_Handler.BeginUnsubscribe(_InstanceId, subscription.SubscriptionId, List(change.MonitoredItemId), null, null));
+            runUip();
+            write("FT-222");
+
+            Assert.False(changes.TryTake(out change, 500));
+        }
+
+        /// <summary>Exposes the invoke ids of the pending requests, so that a test can answer one as the DTM would.</summary>
+        private class PendingUiDmsHandler : UiDmsHandler
+        {
+            public PendingUiDmsHandler(IUDtmUIConnector2 dtmUIConnector, uDTM.Common.ILogger log) : base(dtmUIConnector, log)
+            {
+            }
+
+            public string[] PendingInvokeIds
+            {
+                get { return _InvokeIdMap.Keys.ToArray(); }
+            }
+        }
+
+        [Fact]
+        public void ASubscribeAnsweredWithoutResultsEndsWithoutResults()
+        {
+            var handler = new PendingUiDmsHandler(_Dtm, _Log);
+            var asyncResult = handler.BeginSubscribe(_InstanceId, new SubscriptionId { Id = Guid.NewGuid() }, List(new MonitoredItemSpecifier { NodePath = "/ParameterSet/tag" }), false, null, null);
+
+            handler.InvokeFdiResponse(new FdiResponse { InvokeId = handler.PendingInvokeIds.Single(), ResponseType = FdiResponseTypes.Subscription });
+
+            Assert.Null(handler.EndSubscribe(asyncResult));
         }
 
         [Fact]

@@ -137,17 +137,17 @@ namespace DTMFSx400HART.Ui.View
             _DtmInfo = dtmInfo;
             _Log = log;
             string strPackageInstanceInfo = dtmUIConnector.GetPackageInstanceInfo();
-            // When a logger is present, an empty package info string is logged and construction
+            // An empty package info string is logged (when a logger is present) and construction
             // stops before InitializeComponent, which leaves the control without content.
-            if (string.IsNullOrEmpty(strPackageInstanceInfo) && _Log != null)
+            if (string.IsNullOrEmpty(strPackageInstanceInfo))
             {
-                _Log.Error("DeviceUiHost::BeginLoadDeviceUI:Failed to initialize the view, PackageInstanceInfo is null or invalid");
+                _Log?.Error("DeviceUiHost::BeginLoadDeviceUI:Failed to initialize the view, PackageInstanceInfo is null or invalid");
                 return;
             }
             PackageInfo packageInfo = uFdiDtm.Common.Utility. DataContractSerializer<PackageInfo>.Deserialize(strPackageInstanceInfo, null);
-            if (packageInfo == null && _Log != null)
+            if (packageInfo == null)
             {
-                _Log.Error("DeviceUiHost::BeginLoadDeviceUI:Failed to initialize the view, unbale to deserialize PackageInstanceInfo");
+                _Log?.Error("DeviceUiHost::BeginLoadDeviceUI:Failed to initialize the view, unbale to deserialize PackageInstanceInfo");
                 return;
             }
             try
@@ -212,7 +212,7 @@ namespace DTMFSx400HART.Ui.View
             {
                 // This catch covers the icon and detail loading as well as the theme. The view
                 // keeps whatever was built before the failure.
-                _Log.Exception($"AboutView::Error in loading Theme File: {ex.Message} ", ex);
+                _Log?.Exception($"AboutView::Error in loading Theme File: {ex.Message} ", ex);
                 return;
             }
         }

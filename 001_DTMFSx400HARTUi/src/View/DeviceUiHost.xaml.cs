@@ -160,10 +160,11 @@ namespace DTMFSx400HART.Ui.View
         /// <param name="data">warning data dialog contains header and message</param>
         public void InvokeWarningDialogMessage(uFDI.Infrastructure.DeviceAccess.WarningMessageDialogData data)
         {
-            // If the view model is missing, as after Dispose, the warning is logged and dropped.
+            // If the view model is missing, as after Dispose, the warning is dropped (and logged
+            // while the logger is still there).
             if (this._DeviceUiHostViewModel == null)
             {
-                this._Log.Error($"DeviceUiHost::InvokeWarningDialogMessage : _DeviceUiHostViewModel is NULL.");
+                this._Log?.Error($"DeviceUiHost::InvokeWarningDialogMessage : _DeviceUiHostViewModel is NULL.");
                 return;
             }
 
@@ -269,21 +270,20 @@ namespace DTMFSx400HART.Ui.View
         /// <returns>true if closed sucessfully otherwise false</returns>
         public bool PrepareToRelease()
         {
-            // This is only queued. It runs when the dispatcher next processes messages, at the
-            // latest while the nested frame below pumps, and it also runs when the method returns
-            // false.
-            this.Dispatcher.BeginInvoke(new Action(() => 
-            {
-                _DeviceUiHostViewModel.IsShowProgressView = true;            
-            }));
             // Release is refused while an action is in progress: the user is told, false is
-            // returned and nothing is shut down.
+            // returned and nothing is shut down (nor is the progress view shown).
             if (_DeviceUiHostViewModel != null && _DeviceUiHostViewModel.IsActionInProgress == true)
             {
                 string devName = _DeviceUiHostViewModel.PackageInfo.CatalogItem.GetDeviceName();
                 _DeviceUiHostViewModel.ShowMessageBox(devName, "Please complete the action to Close!!!", System.Windows.MessageBoxImage.Asterisk, System.Windows.MessageBoxButton.OK);
                 return false;
             }
+            // This is only queued. It runs when the dispatcher next processes messages, at the
+            // latest while the nested frame below pumps.
+            this.Dispatcher.BeginInvoke(new Action(() => 
+            {
+                _DeviceUiHostViewModel.IsShowProgressView = true;            
+            }));
 
             // Shutdown runs on a thread-pool thread while PushFrame keeps this UI thread pumping
             // messages, so work that marshals back to the UI thread can still run. The method

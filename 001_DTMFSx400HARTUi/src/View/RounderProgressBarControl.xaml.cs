@@ -80,6 +80,13 @@ namespace DTMFSx400HART.Ui.View
         /// <param name="e">event arguments</param>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            // Loaded fires again each time the control re-enters a visual tree; the timer made at
+            // the first load keeps running, so no second one is made.
+            if (this._Timer != null)
+            {
+                return;
+            }
+
             // At 100 ms per tick and 30 degrees per tick, a full turn takes 12 ticks, or 1.2
             // seconds.
             this._Timer = new Timer(100);

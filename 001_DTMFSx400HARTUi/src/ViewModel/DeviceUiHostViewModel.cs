@@ -547,10 +547,10 @@ namespace DTMFSx400HART.Ui.ViewModel
                                 {
                                     this.IsShowProgressView = false;
                                 });
+                                return;
                             }
 
-                            // This runs for every callback outcome except the early null return
-                            // above.
+                            // This runs only once the edit context has been created.
                             this.CreateUIDRenderer(editContext, deviceUIContent, nodeSpecifier);
                         });
                     }
@@ -602,8 +602,8 @@ namespace DTMFSx400HART.Ui.ViewModel
                             if (this.SelectedUidView != null && this.SelectedUidView.MenuTreeView != null)
                             {
                                 // The renderer's menu tree is shown in the navigation pane of the
-                                // selected item.
-                                this.SelectedNetworkItem.TreeViewItemList = this.SelectedUidView.MenuTreeView as System.Windows.Controls.TreeView;
+                                // item the page was loaded for.
+                                deviceUIContent.TreeViewItemList = this.SelectedUidView.MenuTreeView as System.Windows.Controls.TreeView;
                             }
 
                             this._EditContextManager?.SelectActiveEditContext(editContext);

@@ -207,10 +207,9 @@ namespace DTMFSx400HART.Ui.ViewModel
             }
             set
             {
-                // The compare uses the raw "Connected" constant, but once
-                // UpdateCommunicationStatus runs, _CommunicationStatus holds the localized text,
-                // so this gate passes only while the stored text equals "Connected" exactly.
-                if (this._CommunicationStatus == "Connected")
+                // The indicator is shown only while connected; once UpdateCommunicationStatus runs,
+                // _CommunicationStatus holds the localized text. Hiding it is always allowed.
+                if (value == Visibility.Collapsed || this._CommunicationStatus == "Connected" || this._CommunicationStatus == this._Resources.GetString("Res_Connected"))
                 {
                     this._CommunicationInProgress = value;
                     OnPropertyChanged("CommunicationInProgress");
@@ -386,7 +385,7 @@ namespace DTMFSx400HART.Ui.ViewModel
             if (this._Dispatcher.CheckAccess())
             {
                 // The activity indicator is hidden for any state other than Connected; its setter
-                // also ignores changes unless the current status is Connected.
+                // shows it only while the status is Connected.
                 if(status != CommunicationStatusConst.Connected)
                 {
                     this.CommunicationInProgress = Visibility.Collapsed;
@@ -707,14 +706,20 @@ namespace DTMFSx400HART.Ui.ViewModel
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "Accept general Exception for exception logging")]
         private void Dispose(bool isDisposable)
         {
-            // Only the manager subscription is removed here; the Changed handler on the active
-            // edit context stays attached.
+            // The manager subscription and the Changed handler on the active edit context are
+            // removed here.
             if (isDisposable)
             {
                 if(this._EditContextManager != null)
                 {
                     this._EditContextManager.ActiveEditContextChanged -= this.ActiveEditContextChanged;
                     this._EditContextManager = null;
+                }
+
+                if (this._ActiveEditContext != null)
+                {
+                    this._ActiveEditContext.Changed -= this.OnEditContextChanged;
+                    this._ActiveEditContext = null;
                 }
 
                 // Clearing the images goes through the setters, so bound views get a change

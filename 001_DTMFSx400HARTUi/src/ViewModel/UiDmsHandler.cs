@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -29,8 +30,10 @@ namespace DTMFSx400HART.Ui.ViewModel
         /// <summary>
         /// Pending requests keyed by a GUID invoke id. An entry is added before the request is
         /// sent, so a quick reply can still find it, and it is removed when the reply arrives.
+        /// Requests add entries on the UI thread while replies remove them on the DTM's threads,
+        /// so the map is a concurrent one.
         /// </summary>
-        protected Dictionary<string, IAsyncResult> _InvokeIdMap;
+        protected IDictionary<string, IAsyncResult> _InvokeIdMap;
 
         private DataChangeCallback _OnDataChangeCallback;
         private HandleActionRequest _OnHandleActionRequest;
@@ -43,7 +46,7 @@ namespace DTMFSx400HART.Ui.ViewModel
         /// Pending Subscribe operations, mapped to what was requested, until EndSubscribe records
         /// the ids the host returned.
         /// </summary>
-        private Dictionary<IAsyncResult, SubscriptionInfo> _SubscriptionIdMap;
+        private IDictionary<IAsyncResult, SubscriptionInfo> _SubscriptionIdMap;
         #endregion
 
         #region Events
@@ -89,9 +92,9 @@ namespace DTMFSx400HART.Ui.ViewModel
             _Log = log;
             _DtmUIConnector = dtmUIConnector;
 
-            _InvokeIdMap = new Dictionary<string, IAsyncResult>();
+            _InvokeIdMap = new ConcurrentDictionary<string, IAsyncResult>();
             _ActiveSubscription = new List<SubscriptionInfo>();
-            _SubscriptionIdMap = new Dictionary<IAsyncResult, SubscriptionInfo>();
+            _SubscriptionIdMap = new ConcurrentDictionary<IAsyncResult, SubscriptionInfo>();
         }
         #endregion
 
@@ -245,13 +248,15 @@ namespace DTMFSx400HART.Ui.ViewModel
                 _DtmUIConnector.Subscribe(instanceId, invokeId, subscripId, monitorItems, returnInnerErrorInfo);
             }, callback, asyncState, _Log);
 
-            _InvokeIdMap.Add(invokeId, operation);
-            operation.Execute();
-
             // Remembers what was asked for, tagged with the current ActiveMenu. EndSubscribe uses
-            // this to record the returned item ids so the subscription can be restored later.
+            // this to record the returned item ids so the subscription can be restored later. It
+            // is added before Execute, like the invoke id, because a reply arriving during Execute
+            // may run a callback that calls EndSubscribe at once.
             SubscriptionInfo subscriptionInfo = new SubscriptionInfo { SubscriptionId = subscriptionId, MonitoredItemSpecifiers = monitoredItemsToAdd, Menu = ActiveMenu };
             _SubscriptionIdMap.Add(operation, subscriptionInfo);
+
+            _InvokeIdMap.Add(invokeId, operation);
+            operation.Execute();
 
             _Log.Info("UiDmsHandler (-) BeginSubscribe");
             return operation;
@@ -259,8 +264,8 @@ namespace DTMFSx400HART.Ui.ViewModel
         /// <summary>
         /// Waits for the reply and then merges the granted item ids into the active subscription
         /// list. An existing entry is extended only while it is not paused by a plug-in screen; a
-        /// paused entry keeps its saved items. Result must be non-null whenever the operation is
-        /// still in the pending map, or Select throws.
+        /// paused entry keeps its saved items. A failed operation, or one answered without results,
+        /// records nothing and leaves the pending map.
         /// </summary>
         public uDTMList<SubscribeResult> EndSubscribe(IAsyncResult asyncResult)
         {
@@ -274,7 +279,9 @@ namespace DTMFSx400HART.Ui.ViewModel
             }
             operation.AsyncWaitHandle.WaitOne();
 
-            var result = operation.Result;
+            var result = operation.Exception == null ? operation.Result : null;
+            if (result == null)
+                _SubscriptionIdMap.Remove(operation);
             if (_SubscriptionIdMap.ContainsKey(operation))
             {
                 var ids = result.Select(s => s.MonitoredItemId);
@@ -935,7 +942,7 @@ namespace DTMFSx400HART.Ui.ViewModel
                         {
                             // The callback runs after EndSubscribe, which skips merging into a
                             // paused entry. It then overwrites this entry's ids with the newly
-                            // granted ones. IsUipRequested is never reset here, so the entry stays
+                            // granted ones and clears IsUipRequested, so the entry is no longer
                             // marked as paused.
                             BeginSubscribe(instanceId, subscriptionInfo.SubscriptionId, subscriptionInfo.MonitoredItemSpecifiers, true, (asyncResult) =>
                             {
@@ -945,6 +952,7 @@ namespace DTMFSx400HART.Ui.ViewModel
                                     subscriptionInfo.MonitoredItemIds = new uDTMList<MonitoredItemId>();
                                     subscriptionInfo.MonitoredItemIds.AddRange(subscriptions.Select(S => S.MonitoredItemId));
                                 }
+                                subscriptionInfo.IsUipRequested = false;
                             }, null);
                         }
                     }

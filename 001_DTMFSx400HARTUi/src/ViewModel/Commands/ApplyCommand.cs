@@ -108,6 +108,9 @@ namespace DTMFSx400HART.Ui.ViewModel.Commands
             // The progress view is shown before the commit starts and cleared in both the
             // callback's finally and the synchronous catch, so it is hidden whether the commit
             // fails early or late.
+            // The context is kept for the callback, which may run after the active context has
+            // changed or the command has been disposed.
+            EditContext editContext = this._activeEditContext;
             this._activeEditContext.DeviceUiHostViewModel.IsShowProgressView = true;
             try
             {
@@ -118,7 +121,7 @@ namespace DTMFSx400HART.Ui.ViewModel.Commands
                         {
                             // EndCommit rethrows any failure from the asynchronous commit; it is
                             // logged, and the progress view is still hidden.
-                            this._activeEditContext.EndCommit(asyncResult);
+                            editContext.EndCommit(asyncResult);
                         }
                         catch (System.Exception exception)
                         {
@@ -126,9 +129,9 @@ namespace DTMFSx400HART.Ui.ViewModel.Commands
                         }
                         finally
                         {
-                            // The callback reads _activeEditContext at completion time, so if the
-                            // active context changed during the commit, this uses the new one.
-                            this._activeEditContext.DeviceUiHostViewModel.IsShowProgressView = false;
+                            // This is the context the commit was started on, even if the active
+                            // context changed during the commit.
+                            editContext.DeviceUiHostViewModel.IsShowProgressView = false;
                         }
                     },
                     null);

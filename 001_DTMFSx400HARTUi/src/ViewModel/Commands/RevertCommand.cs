@@ -98,6 +98,9 @@ namespace DTMFSx400HART.Ui.ViewModel.Commands
 
             // The progress view is hidden again in the callback's finally or, if BeginRevert
             // throws at once, in the catch below.
+            // The context is kept for the callback, which may run after the active context has
+            // changed or the command has been disposed.
+            EditContext editContext = this._activeEditContext;
             this._activeEditContext.DeviceUiHostViewModel.IsShowProgressView = true;
             try
             {
@@ -108,7 +111,7 @@ namespace DTMFSx400HART.Ui.ViewModel.Commands
                         {
                             // EndRevert surfaces any failure from the asynchronous revert; it is
                             // logged, and the progress view is still cleared.
-                            this._activeEditContext.EndRevert(asyncResult);
+                            editContext.EndRevert(asyncResult);
                         }
                         catch (System.Exception exception)
                         {
@@ -116,9 +119,9 @@ namespace DTMFSx400HART.Ui.ViewModel.Commands
                         }
                         finally
                         {
-                            // _activeEditContext is read at callback time, so a context switch
-                            // during the revert makes this act on the new context.
-                            this._activeEditContext.DeviceUiHostViewModel.IsShowProgressView = false;
+                            // This is the context the revert was started on, even if the active
+                            // context changed during the revert.
+                            editContext.DeviceUiHostViewModel.IsShowProgressView = false;
                         }
                     },
                     null);
