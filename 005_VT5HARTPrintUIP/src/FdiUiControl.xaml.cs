@@ -150,11 +150,12 @@ namespace VT5_HART_PrintUIP
             if (isValidDevice == null || String.IsNullOrEmpty(isValidDevice.ToString()))
             {
                 string blockedMessage = "UIP may not be compatible with the connected device. Contact the DTM creator for more details.";
-                // The built-in English text is used unless a device model with a resource provider
-                // is available.
-                if (this._DeviceModel != null && this._DeviceModel.ResourceProvider != null)
+                // The device model is created only after this check, so the text comes from the
+                // plug-in's own strings; the built-in English text stays where they lack it.
+                string localizedMessage = new System.Resources.ResourceManager("VT5_HART_PrintUIP.Resources.Strings", Assembly.GetExecutingAssembly()).GetString("res_UIPblocked", currentCulture);
+                if (!String.IsNullOrEmpty(localizedMessage))
                 {
-                    blockedMessage = this._DeviceModel.ResourceProvider.GetString("res_UIPblocked");
+                    blockedMessage = localizedMessage;
                 }
                 frame.FrameUi.ShowMessageBox(blockedMessage);
                 // Communication is disabled and the control disposed before the host application

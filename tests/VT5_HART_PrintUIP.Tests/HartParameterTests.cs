@@ -24,6 +24,7 @@ namespace VT5_HART_PrintUIP.Tests
         [InlineData("Int8", 1, "-2", "FE", "-2")]
         [InlineData("Int16", 2, "-2", "FFFE", "-2")]
         [InlineData("Int24", 3, "70000", "011170", "70000")]
+        [InlineData("Int24", 3, "-2", "FFFFFE", "-2")]
         [InlineData("Int32", 4, "-2", "FFFFFFFE", "-2")]
         [InlineData("Float", 4, "1.5", "3FC00000", "1.5")]
         [InlineData("Double", 8, "1.5", "3FF8000000000000", "1.5")]
@@ -31,7 +32,8 @@ namespace VT5_HART_PrintUIP.Tests
         [InlineData("Packed", 6, "tank01", "50138BC31820", "TANK01")]
         [InlineData("Date", 3, "2026-12-14", "0E0C7E", "2026-12-14")]
         [InlineData("Time", 4, "01:00:00", "06DDD000", "01:00:00")]
-        [InlineData("HexDecimal", 2, "0A1B", "1B0A", "1B0A")]
+        [InlineData("Time", 4, "23:00:00", "9DEDB000", "23:00:00")]
+        [InlineData("HexDecimal", 2, "0A1B", "0A1B", "0A1B")]
         public void PackAndUnpack_ConvertEachDataTypeToAndFromItsWireBytes(string dataType, int length, string value, string wire, string unpacked)
         {
             var parameter = new HartParameter("p", dataType, length, Log) { Value = value };
@@ -45,8 +47,20 @@ namespace VT5_HART_PrintUIP.Tests
             Assert.Equal(unpacked, text);
         }
 
+        [Theory]
+        [InlineData(3, 23, "800000")]
+        [InlineData(4, 31, "80000000")]
+        public void Unpack_ReadsABitOfTheMostSignificantByte(int length, int bitPosition, string wire)
+        {
+            var parameter = new HartParameter("p", "Bit", length, Log) { BitPosition = bitPosition };
+
+            parameter.Unpack(Enumerable.Range(0, length).Select(i => Convert.ToByte(wire.Substring(i * 2, 2), 16)).ToArray());
+
+            Assert.True((bool)parameter.Value);
+        }
+
         [Fact]
-        public void PackCommand_MergesAByteFieldIntoTheFieldItShares()
+        public void PackCommand_MergesByteFieldsIntoTheFieldTheyShare()
         {
             var transaction = new Transaction
             {
@@ -55,7 +69,8 @@ namespace VT5_HART_PrintUIP.Tests
                     RequestParams = new List<RequestParam>
                     {
                         new RequestParam { Name = "flags", Position = 0, DataType = "UInt8", Length = 1, Value = "48" },
-                        new RequestParam { Name = "lowNibble", Position = 0, DataType = "Byte", Length = 1, Value = "5", Bitmask = 0xF0 }
+                        new RequestParam { Name = "lowNibble", Position = 0, DataType = "Byte", Length = 1, Value = "5", Bitmask = 0x0F },
+                        new RequestParam { Name = "topBits", Position = 0, DataType = "Byte", Length = 1, Value = "2", Bitmask = 0xC0, ShiftLeft = 6 }
                     }
                 },
                 Reply = new Reply { Params = new List<Param> { new Param { Name = "mode", Position = 0, DataType = "UInt8", Length = 1 } } }
@@ -66,8 +81,8 @@ namespace VT5_HART_PrintUIP.Tests
 
             byte[] request = configuration.GetCommand("ReadMode").PackCommand(transaction, new DpiList<ReadSpecifier> { new ReadSpecifier("mode") });
 
-            // 0x30 masked by 0xF0, with 5 in the low bits.
-            Assert.Equal(new byte[] { 0x35 }, request);
+            // 0x30 keeps its bits outside the masks 0x0F and 0xC0, with 5 in the low bits and 2 in the top bits.
+            Assert.Equal(new byte[] { 0xB5 }, request);
         }
     }
 }

@@ -9,6 +9,8 @@ using Fdi.Dtm.Ui;
 using Fdi.Frame;
 using PrintHostExample;
 using uFdiUIP.Core;
+using uFdiUIP.Core.Configuration;
+using uFdiUIP.Core.DataAccess;
 using uFdiUIP.Core.Device;
 using uFdiUIP.Core.Log;
 using uFdiUIP.Core.Util;
@@ -17,6 +19,7 @@ using uFdiUIP.DataTypes.DataValues;
 using uFdiUIP.Service;
 using VT5_HART_ImportExportUIP;
 using Xunit;
+using Command = VT5_HART_ImportExportUIP.Command;
 
 namespace VT5_HART_PrintUIP.Tests
 {
@@ -52,6 +55,25 @@ namespace VT5_HART_PrintUIP.Tests
             return new FDIUIControlViewModel(Context.Online, _Frame, packageInformation, _Log, typeLoader, _Device, fdiDeviceModel, deviceModel) { LogFolder = _Folder };
         }
 
+        /// <summary>
+        /// The view model's data source on the shipped commands and those given, as LoadDeviceConfiguration
+        /// initializes it. "flags" is the 3-byte field of the bit tests' commands.
+        /// </summary>
+        private static HartDataSource CreateDataSource(FDIUIControlViewModel viewModel, params Command[] commands)
+        {
+            List<VariableDefinition> definitions = viewModel.LoadConfiguration();
+            definitions.Add(new VariableDefinition { Name = "flags", DataType = "UInt24", Length = 3 });
+            viewModel.HartDataSource.Initialize(viewModel.FilePath, viewModel.ItemCollection.CommandSection.Commands.Concat(commands).ToList(), viewModel.AssemblyInfo, definitions);
+            viewModel.HartDataSource.progressModel = new SynchronousProgress(P => { });
+            return viewModel.HartDataSource;
+        }
+
+        private static Command CreateCommand(string operation, string number, List<RequestParam> request, params Param[] reply)
+        {
+            var transaction = new Transaction { Request = new Request { RequestParams = request }, Reply = new Reply { Params = reply.ToList() } };
+            return new Command { Operation = operation, Name = operation + number, Number = number, Transaction = new List<Transaction> { transaction } };
+        }
+
         private static Dictionary<string, string> Rows(FDIUIControlViewModel viewModel, string header)
         {
             return viewModel.ParameterGroups.Single(G => G.Header == header).PrintParameters.ToDictionary(P => P.Name, P => P.Value);
@@ -66,6 +88,22 @@ namespace VT5_HART_PrintUIP.Tests
             // Init takes any failure of this read as an incompatible device.
             var otherDevice = new DeviceAccess(new HartDevice());
             Assert.ThrowsAny<Exception>(() => new FdiDeviceModel(otherDevice, null, _Frame).CheckDeviceAccess(specifiers));
+        }
+
+        [Fact]
+        public void CreateVariableDefinaion_GivesArithmeticParametersTheTypeOfTheirSize()
+        {
+            var device = new HartDevice();
+            device.SetParameter("offset/UID", "<UidLayoutInformation><Parameter><NodePath>/ParameterSet/offset</NodePath><UITemplate size=\"4\"><Arithmetic dataType=\"SignedInteger\" /></UITemplate></Parameter></UidLayoutInformation>");
+            device.SetParameter("total/UID", "<UidLayoutInformation><Parameter><NodePath>/ParameterSet/total</NodePath><UITemplate size=\"0\"><Arithmetic dataType=\"Double\" /></UITemplate></Parameter></UidLayoutInformation>");
+            string error;
+
+            var definitions = new FdiDeviceModel(new DeviceAccess(device), null, _Frame).CreateVariableDefinaion(
+                new DpiList<ReadSpecifier> { new ReadSpecifier("/ParameterSet/offset/UID"), new ReadSpecifier("/ParameterSet/total/UID") },
+                new Dictionary<string, int>(), new Dictionary<string, List<EnumerationItem>>(), new Dictionary<string, List<BitEnumerationItem>>(), out error).ToDictionary(D => D.Name);
+
+            Assert.Equal(new object[] { "Int32", 4 }, new object[] { definitions["offset"].DataType, definitions["offset"].Length });
+            Assert.Equal(new object[] { "Double", 8 }, new object[] { definitions["total"].DataType, definitions["total"].Length });
         }
 
         [Fact]
@@ -198,6 +236,57 @@ namespace VT5_HART_PrintUIP.Tests
             Assert.True(result.IsStatusBad());
             Assert.Equal("7", result.DiagnosticInfo.SymbolicId);
             Assert.Equal("res_err_7", result.DiagnosticInfo.ErrorText.Text);
+        }
+
+        [Fact]
+        public void WriteAndRead_ScaleTheUsersValue_AndCacheOnlyWhatTheDeviceTook()
+        {
+            FDIUIControlViewModel viewModel = CreateViewModel();
+            // The device keeps damping at twice the user's value; command 34 writes lower range and damping.
+            var scaling = (FDAConfiguration)((IDPIContainer)viewModel.DeviceModel).FDADeviceConfiguration;
+            scaling.VariableDefinitions["damping"] = new VariableDefinition { Name = "damping", ScalingFactor = "2", Operation = "Multiplication" };
+            HartDataSource dataSource = CreateDataSource(viewModel, CreateCommand("write", "34", new List<RequestParam>
+            {
+                new RequestParam { Name = "lowerRange", Position = 0, DataType = "Float", Length = 4 },
+                new RequestParam { Name = "damping", Position = 4, DataType = "Float", Length = 4 }
+            }));
+            var damping = new DpiList<ReadSpecifier> { new ReadSpecifier("damping") };
+
+            // The device doesn't implement command 34: the tag is written, the damping isn't.
+            var results = dataSource.Write(new DpiList<WriteSpecifier> { new WriteSpecifier("tag", new DataValue(DataType.String, "PUMP7")), new WriteSpecifier("damping", new DataValue(DataType.Float, 1.5f)) });
+            Assert.Equal(new[] { false, true }, results.Select(R => R.IsStatusBad()));
+            Assert.Equal(1.25f, dataSource.Read(damping).Single().GetValue());
+
+            _Device.Device.WriteCommands[34] = new KeyValuePair<ushort, int>(15, 7);
+            Assert.Equal(StatusCode.Ok, dataSource.Write(new DpiList<WriteSpecifier> { new WriteSpecifier("damping", new DataValue(DataType.Float, 1.5f)) }).Single().StatusCode);
+            Assert.Equal(new byte[] { 0x40, 0x40, 0, 0 }, _Device.Device.CommandData[15].Skip(11).Take(4));
+            Assert.Equal(1.5f, dataSource.Read(damping).Single().GetValue());
+
+            // Writing the lower range sends the damping read back, at the device's value.
+            dataSource.Write(new DpiList<WriteSpecifier> { new WriteSpecifier("lowerRange", new DataValue(DataType.Float, 5f)) });
+            Assert.Equal(new byte[] { 0x40, 0xA0, 0, 0, 0x40, 0x40, 0, 0 }, _Device.Device.CommandData[15].Skip(7).Take(8));
+        }
+
+        [Theory]
+        [InlineData(201, StatusCode.Ok, new byte[] { 0x01, 0x00, 0x06 })]
+        // The device doesn't implement command 202, so the field the bit shares can't be read.
+        [InlineData(202, StatusCode.Bad, new byte[] { 0x01, 0x00, 0x02 })]
+        public void Write_SetsABitOfAThreeByteField_AndSendsNothingWhenItCantBePacked(int readCommand, StatusCode status, byte[] stored)
+        {
+            _Device.Device.CommandData[201] = new byte[] { 0x01, 0x00, 0x02 };
+            _Device.Device.WriteCommands[200] = new KeyValuePair<ushort, int>(201, 0);
+            var flags = new Param { Name = "flags", Position = 0, DataType = "UInt24", Length = 3 };
+            var request = new List<RequestParam>
+            {
+                new RequestParam { Name = "flags", Position = 0, DataType = "UInt24", Length = 3 },
+                new RequestParam { Name = "alarm", Position = 0, DataType = "Bit", Length = 1, ShiftRight = 2 }
+            };
+            HartDataSource dataSource = CreateDataSource(CreateViewModel(), CreateCommand("read", readCommand.ToString(), new List<RequestParam>(), flags), CreateCommand("write", "200", request, flags));
+
+            var result = dataSource.Write(new DpiList<WriteSpecifier> { new WriteSpecifier("alarm", new DataValue(DataType.Boolean, true)) }).Single();
+
+            Assert.Equal(status, result.StatusCode);
+            Assert.Equal(stored, _Device.Device.CommandData[201]);
         }
 
         /// <summary>Reports on the caller's thread, so a test sees every report.</summary>

@@ -394,6 +394,8 @@ namespace VT5_HART_ImportExportUIP
                                 else
                                 {
                                     vd.Length = (int)upr.Parameter.UITemplate.UiTemplateSize;
+                                    // The signed type of the size, as for unsigned integers.
+                                    vd.DataType = vd.Length == 1 ? "Int8" : vd.Length == 3 ? "Int24" : vd.Length == 4 ? "Int32" : "Int16";
                                 }
                             }
                             else if (dattype == "Double")
@@ -401,7 +403,7 @@ namespace VT5_HART_ImportExportUIP
                                 vd.DataType = "Double";
                                 if (upr.Parameter.UITemplate.UiTemplateSize == 0)
                                 {
-                                    vd.Length = 4;
+                                    vd.Length = 8;
                                 }
                                 else
                                 {
@@ -419,6 +421,8 @@ namespace VT5_HART_ImportExportUIP
                                 else
                                 {
                                     vd.Length = (int)upr.Parameter.UITemplate.UiTemplateSize;
+                                    // The signed type of the size, as for unsigned integers.
+                                    vd.DataType = vd.Length == 1 ? "Int8" : vd.Length == 3 ? "Int24" : vd.Length == 4 ? "Int32" : "Int16";
                                 }
 
                             }

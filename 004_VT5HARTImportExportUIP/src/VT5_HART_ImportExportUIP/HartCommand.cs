@@ -461,10 +461,10 @@ namespace VT5_HART_ImportExportUIP
 
                             if (tempParam != null)
                             {
-                                requestParameterBitIndex = requestParameterBitIndex - tempParam.Length;
+                                int containerIndex = requestParameterBitIndex - tempParam.Length;
                                 byte[] bytes = new byte[tempParam.Length];
                                 bytes[tempParam.Length - 1] = packedByte;
-                                Array.Copy(bytes, 0, dataBuffer, requestParameterBitIndex, tempParam.Length);
+                                Array.Copy(bytes, 0, dataBuffer, containerIndex, tempParam.Length);
 
                             }
 
@@ -485,12 +485,13 @@ namespace VT5_HART_ImportExportUIP
 
                             if (tempParam != null)
                             {
-                                requestParameterBitIndex = requestParameterBitIndex - tempParam.Length;
+                                int containerIndex = requestParameterBitIndex - tempParam.Length;
                                 Byte[] bytes = null;
 
                                 // The container's value, updated by PackProcessItemValues, is
-                                // written big-endian over its span. With length 2, 258 becomes
-                                // 0x01 0x02. A value that fails to parse is written as zero.
+                                // written big-endian over its span: its low tempParam.Length
+                                // bytes. With length 2, 258 becomes 0x01 0x02. A value that fails
+                                // to parse is written as zero.
                                 switch (tempParam.Length)
                                 {
                                     case 1:
@@ -517,7 +518,7 @@ namespace VT5_HART_ImportExportUIP
 
                                 }
 
-                                Array.Copy(bytes, 0, dataBuffer, requestParameterBitIndex, tempParam.Length);
+                                Array.Copy(bytes, bytes.Length - tempParam.Length, dataBuffer, containerIndex, tempParam.Length);
 
                             }
 
@@ -527,9 +528,10 @@ namespace VT5_HART_ImportExportUIP
                 }
                 catch (Exception ex)
                 {
-                    // A parameter that throws is logged and skipped. Packing continues and the
-                    // buffer keeps whatever was already copied, so the caller still gets a frame.
+                    // A parameter that throws is logged, and no frame is returned, so the caller
+                    // sends nothing rather than a frame with missing bytes.
                     _Log.Exception(string.Format("HartCommand::Pack:Failed to pack the parameter {0}", param.Name), ex);
+                    return null;
                 }
             }
 
@@ -711,7 +713,9 @@ namespace VT5_HART_ImportExportUIP
 
                 var readResult = readResults.Find(R => R.Name.Equals(item.Name));
                 if (readResult == null) continue;
-                item.Value = readResult?.Value?.Value;
+                // A read gives the user's value, so it is scaled back to the device's value as the
+                // written items are.
+                item.Value = readResult?.Value?.Value == null ? null : (_DataSource as HartDataSource).CalculateScalingFactor(item.Name, readResult.Value.Value);
             }
 
             return requests;

@@ -456,9 +456,11 @@ namespace VT5_HART_ImportExportUIP
                             }
                             else
                             {
-                                // This caches the whole write request. By this point it holds
-                                // scaled values and no longer holds locally sourced items.
-                                UpdateCacheValues(writeRequest.WriteSpecifiers);
+                                // This caches what this transaction wrote: the items of this
+                                // command among its request parameters, with the scaling undone
+                                // so the cache holds the user's values.
+                                UpdateCacheValues(new DpiList<WriteSpecifier>(writeRequest.WriteSpecifiers.Where(W => items.Contains(W.Name) && transaction.Request.RequestParams?.Any(P => P.Name == W.Name) != false)
+                                    .Select(W => new WriteSpecifier(W.Name, DataValue.GetDataValue(W.Value.DataType, CalculateScalingFactor(W.Name, W.Value.Value, true))))));
 
                                 // This marks Ok only the names among this transaction's request
                                 // parameters, or every result if the transaction lists none. It
@@ -677,8 +679,8 @@ namespace VT5_HART_ImportExportUIP
                 }
 
                 // Scaling is applied here, in place on the caller's WriteSpecifier, before the
-                // command lookup. The value packed for the device and later cached by
-                // UpdateCacheValues is therefore the scaled one. Every call scales again, so
+                // command lookup. The value packed for the device is therefore the scaled one;
+                // Write undoes the scaling for the cache. Every call scales again, so
                 // building the map twice for the same specifiers would apply the factor twice.
                 // Items with no write command are still scaled.
                 item.Value.Value = CalculateScalingFactor(item.Name, item.Value.Value);
@@ -740,9 +742,9 @@ namespace VT5_HART_ImportExportUIP
                 {
                     continue;
                 }
-                // Read values pass through the same CalculateScalingFactor as written values, then
-                // are converted to the parameter's data type.
-                object tempObject = CalculateScalingFactor(value.Name, value.Value);
+                // Read values pass through CalculateScalingFactor inverted, back to the user's
+                // value, then are converted to the parameter's data type.
+                object tempObject = CalculateScalingFactor(value.Name, value.Value, true);
 
                 readResult.Value = DataValue.GetDataValue(DPIUtility.GetDataType(value.DataType), tempObject);
             }
@@ -831,9 +833,10 @@ namespace VT5_HART_ImportExportUIP
         /// back unchanged when there is no name or configuration, no factor, or when either side
         /// does not parse as a double. value must be non-null whenever a factor exists, since
         /// ToString is called on it. Scaled results are boxed doubles. For example, Multiplication
-        /// "10" with 2.5 gives 25, and Subtraction "4" with 20 gives 16.
+        /// "10" with 2.5 gives 25, and Subtraction "4" with 20 gives 16. Inverse undoes the
+        /// operation, turning a device value back into the user's value.
         /// </summary>
-        private object CalculateScalingFactor(string name, object value)
+        internal object CalculateScalingFactor(string name, object value, bool inverse = false)
         {
             object result = null;
 
@@ -871,16 +874,16 @@ namespace VT5_HART_ImportExportUIP
             switch (definition.Operation)
             {
                 case "Addition":
-                    result = scalingFactor + currentValue;
+                    result = inverse ? currentValue - scalingFactor : scalingFactor + currentValue;
                     break;
                 case "Subtraction":
-                    result = currentValue - scalingFactor;
+                    result = inverse ? currentValue + scalingFactor : currentValue - scalingFactor;
                     break;
                 case "Multiplication":
-                    result = scalingFactor * currentValue;
+                    result = inverse ? currentValue / scalingFactor : scalingFactor * currentValue;
                     break;
                 case "Division":
-                    result = currentValue / scalingFactor;
+                    result = inverse ? currentValue * scalingFactor : currentValue / scalingFactor;
                     break;
             }
 

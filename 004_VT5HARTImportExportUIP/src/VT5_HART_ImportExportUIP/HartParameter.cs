@@ -88,12 +88,14 @@ namespace VT5_HART_ImportExportUIP
                                 break;
                             }
 
-                            int packedResult = 0;
+                            // Without a mask the byte is the whole field, as in Unpack.
+                            int packedResult = u8Value;
                             if (_Bitmask != 0)
                             {
                                 // Shift binds tighter than bitwise AND and OR, so this reads as
-                                // (currentValue & _Bitmask) | (u8Value << ShiftLeft).
-                                packedResult = currentValue & _Bitmask | u8Value << ShiftLeft;
+                                // (currentValue & ~_Bitmask) | (u8Value << ShiftLeft): the other
+                                // fields' bits stay and this field's bits take the value.
+                                packedResult = currentValue & ~_Bitmask | u8Value << ShiftLeft;
                             }
                             _ProcessItemValue = packedResult;
                         }
@@ -391,9 +393,7 @@ namespace VT5_HART_ImportExportUIP
                                                              .Where(x => x % 2 == 0)
                                                              .Select(x => Convert.ToByte(stringBuffer.Substring(x, 2), 16))
                                                              .ToArray();
-                            // Reversed so the last hex pair is written first; Unpack does not
-                            // reverse back.
-                            Array.Reverse(byteArray);
+                            // Written in the order of the text, as Unpack reads it back.
 
                             // Copies exactly the buffer length, so a string that decodes to fewer
                             // bytes than _Length throws and is caught below.
@@ -426,8 +426,7 @@ namespace VT5_HART_ImportExportUIP
                 {
                     case "Bit":
                         // Reads the raw field as a big-endian number, then tests the bit at
-                        // _BitPosition. For lengths 3 and 4 the loop starts at index 1, so byte 0
-                        // is not included.
+                        // _BitPosition.
                         if (_Length == 1)
                             _Value = dataBuffer[0];
                         else if (_Length == 2)
@@ -453,7 +452,7 @@ namespace VT5_HART_ImportExportUIP
                             if (dataBuffer.Length >= _Length)
                             {
                                 UInt32 Buffer = 0;
-                                for (int Index = 1; Index < _Length; Index++)
+                                for (int Index = 0; Index < _Length; Index++)
                                 {
                                     Buffer <<= 8;
                                     Buffer |= dataBuffer[Index];
@@ -466,7 +465,7 @@ namespace VT5_HART_ImportExportUIP
                             if (dataBuffer.Length >= _Length)
                             {
                                 UInt32 Buffer = 0;
-                                for (int Index = 1; Index < _Length; Index++)
+                                for (int Index = 0; Index < _Length; Index++)
                                 {
                                     Buffer <<= 8;
                                     Buffer |= dataBuffer[Index];
@@ -475,10 +474,10 @@ namespace VT5_HART_ImportExportUIP
                             }
                         }
 
-                        Int32 intValue;
+                        Int64 intValue;
                         // If no length branch set _Value, it still holds its earlier value; a null
-                        // there throws and is caught below.
-                        bool isBitType = Int32.TryParse(_Value.ToString(), out intValue);
+                        // there throws and is caught below. A 4-byte field's top bit needs 64 bits.
+                        bool isBitType = Int64.TryParse(_Value.ToString(), out intValue);
                         if (!isBitType)
                         {
                             _Value = false;
@@ -542,12 +541,12 @@ namespace VT5_HART_ImportExportUIP
                         _Value = BitConverter.ToInt16(dataBuffer, 0);
                         break;
                     case "Int24":
-                        int i24DataBuffer = 0;
+                        // Starting from -1 for a negative value extends its sign, so 0xFFFFFF
+                        // gives -1 and not 16777215.
+                        int i24DataBuffer = (dataBuffer[0] & 0x80) != 0 ? -1 : 0;
                         for (int Index = 0; Index < 3; Index++)
                         {
                             i24DataBuffer <<= 8;
-                            // The sign of a 24-bit value is not extended, so 0xFFFFFF gives
-                            // 16777215 and not -1.
                             i24DataBuffer |= dataBuffer[Index];
                             _Value = i24DataBuffer;
                         }
@@ -635,14 +634,14 @@ namespace VT5_HART_ImportExportUIP
                     case "Time":
                         {
                             DateTime now = DateTime.Now;
-                            int value = dataBuffer[0];
+                            uint value = dataBuffer[0];
                             for (int Index = 1; Index < dataBuffer.Length; Index++)
                                 value = (value << 8) | dataBuffer[Index];
 
                             // Divides out the 32000 ticks per second, leaving whole seconds since
-                            // midnight. A top byte of 0x80 or more makes value negative, and the
-                            // hour, minute and second are then clamped to zero below.
-                            int H = value / (32000);
+                            // midnight. The value is unsigned, since times after about 18:38
+                            // exceed int.MaxValue.
+                            int H = (int)(value / (32000));
                             int remainder = H;
                             int hours = remainder / 3600;
                             remainder %= 3600;

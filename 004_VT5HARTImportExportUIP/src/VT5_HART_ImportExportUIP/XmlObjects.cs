@@ -226,7 +226,7 @@ namespace VT5_HART_ImportExportUIP
             set
             {
                 _ConditionList = value;
-                OnPropertyChanged("Condition");
+                OnPropertyChanged("ConditionList");
             }
         }
     }
