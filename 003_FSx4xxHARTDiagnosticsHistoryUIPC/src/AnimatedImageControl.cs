@@ -138,11 +138,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
 
             // Requires Device and its Package to be set before GifSource is assigned. The stream
-            // is closed when the block ends, while the decoder still holds frames that came from
-            // it.
+            // is closed when the block ends, so the decoder reads all frames while it is open.
             using (Stream stream = this.Device.Package.GetFileStream(newSource))
             {
-                _Decoder = new GifBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                _Decoder = new GifBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
 
                 if (_Decoder != null)
                 {

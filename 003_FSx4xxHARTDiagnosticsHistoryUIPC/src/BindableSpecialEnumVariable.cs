@@ -43,12 +43,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// </summary>
         public override void RefreshEnumItems()
         {
-           // Captured by the read callback. The write-back at the end can run before that callback
-           // has set it, in which case it writes null.
+           // Captured by the read callback, which writes it back once it has been read.
            object rememberableItemValue = null;
-           // Collects every special-name specifier queued so far. Each later inner callback walks
-           // the whole list, so earlier specifiers are visited again.
-           DpiList<ReadSpecifier> specialNames = new DpiList<ReadSpecifier>();
             if (_EnumerationDefinition == null || _Device == null)
             {
                 return;
@@ -61,7 +57,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 DpiList<ReadSpecifier> itemsToRead = new DpiList<ReadSpecifier>();
                 itemsToRead.Add(new ReadSpecifier(_EnumerationDefinition.RememberableItem));
                 // The outer read fetches the rememberable item first, so its value can be written
-                // back once the special-name reads are done.
+                // back once the special-name reads are started.
                 _Device.Read(new OperationContext() { Priority = Priorities.ActiveObject, OperationMode = _OperationMode }, itemsToRead, delegate ( DpiList<ReadResult> readResponse )
                 {
                     if (readResponse != null)
@@ -108,10 +104,12 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                             {
                                 // The same list that carried the rememberable item is extended, so
                                 // each inner read also requests it and every earlier special name
-                                // again.
+                                // again; each read gets its own copy, as the list grows while
+                                // earlier reads run. Its callback adds only this item's special name.
                                 itemsToRead.Add(new ReadSpecifier(itemDefinition.SpecialEnumName));
+                                DpiList<ReadSpecifier> specialNames = new DpiList<ReadSpecifier>();
                                 specialNames.Add(new ReadSpecifier(itemDefinition.SpecialEnumName));
-                                _Device.Read(new OperationContext() { OperationMode = _OperationMode }, itemsToRead, delegate ( DpiList<ReadResult> readCompleted )
+                                _Device.Read(new OperationContext() { OperationMode = _OperationMode }, new DpiList<ReadSpecifier>(itemsToRead), delegate ( DpiList<ReadResult> readCompleted )
                                 {
                                     if (_Device != null && readCompleted != null)
                                     {
@@ -132,15 +130,12 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                                                 return;
                                             }
 
-                                            // Searches the outer response, not the inner
-                                            // readCompleted one, so a special name missing from
-                                            // the first read is never found.
-                                            ReadResult readResult = readResponse.Find(R => R.Name.Equals(definition.SpecialEnumName));
+                                            ReadResult readResult = readCompleted.Find(R => R.Name.Equals(definition.SpecialEnumName));
                                             if (readResult != null)
                                             { 
                                                 object dataValue = readResult.GetValue();                                                
-                                                ReadResult specialReadResult = readResponse.Find(R => R.Name.Equals(definition.Name));
-                                                // Any item whose own name has no value in the outer
+                                                ReadResult specialReadResult = readCompleted.Find(R => R.Name.Equals(definition.Name));
+                                                // Any item whose own name has no value in this
                                                 // response aborts the rest of this callback.
                                                 if (specialReadResult == null || specialReadResult.GetValue() == null)
                                                 {
@@ -154,9 +149,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                                                     {
                                                         text = string.Format("{0} {1}", definition.PrefixLabel, text);
                                                     }
-                                                    // offSet is captured from the enclosing iteration,
-                                                    // so the value comes from the item that issued this
-                                                    // read and not from the item matched by name.
+                                                    // offSet is captured from the enclosing iteration:
+                                                    // the value of the item that issued this read.
                                                     EnumItem dataValue2 = new EnumItem(definition.Name, offSet, text, _Log);
                                                     AddEnumItem(dataValue2);
                                                 }
@@ -186,6 +180,23 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                                 AddEnumItem(dataValue);
                             }
                         }
+
+                        // Writes the remembered value back to the device, once this callback has read it.
+                        if (!string.IsNullOrEmpty(_EnumerationDefinition.RememberableItem))
+                        {
+                            DpiList<WriteSpecifier> writeSpecifiers = new DpiList<WriteSpecifier>();                  
+                            VariableDefinition variableDefinition = _Device.FDADeviceConfiguration.GetVariableDefinition(_EnumerationDefinition.RememberableItem);
+                            if (variableDefinition == null) return;
+                            DataType datatype = DPIUtility.GetDataType(variableDefinition.DataType);                 
+                            // Converts the remembered object to the variable's declared data type before
+                            // writing it.
+                            DataValue dataValue = DataValue.GetDataValue(datatype, rememberableItemValue);
+                            writeSpecifiers.Add(new WriteSpecifier(_EnumerationDefinition.RememberableItem, dataValue));
+                            _Device.Write(new OperationContext() { OperationMode = _OperationMode }, writeSpecifiers, delegate ( DpiList<WriteResult> writeResponse )
+                            {
+                        
+                            }, null, null);
+                        }
                     }
                 }, null, null);
             }            
@@ -200,24 +211,6 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 }
             }
 
-                // Writes the remembered value back to the device. No null check on
-                // _EnumerationDefinition here, unlike the early return above.
-                if (!string.IsNullOrEmpty(_EnumerationDefinition.RememberableItem))
-                {
-                    DpiList<WriteSpecifier> writeSpecifiers = new DpiList<WriteSpecifier>();                  
-                    VariableDefinition variableDefinition = _Device.FDADeviceConfiguration.GetVariableDefinition(_EnumerationDefinition.RememberableItem);
-                    if (variableDefinition == null) return;
-                    DataType datatype = DPIUtility.GetDataType(variableDefinition.DataType);                 
-                    // Converts the remembered object to the variable's declared data type before
-                    // writing it.
-                    DataValue dataValue = DataValue.GetDataValue(datatype, rememberableItemValue);
-                    writeSpecifiers.Add(new WriteSpecifier(_EnumerationDefinition.RememberableItem, dataValue));
-                    _Device.Write(new OperationContext() { OperationMode = _OperationMode }, writeSpecifiers, delegate ( DpiList<WriteResult> writeResponse )
-                    {
-                        
-                    }, null, null);
-                }
-            
         }
     }
 }

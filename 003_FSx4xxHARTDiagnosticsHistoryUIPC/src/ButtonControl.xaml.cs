@@ -196,12 +196,14 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             if (Definition == null)
             {
                 _Log.Error(string.Format("ButtonControl:: OnClick : Button click event failed. Definition is Null"), LogType.FILE);
+                this.IsEnabled = true;
                 return;
             }
 
             if ((Device == null) || (Controller == null))
             {
                 _Log.Error(string.Format("ButtonControl:: OnClick : Button click event failed. Device or Controller is Null"), LogType.FILE);
+                this.IsEnabled = true;
                 return;
             }
 
@@ -210,6 +212,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             if (btnDefinition == null)
             {
                 _Log.Error(string.Format("ButtonControl:: OnClick : Failed to typecast Control definition {0} to Button definition. Button Definition is Null", Definition), LogType.FILE);
+                this.IsEnabled = true;
                 return;
             }
 
@@ -224,6 +227,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             if (string.IsNullOrEmpty(btnDefinition.Action))
             {
                 _Log.Error(string.Format("ButtonControl:: OnClick : Button click event failed for definition {0}. Button action is null or empty", Definition.Name), LogType.FILE);
+                this.IsEnabled = true;
                 return;
             }
 

@@ -132,16 +132,13 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <returns></returns>
         public bool IsChecked()
         {
-            // Off the UI thread the checked state is read on the UI thread but that result is
-            // dropped, so callers off the UI thread always get false.
+            // Off the UI thread the checked state is read on the UI thread and returned.
             if (!Dispatcher.CheckAccess())
             {
-                this.Dispatcher.Invoke(new Action(() =>
+                return (bool)this.Dispatcher.Invoke(new Func<bool>(() =>
                 {
-                    this.IsChecked();
+                    return this.IsChecked();
                 }));
-
-                return false;
             }
 
             // IsChecked.Value throws if the box is in the indeterminate (null) state.
@@ -154,9 +151,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <param name="value"></param>
         public void SetDataItemChecked(bool value)
         {
-            // DeviceValue is assigned below, so every part of the item must already be set up
+            // Value and DeviceValue are assigned below, so only the item itself must be set up
             // before the call goes ahead.
-            if (!(this.DataItem != null && this.DataItem.Value != null) || this.DataItem.DeviceValue == null)
+            if (this.DataItem == null)
             {
                 this._Log.Error("CheckBox:: SetDataItemChecked : Failed to set DataItem checked. DataItem is Null", LogType.Azure);
             }
@@ -336,9 +333,16 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             else
             {
-                // Only the control's own label is re-read here, so a label that came from the data
-                // item definition becomes the empty key after a language change.
-                this.CheckBoxText.Content = this.Device.ResourceProvider.GetString(this.Definition.Label);
+                // The labels are re-read in the order Initialize takes them: the control's own
+                // label first, else the one from the data item definition.
+                if (!string.IsNullOrEmpty(this.Definition.Label))
+                {
+                    this.CheckBoxText.Content = this.Device.ResourceProvider.GetString(this.Definition.Label);
+                }
+                else if (this.DataItem != null && this.DataItem.Definition != null)
+                {
+                    this.CheckBoxText.Content = this.Device.ResourceProvider.GetString(this.DataItem.Definition.Label);
+                }
             }
         }
 

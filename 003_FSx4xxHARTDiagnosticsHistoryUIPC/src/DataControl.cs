@@ -637,7 +637,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             String unitFormat = String.Empty;
             PropertyDefinition unitPropertyDef;
 
-            if (this.Definition != null)
+            if (this.Definition != null && DataItem != null)
             {
                 // Casting DataItem to DataItem is a no-op; this line needs a bound DataItem with a
                 // definition.
@@ -706,8 +706,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 return null;
             }
 
-            // The stream is disposed when the using block ends; CacheOption None with a stream
-            // source does not keep the pixels after the stream is gone.
+            // The stream is disposed when the using block ends, so CacheOption OnLoad decodes the
+            // pixels while it is open.
             using (Stream imageStream = Device.Package.GetFileStream(resource))
             {
                 //This is to identify if it is a Valid image or not
@@ -715,7 +715,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 {
                     BitmapImage bi = new System.Windows.Media.Imaging.BitmapImage();
                     bi.BeginInit();
-                    bi.CacheOption = BitmapCacheOption.None;
+                    bi.CacheOption = BitmapCacheOption.OnLoad;
                     bi.StreamSource = imageStream;
                     bi.EndInit();
                     // Freezing lets the image be used from threads other than the one that created

@@ -102,7 +102,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             // The description on the data item's definition wins over the one on the control's
             // definition; either is a resource key, not display text.
-            if (DataItem.Definition != null && !string.IsNullOrEmpty(DataItem.Definition.Description))
+            if (DataItem != null && DataItem.Definition != null && !string.IsNullOrEmpty(DataItem.Definition.Description))
             {
                 DateText.ToolTip = Controller.ResourceProvider.GetString(DataItem.Definition.Description);
             }
@@ -353,9 +353,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             // DataItem must be a DateDataItem here, or the cast throws.
             var currentValue = ((DateDataItem)this.DataItem).GetCurrentDataItem();
-            // The else branch runs only when both the stored date and the selection are
-            // DateTime.MinValue.
-            if ((currentValue != DateTime.MinValue) || (selectedDate != currentValue))
+            // The else branch runs when no date is stored yet (DateTime.MinValue).
+            if (currentValue != DateTime.MinValue)
             {
                 // With no device value yet, the selection is stored as the user value.
                 if (this.DataItem.DeviceValue == null && this.DataItem.UserValue != null)
@@ -450,7 +449,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             if (Key.Back == e.Key || Key.Delete == e.Key)
             {
                 this.OnDataChanged();
-                this.DataItem.SetUserChangedValue(DateText.Text);
+                this.DataItem?.SetUserChangedValue(DateText.Text);
             }
         }
 
@@ -469,7 +468,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 if (!string.IsNullOrEmpty(text))
                 {
                     this.OnDataChanged();
-                    this.DataItem.SetUserChangedValue(DateText.Text);
+                    this.DataItem?.SetUserChangedValue(DateText.Text);
                 }
             }
         }

@@ -141,9 +141,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 return;
             }
 
-            // Reference equality on boxed values, so an int 3 and another boxed 3 do not match,
-            // and the raw value is shown instead.
-            EnumItem enumitem = Enumeration.Where(E => E.Value == Value).FirstOrDefault();
+            // Matches by string form, like SetValue, so a separately boxed 3 finds the item whose
+            // value is 3; without a match the raw value is shown instead.
+            EnumItem enumitem = Enumeration.Where(E => E.Value.ToString().Equals(Value.ToString())).FirstOrDefault();
             _Text = enumitem == null ? Value.ToString() : enumitem.Text;
         }
 
@@ -181,6 +181,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 // Where there is no match, the selection becomes null and the value is ignored.
                 CurrentEnumDataValue = Enumeration.Where(E => E.Value.ToString().Equals(value.ToString())).FirstOrDefault();
             }
+            else
+            {
+                CurrentEnumDataValue = (EnumItem)value;
+            }
 
             if (CurrentEnumDataValue == null)
                 return;
@@ -206,6 +210,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             else if (!(value is EnumItem))
             {
                 CurrentEnumDataValue = Enumeration.Where(E => E.Value.ToString().Equals(value.ToString())).FirstOrDefault();
+            }
+            else
+            {
+                CurrentEnumDataValue = (EnumItem)value;
             }
 
             if (CurrentEnumDataValue == null)

@@ -156,7 +156,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                         _Log.Error(string.Format("ImageState::GetImageSource:Failed to load Image Source. Unable to get stream object for the resource {0}", fileName), LogType.Debug);
                         return;
                     }                            
-                    _Icon.Source = BitmapFrame.Create(stream);
+                    _Icon.Source = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     stream.Close();
                 }
             }
@@ -225,12 +225,14 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             if (Device == null || Controller == null || Controller.Device == null || Definition == null)
             {
                 Logger.Error("ImageState::OnClick:Image Button Click event failed. Device or Controller is null", LogType.Debug);
+                _ImageButton.IsEnabled = true;
                 return;
             }
             EnumerationDefinition enumDef = Device.FDADeviceConfiguration.GetEnumeration(DataItem.Definition.Enum);
             if (enumDef == null)
             {
                 _Log.Error(string.Format("ImageState::OnClick:Unable to initialize default image state, EnumItemDefinition is null for the DataItem {0}", DataItem.Definition.Name), LogType.Debug);
+                _ImageButton.IsEnabled = true;
                 return;
             }
 

@@ -36,8 +36,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // Set labels
             ApplyLabels();
 
-            // When ShowUnit is true, the unit keeps its current visibility. For a plain
-            // definition, ApplyControlState later makes the unit visible again.
+            // When ShowUnit is true, the unit keeps its current visibility. ApplyControlState
+            // leaves the unit's visibility as set here.
             txtblk_Unit.Visibility = Definition.ShowUnit ? txtblk_Unit.Visibility : Visibility.Collapsed;
 
             // Define Properties
@@ -143,7 +143,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
         private void SetPlainStyle()
         {
-            txtblk_Label.Visibility = txtblk_Text.Visibility = txtblk_Unit.Visibility = Visibility.Visible;
+            txtblk_Label.Visibility = txtblk_Text.Visibility = Visibility.Visible;
         }
 
         protected override void Dispose(bool disposable)
