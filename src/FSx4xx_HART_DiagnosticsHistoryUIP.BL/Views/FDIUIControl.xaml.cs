@@ -90,7 +90,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
             // Runs on a thread-pool thread once the Init work has ended, so the device model it
             // creates and the communication it enables are released by this close. It completes
             // even when no device model exists, for example when the Init work failed first.
-            Action MyDelegate = () => {
+            Action completeClose = () => {
                 if (_DeviceModel == null) {
                     asyncOperation.Complete();
                     return;
@@ -102,7 +102,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
 
                 asyncOperation.Complete();
             };
-            _InitTask.ContinueWith(t => MyDelegate());
+            _InitTask.ContinueWith(t => completeClose());
             return asyncOperation;
         }
 
@@ -163,23 +163,23 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
                 IFdiDeviceModel fdiDeviceModelService = new FdiDeviceModelService(deviceAccess, _Log);
                 IFrameUiServices fdiFrameUiServices = new FdiFrameUiServices(frame, _Log);
 
-                AssemblyPackageInformation packageAssemblyPackageInformation = GetPackageAssemblyInfo();
+                AssemblyPackageInformation packageInformation = GetPackageAssemblyInfo();
 
                 // LCID is an int in CultureInfo; the device model takes it as uint.
                 _DeviceModel = DeviceFactory.CreateDeviceModel(
                     (uint)currentCulture.LCID,
                     "FSx4xx_HART_DiagnosticsHistoryUIP.BL",
-                    packageAssemblyPackageInformation,
+                    packageInformation,
                     null,
                     fdiFrameUiServices,
                     fdiDeviceModelService);
 
-                bool bSucccessInit = false;
+                bool bSuccessInit = false;
                 // Initialize runs on the UI thread, and Invoke blocks this task until it returns,
-                // so bSucccessInit holds its result by the check below; a close that comes first
+                // so bSuccessInit holds its result by the check below; a close that comes first
                 // cancels it, and the task ends.
                 this.Dispatcher.Invoke(() => {
-                    bSucccessInit = _DeviceModel.Initialize();
+                    bSuccessInit = _DeviceModel.Initialize();
                     // The new task calls Dispatcher.Invoke itself, so building the view queues
                     // behind the dispatcher work in progress.
                     System.Threading.Tasks.Task.Factory.StartNew(() => {
@@ -187,7 +187,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
                     });
                 }, System.Windows.Threading.DispatcherPriority.Send, _InitCancellation.Token);
 
-                if (!bSucccessInit) {
+                if (!bSuccessInit) {
                     _Log.Error("FDIUIControl::Init:Failed to launch the UIP, device initialization failed", LogType.File);
                     return;
                 }
@@ -195,13 +195,13 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
                 // Only an online context opens a channel; offline the view runs without device
                 // communication.
                 if (context == Context.Online) {
-                    FdiCommunicationChannel icommunicationChannel = new FdiCommunicationChannel(deviceAccess, _Log);
+                    FdiCommunicationChannel communicationChannel = new FdiCommunicationChannel(deviceAccess, _Log);
                     // The history control is handed the channel before communication is enabled on
                     // the device model.
-                    DiagnosticsHistoryControl.CommunicationChannel = icommunicationChannel;
+                    DiagnosticsHistoryControl.CommunicationChannel = communicationChannel;
                     // This cast throws InvalidCastException if the channel does not implement
                     // IOnlineCommunicationChannel.
-                    _DeviceModel.EnableCommunication((IOnlineCommunicationChannel)icommunicationChannel);
+                    _DeviceModel.EnableCommunication((IOnlineCommunicationChannel)communicationChannel);
                 }
 
                 SystemGuiLabel = "FSx4xx_HART_DiagnosticsHistoryUIP.BL";
@@ -218,14 +218,14 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
         private void InitializeLogger() {
             // Log files go under the user's local application data folder, while logConfig.xml is
             // read from beside this assembly.
-            string logFicleDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+            string logFileDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
 
             string assemblyDirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             string logConfigPath = System.IO.Path.Combine(assemblyDirectory, "logConfig.xml");
 
             _Log = new Logger(
                 "FSx4xx_HART_DiagnosticsHistoryUIP",
-                logFicleDirectory,
+                logFileDirectory,
                 logConfigPath);
         }
 
@@ -308,9 +308,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
             Dispose(true);
         }
 
-        private void Dispose(bool isDisposable) {
+        private void Dispose(bool disposing) {
             // References are set to null after release, so a second call to Dispose does nothing.
-            if (isDisposable) {
+            if (disposing) {
                 if (_DeviceModel != null) {
                     if (_DeviceUiView != null)
                         _DeviceModel.OnlineStateChangedEvent -= _DeviceUiView.OnOnlineStateChanged;
