@@ -199,9 +199,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
                     // The history control is handed the channel before communication is enabled on
                     // the device model.
                     DiagnosticsHistoryControl.CommunicationChannel = communicationChannel;
-                    // This cast throws InvalidCastException if the channel does not implement
-                    // IOnlineCommunicationChannel.
-                    _DeviceModel.EnableCommunication((IOnlineCommunicationChannel)communicationChannel);
+                    _DeviceModel.EnableCommunication(communicationChannel);
                 }
 
                 SystemGuiLabel = "FSx4xx_HART_DiagnosticsHistoryUIP.BL";
@@ -233,14 +231,12 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL.Views {
             // The package assembly is located in the directory this assembly was loaded from.
             var AssemblyDirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
-            uFdiUIP.Core.AssemblyPackageInformation packageInformation = new uFdiUIP.Core.AssemblyPackageInformation(
+            return new uFdiUIP.Core.AssemblyPackageInformation(
                 "FSx4xx_HART_DiagnosticsHistoryUIP.Package",   // <-- Package assembly name, without extension
                 "1.0.0.1",
                 "6a89a77a1cacc8d6",
                 AssemblyDirectory                               // <-- BL directory
             );
-
-            return packageInformation;
         }
 
         // <summary>
