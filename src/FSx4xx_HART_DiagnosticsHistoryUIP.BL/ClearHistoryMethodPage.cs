@@ -36,7 +36,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.BL
             DpiList<WriteSpecifier> items = new DpiList<WriteSpecifier> { new WriteSpecifier("SlotValue", new UIntValue(30)) };
             Controller.WriteAsync(new OperationContext() { OperationMode = OperationMode.Online }, items, (DpiList<WriteResult> writeResponse) =>
             {
-                if (writeResponse == null || writeResponse.Any(R => R.IsStatusBad()))
+                if (writeResponse == null || writeResponse.Any(result => result.IsStatusBad()))
                 {
                     _Log.Error("ClearHistoryMethodPage::OnNext:The device did not clear the diagnostics history", LogType.FileOnly);
                     Wizard.LoadAbortOrErrorPageAfterWriteFail(writeResponse, null, "ClearHistoryCancelled", "ClearHistoryError", callback);
