@@ -39,7 +39,7 @@ namespace VT5_HART_PrintUIP
         private Dictionary<Param, string> _GroupItemCollection;
         private Print _ItemCollection;
         private bool _ReadingDeviceValue;
-        private bool _ProgressVissible;
+        private bool _ProgressVisible;
         private Dictionary<string, List<EnumerationItem>> _EnumItemCollection;
         private Dictionary<string, List<BitEnumerationItem>> _BitItemCollection;
         private List<VariableDefinition> _VariableDefinationCollection;
@@ -84,13 +84,13 @@ namespace VT5_HART_PrintUIP
         /// <summary>
         /// VisiblityOfProgressBar
         /// </summary>
-        public bool ProgressVissible
+        public bool ProgressVisible
         {
-            get { return _ProgressVissible; }
+            get { return _ProgressVisible; }
             set
             {
-                _ProgressVissible = value;
-                OnPropertyChanged("ProgressVissible");
+                _ProgressVisible = value;
+                OnPropertyChanged("ProgressVisible");
             }
         }
 

@@ -110,7 +110,7 @@ namespace VT5_HART_PrintUIP
         public void LoadDeviceConfiguration()
         {
             ReadingDeviceValue = true;
-            ProgressVissible = true;
+            ProgressVisible = true;
             ProgressValue = 0;
             try
             {
@@ -141,7 +141,7 @@ namespace VT5_HART_PrintUIP
             }
             finally
             {
-                ProgressVissible = false;
+                ProgressVisible = false;
                 ReadingDeviceValue = false;
             }
         }
