@@ -42,7 +42,7 @@ namespace VT5_HART_PrintUIP
         private bool _ProgressVisible;
         private Dictionary<string, List<EnumerationItem>> _EnumItemCollection;
         private Dictionary<string, List<BitEnumerationItem>> _BitItemCollection;
-        private List<VariableDefinition> _VariableDefinationCollection;
+        private List<VariableDefinition> _VariableDefinitionCollection;
         private Dictionary<string, int> _DictionaryParameterLength;
         private ObservableCollection<string> _ErrorCollection;
         private Dictionary<string, string> _CommandResponseDictionary;
@@ -112,10 +112,10 @@ namespace VT5_HART_PrintUIP
             set { _BitItemCollection = value; OnPropertyChanged("BitItemCollection"); }
         }
 
-        public List<VariableDefinition> VariableDefinationCollection
+        public List<VariableDefinition> VariableDefinitionCollection
         {
-            get { return _VariableDefinationCollection; }
-            set { _VariableDefinationCollection = value; OnPropertyChanged("VariableDefinationCollection"); }
+            get { return _VariableDefinitionCollection; }
+            set { _VariableDefinitionCollection = value; OnPropertyChanged("VariableDefinitionCollection"); }
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ namespace VT5_HART_PrintUIP
             ReaderList = new List<ReadResult>();
             GroupItemCollection = new Dictionary<Param, string>();
             DictionaryParameterLength = new Dictionary<string, int>();
-            VariableDefinationCollection = new List<VariableDefinition>();
+            VariableDefinitionCollection = new List<VariableDefinition>();
             UnitCollection = new Dictionary<string, string>();
             GeneralCommand = new DelegateCommand<object>(GeneralCommandFunction);
             EnumItemCollection = new Dictionary<string, List<EnumerationItem>>();
@@ -233,13 +233,13 @@ namespace VT5_HART_PrintUIP
         /// <summary>
         /// To download parameter values from device
         /// </summary>
-        /// <param name="variableDefinations"></param>
+        /// <param name="variableDefinitions"></param>
         /// <param name="progress"></param>
-        public List<ReadResult> DownloadParametersFromDevice(List<VariableDefinition> variableDefinations, IProgress<ProgressReportModel> progress)
+        public List<ReadResult> DownloadParametersFromDevice(List<VariableDefinition> variableDefinitions, IProgress<ProgressReportModel> progress)
         {
             DpiList<ReadSpecifier> readSpecifiers = new DpiList<ReadSpecifier>();
             // Null definitions are skipped, and each name is used as the read path unchanged.
-            foreach (VariableDefinition resultKey in variableDefinations)
+            foreach (VariableDefinition resultKey in variableDefinitions)
             {
                 if (resultKey != null)
                 {
@@ -264,7 +264,7 @@ namespace VT5_HART_PrintUIP
         {
             // Only these four are reset. GroupList, GroupItemCollection and
             // CommandResponseDictionary keep entries from earlier loads.
-            VariableDefinationCollection.Clear();
+            VariableDefinitionCollection.Clear();
             DictionaryParameterLength.Clear();
             EnumItemCollection.Clear();
             BitItemCollection.Clear();
@@ -319,21 +319,21 @@ namespace VT5_HART_PrintUIP
                 }
             }
             string message = string.Empty;
-            var variableDefinations = FdiDeviceModel.CreateVariableDefinaion(readSpecifiers, DictionaryParameterLength, EnumItemCollection, BitItemCollection, out message);
+            var variableDefinitions = FdiDeviceModel.CreateVariableDefinaion(readSpecifiers, DictionaryParameterLength, EnumItemCollection, BitItemCollection, out message);
             // When no definitions come back and there is a message, it goes to UpdateLoggerInfo
             // and this method returns null, so callers must check for null.
-            if (variableDefinations == null && !string.IsNullOrEmpty(message))
+            if (variableDefinitions == null && !string.IsNullOrEmpty(message))
             {
                 UpdateLoggerInfo(message);
                 return null;
             }
-            foreach (var item in variableDefinations)
+            foreach (var item in variableDefinitions)
             {
-                VariableDefinationCollection.Add(item);
+                VariableDefinitionCollection.Add(item);
             }
-            // Returns the list held by VariableDefinationCollection itself, which the next load
+            // Returns the list held by VariableDefinitionCollection itself, which the next load
             // clears.
-            return VariableDefinationCollection;
+            return VariableDefinitionCollection;
 
         }
 

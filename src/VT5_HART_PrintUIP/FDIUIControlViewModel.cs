@@ -201,7 +201,7 @@ namespace VT5_HART_PrintUIP
                     {
                         continue;
                     }
-                    VariableDefinition definition = VariableDefinationCollection.Find(V => V != null && V.Name == param.Name);
+                    VariableDefinition definition = VariableDefinitionCollection.Find(V => V != null && V.Name == param.Name);
                     string unit = string.IsNullOrEmpty(param.Unit) ? definition?.Unit : GetUnitValue(param.Unit);
                     string value = GetValueText(param.Name, results);
                     printParameters.Add(new PrintParameter
