@@ -35,7 +35,7 @@ namespace VT5_HART_PrintUIP
         public HartDataSource HartDataSource;
         public List<Condition> ConditionList;
         public AssemblyPackageInformation AssemblyInfo;
-        public List<ReadResult> ReaderList;
+        public List<ReadResult> ReadResultList;
         private Dictionary<Param, string> _GroupItemCollection;
         private Print _ItemCollection;
         private bool _ReadingDeviceValue;
@@ -184,7 +184,7 @@ namespace VT5_HART_PrintUIP
             GroupList = new List<Group>();
             FdiDeviceModel = fdiDeviceModel;
             ConditionList = new List<Condition>();
-            ReaderList = new List<ReadResult>();
+            ReadResultList = new List<ReadResult>();
             GroupItemCollection = new Dictionary<Param, string>();
             DictionaryParameterLength = new Dictionary<string, int>();
             VariableDefinitionCollection = new List<VariableDefinition>();
@@ -217,14 +217,14 @@ namespace VT5_HART_PrintUIP
         /// Dictionary.Add throws if a Param is already a key, so the same Param can't be mapped
         /// twice.
         /// </summary>
-        public void GetParameterDetailGroupWise(String group, List<Param> item)
+        public void GetParameterDetailGroupWise(String group, List<Param> parameters)
         {
-            if (group == null || item == null)
+            if (group == null || parameters == null)
             {
                 Log.Error("BaseViewModel :: GetParameterDetailGroupWise : label or item is null");
                 return;
             }
-            foreach (Param parameter in item)
+            foreach (Param parameter in parameters)
             {
                 GroupItemCollection.Add(parameter, group);
             }
@@ -239,20 +239,20 @@ namespace VT5_HART_PrintUIP
         {
             DpiList<ReadSpecifier> readSpecifiers = new DpiList<ReadSpecifier>();
             // Null definitions are skipped, and each name is used as the read path unchanged.
-            foreach (VariableDefinition resultKey in variableDefinitions)
+            foreach (VariableDefinition definition in variableDefinitions)
             {
-                if (resultKey != null)
+                if (definition != null)
                 {
-                    readSpecifiers.Add(new ReadSpecifier(resultKey.Name.ToString()));
+                    readSpecifiers.Add(new ReadSpecifier(definition.Name.ToString()));
                 }
             }
             // HartDataSource is not set by the constructor, so it must be assigned before this
             // call. The progress sink is attached before Read so this read reports through it.
             HartDataSource.progressModel = progress;
             // Replaces any earlier results rather than appending to them.
-            ReaderList = HartDataSource.Read(readSpecifiers);
+            ReadResultList = HartDataSource.Read(readSpecifiers);
 
-            return ReaderList;
+            return ReadResultList;
 
         }
 
@@ -271,12 +271,12 @@ namespace VT5_HART_PrintUIP
             ItemCollection = Serializer<Print>.Deserialize(FilePath);
             DpiList<ReadSpecifier> readSpecifiers = new DpiList<ReadSpecifier>();
 
-            List<Group> group = ItemCollection?.GroupItems.Group;
+            List<Group> groups = ItemCollection?.GroupItems.Group;
             ConditionList = ItemCollection.Conditions.ConditionList;
-            List<Command> Commands = ItemCollection.CommandSection.Commands;
+            List<Command> commands = ItemCollection.CommandSection.Commands;
             // CommandResponseDictionary is not created in the constructor, so it must be assigned
             // before this runs.
-            foreach (Command command in Commands)
+            foreach (Command command in commands)
             {
                 // Commands with no Errors list add nothing.
                 if (command.CommandStatus.Errors != null)
@@ -293,7 +293,7 @@ namespace VT5_HART_PrintUIP
                 }
             }
 
-            foreach (var item in group)
+            foreach (var item in groups)
             {
                 GroupList.Add(item);
                 // The label is translated before it becomes the group key. Group is a reference
@@ -301,19 +301,19 @@ namespace VT5_HART_PrintUIP
                 item.Label = DeviceModel.ResourceProvider.GetString(item.Label);
 
                 GetParameterDetailGroupWise(item.Label, item.Items.Params);
-                foreach (var item1 in item.Items.Params)
+                foreach (var param in item.Items.Params)
                 {
                     // For example, a param named Tag is read through "/ParameterSet/Tag/UID".
-                    ReadSpecifier readSpecifier = new ReadSpecifier("/ParameterSet/" + item1.Name + "/UID");
+                    ReadSpecifier readSpecifier = new ReadSpecifier("/ParameterSet/" + param.Name + "/UID");
 
                     readSpecifiers.Add(readSpecifier);
                     // Only positive lengths are recorded, and the first length seen for a name is
                     // kept.
-                    if (item1.Length > 0)
+                    if (param.Length > 0)
                     {
-                        if (!DictionaryParameterLength.ContainsKey(item1.Name))
+                        if (!DictionaryParameterLength.ContainsKey(param.Name))
                         {
-                            DictionaryParameterLength.Add(item1.Name, item1.Length);
+                            DictionaryParameterLength.Add(param.Name, param.Length);
                         }
                     }
                 }
