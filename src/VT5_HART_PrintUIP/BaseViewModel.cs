@@ -203,7 +203,7 @@ namespace VT5_HART_PrintUIP
             fdiDeviceModel.EndRead(asyncResult);
             ErrorCollection = new ObservableCollection<string>();
             // Any context other than Online counts as offline.
-            IsOffLine = Context == Context.Online ? false : true;
+            IsOffLine = Context != Context.Online;
             DeviceModel = deviceModel;
         }
 
@@ -351,14 +351,14 @@ namespace VT5_HART_PrintUIP
             }
             // Keys match exactly and case-sensitively. If nothing matches, the result is a default
             // pair whose Key is null.
-            var result = _UnitCollection.Where(x => x.Key.ToString().Equals(parameterUnit)).FirstOrDefault();
+            var result = _UnitCollection.Where(x => x.Key.Equals(parameterUnit)).FirstOrDefault();
 
             if (result.Key == null)
             {
                 return string.Empty;
             }
             if (result.Value != null)
-                return result.Value.ToString();
+                return result.Value;
 
             return string.Empty;
         }
