@@ -160,7 +160,7 @@ namespace VT5_HART_PrintUIP
                 frame.FrameUi.ShowMessageBox(blockedMessage);
                 // Communication is disabled and the control disposed before the host application
                 // is shut down. EndClose blocks until BeginClose's background action has finished.
-                IAsyncResult closeResult = this.BeginClose(new ProgressCallback((ProgressInfo progressInof) => { }), null, null);
+                IAsyncResult closeResult = this.BeginClose(new ProgressCallback((ProgressInfo progressInfo) => { }), null, null);
                 this.EndClose(closeResult);
                 System.Windows.Application.Current.Shutdown();
                 return;
