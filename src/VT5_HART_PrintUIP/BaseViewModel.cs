@@ -319,7 +319,7 @@ namespace VT5_HART_PrintUIP
                 }
             }
             string message = string.Empty;
-            var variableDefinitions = FdiDeviceModel.CreateVariableDefinaion(readSpecifiers, DictionaryParameterLength, EnumItemCollection, BitItemCollection, out message);
+            var variableDefinitions = FdiDeviceModel.CreateVariableDefinition(readSpecifiers, DictionaryParameterLength, EnumItemCollection, BitItemCollection, out message);
             // When no definitions come back and there is a message, it goes to UpdateLoggerInfo
             // and this method returns null, so callers must check for null.
             if (variableDefinitions == null && !string.IsNullOrEmpty(message))

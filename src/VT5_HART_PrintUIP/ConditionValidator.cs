@@ -214,8 +214,8 @@ public class ConditionValidator
             }
             else if (stmtSyntax is ExpressionStatementSyntax)
             {
-                ExpressionStatementSyntax exprSatatementSyntax = stmtSyntax as ExpressionStatementSyntax;
-                GetExpressionSyntax(exprSatatementSyntax.Expression);
+                ExpressionStatementSyntax exprStatementSyntax = stmtSyntax as ExpressionStatementSyntax;
+                GetExpressionSyntax(exprStatementSyntax.Expression);
             }
             else if (stmtSyntax is IfStatementSyntax)
             {

@@ -299,7 +299,7 @@ namespace VT5_HART_PrintUIP
             {
                 return false;
             }
-            string comparison = string.IsNullOrEmpty(condition.Expresion) ? "==" : condition.Expresion;
+            string comparison = string.IsNullOrEmpty(condition.Expression) ? "==" : condition.Expression;
             string left = Convert.ToString(result.GetValue(), CultureInfo.InvariantCulture);
             string right = condition.Value ?? string.Empty;
             double number;

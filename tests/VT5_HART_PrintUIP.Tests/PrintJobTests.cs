@@ -98,7 +98,7 @@ namespace VT5_HART_PrintUIP.Tests
             device.SetParameter("total/UID", "<UidLayoutInformation><Parameter><NodePath>/ParameterSet/total</NodePath><UITemplate size=\"0\"><Arithmetic dataType=\"Double\" /></UITemplate></Parameter></UidLayoutInformation>");
             string error;
 
-            var definitions = new FdiDeviceModel(new DeviceAccess(device), null, _Frame).CreateVariableDefinaion(
+            var definitions = new FdiDeviceModel(new DeviceAccess(device), null, _Frame).CreateVariableDefinition(
                 new DpiList<ReadSpecifier> { new ReadSpecifier("/ParameterSet/offset/UID"), new ReadSpecifier("/ParameterSet/total/UID") },
                 new Dictionary<string, int>(), new Dictionary<string, List<EnumerationItem>>(), new Dictionary<string, List<BitEnumerationItem>>(), out error).ToDictionary(D => D.Name);
 

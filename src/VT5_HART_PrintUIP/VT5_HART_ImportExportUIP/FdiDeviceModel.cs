@@ -91,7 +91,7 @@ namespace VT5_HART_ImportExportUIP
         /// shows a message box, logs, and returns null with errorMessage set, so callers must check
         /// for null.
         /// </summary>
-        public List<VariableDefinition> CreateVariableDefinaion(DpiList<ReadSpecifier> itemsToBrowse, Dictionary<String, int> parameterLengthDictionary,
+        public List<VariableDefinition> CreateVariableDefinition(DpiList<ReadSpecifier> itemsToBrowse, Dictionary<String, int> parameterLengthDictionary,
             Dictionary<String, List<EnumerationItem>> enumItemCollection, Dictionary<String, List<BitEnumerationItem>> bitItemCollection, out string errorMessage)
         {
             try
@@ -515,7 +515,7 @@ namespace VT5_HART_ImportExportUIP
             catch (Exception ex)
             {
                 _IFrame.FrameUi.ShowMessageBox(string.Format("Failed to Read Device Configuration {0}", ex.Message));
-                _Log.Error("FdiDeviceModel::CreateVariableDefinaion: " + ex.Message,LogType.GeneralErrorWarning);
+                _Log.Error("FdiDeviceModel::CreateVariableDefinition: " + ex.Message,LogType.GeneralErrorWarning);
                 errorMessage = ex.Message.ToString();
                 return null;
             }

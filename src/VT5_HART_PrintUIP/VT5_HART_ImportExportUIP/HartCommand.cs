@@ -220,10 +220,10 @@ namespace VT5_HART_ImportExportUIP
         /// <returns>Transaction collection</returns>
         public List<Transaction> GetTransactionCollection()
         {
-            var transColleciton = new List<Transaction>();
+            var transactions = new List<Transaction>();
             if (_CommandDefinition == null)
             {
-                return transColleciton;
+                return transactions;
             }
 
             foreach (var transaction in _CommandDefinition.Transaction)
@@ -240,9 +240,9 @@ namespace VT5_HART_ImportExportUIP
                     continue;
                 }
 
-                transColleciton.Add(transaction);
+                transactions.Add(transaction);
             }
-            return transColleciton;
+            return transactions;
         }
 
         /// <summary>

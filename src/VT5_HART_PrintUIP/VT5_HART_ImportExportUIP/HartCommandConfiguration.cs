@@ -95,7 +95,7 @@ namespace VT5_HART_ImportExportUIP
         /// <summary>
         /// Gets the variable definition of the name, or null.
         /// </summary>
-        public VariableDefinition GetVariableDefination(string name)
+        public VariableDefinition GetVariableDefinition(string name)
         {
             VariableDefinition definition;
             return name != null && _VariableDefinitions.TryGetValue(name, out definition) ? definition : null;
@@ -135,7 +135,7 @@ namespace VT5_HART_ImportExportUIP
         /// </summary>
         private HartParameter CreateParameter(string name, string dataType, int length, int position, int bitmask, int shiftRight, int shiftLeft, object value, DpiList<Parameter> previous)
         {
-            VariableDefinition definition = GetVariableDefination(name);
+            VariableDefinition definition = GetVariableDefinition(name);
             if (string.IsNullOrEmpty(dataType) && definition != null)
             {
                 dataType = definition.DataType;

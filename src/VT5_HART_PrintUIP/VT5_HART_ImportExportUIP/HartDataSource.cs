@@ -56,12 +56,12 @@ namespace VT5_HART_ImportExportUIP
         /// <param name="configFilePath">The configuration file path.</param>
         /// <param name="commands">The collection of commands.</param>
         /// <param name="assemblyInfo">The assembly information.</param>
-        /// <param name="variableDefinations">The collection of variables.</param>
+        /// <param name="variableDefinitions">The collection of variables.</param>
         /// <returns>true -or- false.</returns>
-        public bool Initialize(string configFilePath, List<Command> commands, AssemblyPackageInformation assemblyInfo, List<VariableDefinition> variableDefinations)
+        public bool Initialize(string configFilePath, List<Command> commands, AssemblyPackageInformation assemblyInfo, List<VariableDefinition> variableDefinitions)
         {
             // When names repeat, the first definition wins, and later ones are ignored.
-            foreach (var item in variableDefinations)
+            foreach (var item in variableDefinitions)
             {
                 if (!_VariableDefinitionDictionary.ContainsKey(item.Name))
                 {
@@ -75,7 +75,7 @@ namespace VT5_HART_ImportExportUIP
             // Enabled starts it. Elapsed is raised on a thread-pool thread, so
             // SendChangeCounterRequest can run while Read or Write is in progress.
             _ConfigTimer = new System.Timers.Timer();
-            _ConfigTimer.Elapsed += OnConfigTimerElapased;
+            _ConfigTimer.Elapsed += OnConfigTimerElapsed;
             _ConfigTimer.Enabled = true;
 
             // The result is always true.
@@ -521,7 +521,7 @@ namespace VT5_HART_ImportExportUIP
         /*
          * Sends the configuration change counter request whenever the timer elapses.
          */
-        private void OnConfigTimerElapased(object sender, System.Timers.ElapsedEventArgs e)
+        private void OnConfigTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {   
             SendChangeCounterRequest();            
         }
@@ -553,7 +553,7 @@ namespace VT5_HART_ImportExportUIP
                 };
 
 
-                var definition = _HartCommandConfiguration.GetVariableDefination(readItem.Name);
+                var definition = _HartCommandConfiguration.GetVariableDefinition(readItem.Name);
                 // Source must be non-null for every definition found, since ToLower is called on
                 // it. Locally sourced names are answered from the cache. If the cache has no
                 // value, the definition's default is used and cached, so later reads return the
@@ -603,7 +603,7 @@ namespace VT5_HART_ImportExportUIP
             {
                 WriteResult writeResult = new WriteResult(writeItem.Name, StatusCode.Bad, null);
 
-                var content = _HartCommandConfiguration.GetVariableDefination(writeItem.Name);
+                var content = _HartCommandConfiguration.GetVariableDefinition(writeItem.Name);
                 if (content != null && content.Source.ToLower().Equals(LOCAL_SOURCE))
                 {
                     base.SetCacheParameter(writeItem.Name, writeItem.Value);
@@ -785,7 +785,7 @@ namespace VT5_HART_ImportExportUIP
                     continue;
                 }
 
-                var definition = _HartCommandConfiguration.GetVariableDefination(item.Name);
+                var definition = _HartCommandConfiguration.GetVariableDefinition(item.Name);
                 if (definition == null)
                 {
                     continue;

@@ -301,7 +301,7 @@ namespace VT5_HART_ImportExportUIP
 		private string _Name;
 		private string _Parameter;
 		private string _Value;
-		private string _Expresion;
+		private string _Expression;
 
 		[XmlAttribute("name")]
 		public string Name
@@ -346,15 +346,15 @@ namespace VT5_HART_ImportExportUIP
 		/// The attribute text must match existing files exactly as spelled.
 		/// </summary>
 		[XmlAttribute("expresion")]
-		public string Expresion
+		public string Expression
 		{
 			get
 			{
-				return _Expresion;
+				return _Expression;
 			}
 			set
 			{
-				_Expresion = value;
+				_Expression = value;
 			}
 		}
 	}
@@ -494,7 +494,7 @@ namespace VT5_HART_ImportExportUIP
 	{
 		private string _Name;
 		private string _Code;
-		private string _Classificationt;
+		private string _Classification;
 		private string _MessageID;
 		[XmlAttribute("name")]
 		public string Name
@@ -529,14 +529,14 @@ namespace VT5_HART_ImportExportUIP
 		{
 			get
 			{
-				return _Classificationt;
+				return _Classification;
 			}
 
 			set
 			{
 				// The notified name must equal the property name, not the field name, or bindings
 				// to Classification never refresh.
-				_Classificationt = value;
+				_Classification = value;
 				OnPropertyChanged("Classification");
 			}
 		}

@@ -635,47 +635,47 @@ namespace VT5_HART_ImportExportUIP
             }
         }
 
-        private string _CurrentConfiguartion;
-        public string CurrentConfiguartion
+        private string _CurrentConfiguration;
+        public string CurrentConfiguration
         {
-            get { return _CurrentConfiguartion; }
+            get { return _CurrentConfiguration; }
             set
             {
-                _CurrentConfiguartion = value;
-                OnPropertyChanged("CurrentConfiguartion");
+                _CurrentConfiguration = value;
+                OnPropertyChanged("CurrentConfiguration");
             }
         }
 
-        private string _CurrentConfiguartionWithUnit;
-        public string CurrentConfiguartionWithUnit
+        private string _CurrentConfigurationWithUnit;
+        public string CurrentConfigurationWithUnit
         {
-            get { return _CurrentConfiguartionWithUnit; }
+            get { return _CurrentConfigurationWithUnit; }
             set
             {
-                _CurrentConfiguartionWithUnit = value;
-                OnPropertyChanged("CurrentConfiguartionWithUnit");
+                _CurrentConfigurationWithUnit = value;
+                OnPropertyChanged("CurrentConfigurationWithUnit");
             }
         }
 
-        private string _SavedConfiguartionWithUnit;
-        public string SavedConfiguartionWithUnit
+        private string _SavedConfigurationWithUnit;
+        public string SavedConfigurationWithUnit
         {
-            get { return _SavedConfiguartionWithUnit; }
+            get { return _SavedConfigurationWithUnit; }
             set
             {
-                _SavedConfiguartionWithUnit = value;
-                OnPropertyChanged("SavedConfiguartionWithUnit");
+                _SavedConfigurationWithUnit = value;
+                OnPropertyChanged("SavedConfigurationWithUnit");
             }
         }
 
-        private string _SavedConfiguartion;
-        public string SavedConfiguartion
+        private string _SavedConfiguration;
+        public string SavedConfiguration
         {
-            get { return _SavedConfiguartion; }
+            get { return _SavedConfiguration; }
             set
             {
-                _SavedConfiguartion = value;
-                OnPropertyChanged("SavedConfiguartion");
+                _SavedConfiguration = value;
+                OnPropertyChanged("SavedConfiguration");
             }
         }
 
