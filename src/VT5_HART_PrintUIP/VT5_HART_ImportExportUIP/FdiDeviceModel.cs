@@ -250,7 +250,7 @@ namespace VT5_HART_ImportExportUIP
                     {
                         // Normal path: the whole definition comes from the UID layout XML returned
                         // as the value.
-                        UidLayoutInformation upr = Serializer<UidLayoutInformation>.AutoDeserializeXmlFile(rr.Value.ValXml.ToString());
+                        UidLayoutInformation upr = Serializer<UidLayoutInformation>.DeserializeXmlText(rr.Value.ValXml.ToString());
 
                         vd.Name = upr.Parameter.NodePath.Replace("/ParameterSet/", string.Empty);
                         vd.Label = upr.Parameter.Label;
@@ -334,8 +334,8 @@ namespace VT5_HART_ImportExportUIP
 
                         else if (upr.Parameter.UITemplate.Arithmetic != null)
                         {
-                            string dattype = upr.Parameter.UITemplate.Arithmetic.DataType.ToString();
-                            if (dattype == "UnsignedInteger")
+                            string dataType = upr.Parameter.UITemplate.Arithmetic.DataType.ToString();
+                            if (dataType == "UnsignedInteger")
                             {
                                 string templateSize = upr.Parameter.UITemplate.UiTemplateSize.ToString();
                                 // The size is compared as text, so only the sizes 1 to 4 pick an
@@ -369,7 +369,7 @@ namespace VT5_HART_ImportExportUIP
                                 }
                             }
 
-                            else if (dattype == "FloatingPoint")
+                            else if (dataType == "FloatingPoint")
                             {
                                 vd.DataType = "Float";
 
@@ -383,7 +383,7 @@ namespace VT5_HART_ImportExportUIP
                                 }
                             }
 
-                            else if (dattype == "Integer")
+                            else if (dataType == "Integer")
                             {
                                 vd.DataType = "Int16";
 
@@ -398,7 +398,7 @@ namespace VT5_HART_ImportExportUIP
                                     vd.DataType = vd.Length == 1 ? "Int8" : vd.Length == 3 ? "Int24" : vd.Length == 4 ? "Int32" : "Int16";
                                 }
                             }
-                            else if (dattype == "Double")
+                            else if (dataType == "Double")
                             {
                                 vd.DataType = "Double";
                                 if (upr.Parameter.UITemplate.UiTemplateSize == 0)
@@ -410,7 +410,7 @@ namespace VT5_HART_ImportExportUIP
                                     vd.Length = (int)upr.Parameter.UITemplate.UiTemplateSize;
                                 }
                             }
-                            else if(dattype=="SignedInteger")
+                            else if(dataType=="SignedInteger")
                             {
                                 vd.DataType = "Int16";
 
@@ -447,7 +447,7 @@ namespace VT5_HART_ImportExportUIP
                             // "<Enumeration><EnumerationItems>…</EnumerationItems></Enumeration>".
                             String xml = rr.Value.ValXml.ToString().Replace("<Enumeration>", "<Enumeration><EnumerationItems>").Replace("</Enumeration>", "</EnumerationItems></Enumeration>");
 
-                            UidLayoutInformation enumStructure = Serializer<UidLayoutInformation>.AutoDeserializeXmlFile(xml.ToString());
+                            UidLayoutInformation enumStructure = Serializer<UidLayoutInformation>.DeserializeXmlText(xml.ToString());
 
                             if (!enumItemCollection.ContainsKey(vd.Name))
                             {
@@ -481,7 +481,7 @@ namespace VT5_HART_ImportExportUIP
                             // Same wrapping as for enumerations, here around BitEnumerationItems.
                             String xml = rr.Value.ValXml.ToString().Replace("<BitEnumeration>", "<BitEnumeration><BitEnumerationItems>").Replace("</BitEnumeration>", "</BitEnumerationItems></BitEnumeration>");
 
-                            UidLayoutInformation bitStructure = Serializer<UidLayoutInformation>.AutoDeserializeXmlFile(xml.ToString());
+                            UidLayoutInformation bitStructure = Serializer<UidLayoutInformation>.DeserializeXmlText(xml.ToString());
 
                             // First list per name wins, and the reference name gets the "_bit"
                             // suffix.
@@ -544,7 +544,7 @@ namespace VT5_HART_ImportExportUIP
             {
                 foreach (ReadResult rr in results)
                 {
-                    UidLayoutInformation upr = Serializer<UidLayoutInformation>.AutoDeserializeXmlFile(rr.Value.ValXml.ToString());
+                    UidLayoutInformation upr = Serializer<UidLayoutInformation>.DeserializeXmlText(rr.Value.ValXml.ToString());
                     return upr.Parameter.Label;
                 }
                 return string.Empty;

@@ -457,14 +457,14 @@ namespace VT5_HART_ImportExportUIP
                             // A Byte entry names its container through ProcessItemName. The OR of
                             // the collected values goes into the last byte of the container's
                             // span, and its other bytes are written as zero.
-                            Parameter tempParam = _Requests.Where(P => P.Name.Equals(param.ProcessItemName)).FirstOrDefault();
+                            Parameter container = _Requests.Where(P => P.Name.Equals(param.ProcessItemName)).FirstOrDefault();
 
-                            if (tempParam != null)
+                            if (container != null)
                             {
-                                int containerIndex = requestParameterBitIndex - tempParam.Length;
-                                byte[] bytes = new byte[tempParam.Length];
-                                bytes[tempParam.Length - 1] = packedByte;
-                                Array.Copy(bytes, 0, dataBuffer, containerIndex, tempParam.Length);
+                                int containerIndex = requestParameterBitIndex - container.Length;
+                                byte[] bytes = new byte[container.Length];
+                                bytes[container.Length - 1] = packedByte;
+                                Array.Copy(bytes, 0, dataBuffer, containerIndex, container.Length);
 
                             }
 
@@ -481,44 +481,44 @@ namespace VT5_HART_ImportExportUIP
                             // the write below.
                             requestParameterValueIndex++;
 
-                            Parameter tempParam = _Requests.Where(P => P.Name.Equals(param.ProcessItemName)).FirstOrDefault();
+                            Parameter container = _Requests.Where(P => P.Name.Equals(param.ProcessItemName)).FirstOrDefault();
 
-                            if (tempParam != null)
+                            if (container != null)
                             {
-                                int containerIndex = requestParameterBitIndex - tempParam.Length;
+                                int containerIndex = requestParameterBitIndex - container.Length;
                                 Byte[] bytes = null;
 
                                 // The container's value, updated by PackProcessItemValues, is
-                                // written big-endian over its span: its low tempParam.Length
+                                // written big-endian over its span: its low container.Length
                                 // bytes. With length 2, 258 becomes 0x01 0x02. A value that fails
                                 // to parse is written as zero.
-                                switch (tempParam.Length)
+                                switch (container.Length)
                                 {
                                     case 1:
-                                        byte temp1 = 0;
-                                        Byte.TryParse(tempParam.Value.ToString(), out temp1);
-                                        bytes = new byte[tempParam.Length];
-                                        bytes[tempParam.Length - 1] = temp1;
+                                        byte byteValue = 0;
+                                        Byte.TryParse(container.Value.ToString(), out byteValue);
+                                        bytes = new byte[container.Length];
+                                        bytes[container.Length - 1] = byteValue;
                                         break;
 
                                     case 2:
-                                        Int16 Temp2 = 0;
-                                        Int16.TryParse(tempParam.Value.ToString(), out Temp2);
-                                        bytes = BitConverter.GetBytes(Temp2);
+                                        Int16 int16Value = 0;
+                                        Int16.TryParse(container.Value.ToString(), out int16Value);
+                                        bytes = BitConverter.GetBytes(int16Value);
                                         Array.Reverse(bytes);
                                         break;
 
                                     case 3:
                                     case 4:
-                                        Int32 Temp4 = 0;
-                                        Int32.TryParse(tempParam.Value.ToString(), out Temp4);
-                                        bytes = BitConverter.GetBytes(Temp4);
+                                        Int32 int32Value = 0;
+                                        Int32.TryParse(container.Value.ToString(), out int32Value);
+                                        bytes = BitConverter.GetBytes(int32Value);
                                         Array.Reverse(bytes);
                                         break;
 
                                 }
 
-                                Array.Copy(bytes, bytes.Length - tempParam.Length, dataBuffer, containerIndex, tempParam.Length);
+                                Array.Copy(bytes, bytes.Length - container.Length, dataBuffer, containerIndex, container.Length);
 
                             }
 

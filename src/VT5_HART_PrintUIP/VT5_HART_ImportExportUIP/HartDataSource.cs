@@ -162,11 +162,11 @@ namespace VT5_HART_ImportExportUIP
                 _Logger.Error("HartDataSource::Read:Failed to process the read request, input argument is null or invalid");
                 return;
             }
-            var tempRequest = (DpiList<ReadSpecifier>)readRequest.ReadSpecifiers;
+            var requestItems = (DpiList<ReadSpecifier>)readRequest.ReadSpecifiers;
             // This must run before ValidateCache. It creates one Bad result per name, and
             // ValidateCache and the transaction loop then update those results in place. It also
             // removes locally sourced names from the request, so they never reach a command map.
-            var result = GetDefaultReadResult(ref tempRequest);
+            var result = GetDefaultReadResult(ref requestItems);
             // The finally block completes the async operation with result on every exit, including
             // the early return when no command map is built. The public Read relies on this to
             // return asyncResult.Result.
@@ -325,12 +325,12 @@ namespace VT5_HART_ImportExportUIP
             // This is set before any work so that reads running meanwhile skip progress reporting.
             // It is cleared in the finally block and on the early return below.
             _isWriteInProgress = true;
-          var tempRequest= (DpiList<WriteSpecifier>)writeRequest.WriteSpecifiers;
+          var requestItems= (DpiList<WriteSpecifier>)writeRequest.WriteSpecifiers;
             // This must run before GetWriteCommandMap. Locally sourced items are taken out of the
             // request list here, so they are cached with the value as given, never scaled and
             // never sent to the device. Every other name starts with StatusCode.Bad and only turns
             // Ok through a later step.
-            var result = GetDefaultWriteResults(ref tempRequest);
+            var result = GetDefaultWriteResults(ref requestItems);
             // The finally block completes the operation and clears _isWriteInProgress on every
             // exit, so reads report progress again once the write ends.
             try
@@ -603,8 +603,8 @@ namespace VT5_HART_ImportExportUIP
             {
                 WriteResult writeResult = new WriteResult(writeItem.Name, StatusCode.Bad, null);
 
-                var content = _HartCommandConfiguration.GetVariableDefinition(writeItem.Name);
-                if (content != null && content.Source.ToLower().Equals(LOCAL_SOURCE))
+                var definition = _HartCommandConfiguration.GetVariableDefinition(writeItem.Name);
+                if (definition != null && definition.Source.ToLower().Equals(LOCAL_SOURCE))
                 {
                     base.SetCacheParameter(writeItem.Name, writeItem.Value);
                     request.Remove(writeItem);
@@ -737,16 +737,16 @@ namespace VT5_HART_ImportExportUIP
                 {
                     continue;
                 }
-                Parameter value = responses.Find(R => R.Name.Equals(readResult.Name));
-                if (value == null)
+                Parameter response = responses.Find(R => R.Name.Equals(readResult.Name));
+                if (response == null)
                 {
                     continue;
                 }
                 // Read values pass through CalculateScalingFactor inverted, back to the user's
                 // value, then are converted to the parameter's data type.
-                object tempObject = CalculateScalingFactor(value.Name, value.Value, true);
+                object userValue = CalculateScalingFactor(response.Name, response.Value, true);
 
-                readResult.Value = DataValue.GetDataValue(DPIUtility.GetDataType(value.DataType), tempObject);
+                readResult.Value = DataValue.GetDataValue(DPIUtility.GetDataType(response.DataType), userValue);
             }
         }
         /// <summary>

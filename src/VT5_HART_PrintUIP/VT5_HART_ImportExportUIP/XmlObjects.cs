@@ -747,7 +747,7 @@ namespace VT5_HART_ImportExportUIP
         /// The argument is XML text, not a file name. A null argument makes the StringReader
         /// constructor throw, which is caught and turned into null.
         /// </summary>
-        public static T AutoDeserializeXmlFile(string xmlText)
+        public static T DeserializeXmlText(string xmlText)
         {
             StringReader stringreader = null;
             try
@@ -772,10 +772,10 @@ namespace VT5_HART_ImportExportUIP
         }
 
         /// <summary>
-        /// Unlike AutoDeserializeXmlFile, this takes a file path, not XML text. A relative path is
+        /// Unlike DeserializeXmlText, this takes a file path, not XML text. A relative path is
         /// resolved against the process's current directory.
         /// </summary>
-        public static T Deserialize(string xmlText)
+        public static T Deserialize(string xmlFilePath)
         {
             System.IO.StreamReader streamreader = null;
             try
@@ -783,7 +783,7 @@ namespace VT5_HART_ImportExportUIP
                 var serialize = new System.Xml.Serialization.XmlSerializer(typeof(T));
                 // Path.Combine with a single argument returns it unchanged. StreamReader detects a
                 // byte order mark and otherwise reads the file as UTF-8.
-                streamreader = new System.IO.StreamReader(System.IO.Path.Combine(xmlText));
+                streamreader = new System.IO.StreamReader(System.IO.Path.Combine(xmlFilePath));
                 return (T)serialize.Deserialize(streamreader);
             }
             catch (Exception)
