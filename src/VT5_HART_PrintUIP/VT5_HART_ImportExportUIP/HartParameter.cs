@@ -48,12 +48,12 @@ namespace VT5_HART_ImportExportUIP
                         }
 
                         // Mask for this parameter's bit, e.g. _BitPosition 3 gives 0x08.
-                        int bitPosition = 1 << _BitPosition;
+                        int bitMask = 1 << _BitPosition;
 
                         if (result == 1)// if bit is set 
-                            result = newValue | bitPosition;
+                            result = newValue | bitMask;
                         else if (result == 0)// if bit is Clear
-                            result = newValue & ~bitPosition;
+                            result = newValue & ~bitMask;
 
                         _ProcessItemValue = result;
                         break;
@@ -290,39 +290,37 @@ namespace VT5_HART_ImportExportUIP
 
                             // Day and month go in bytes 0 and 1 and the year offset in byte 2;
                             // this order matches the Unpack path.
-                            DateTime dateTimeType = date;
-
                             byte unsignedByte;
-                            if (!byte.TryParse((dateTimeType.Day).ToString(), out unsignedByte))
+                            if (!byte.TryParse((date.Day).ToString(), out unsignedByte))
                             {
-                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {dateTimeType.Day} to Byte type for the parameter {_Name}");
+                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {date.Day} to Byte type for the parameter {_Name}");
                                 return Buffer;
                             }
                             Buffer[0] = unsignedByte;
 
-                            if (!byte.TryParse((dateTimeType.Month).ToString(), out unsignedByte))
+                            if (!byte.TryParse((date.Month).ToString(), out unsignedByte))
                             {
-                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {dateTimeType.Day} to Byte type for the parameter {_Name}");
+                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {date.Day} to Byte type for the parameter {_Name}");
                                 return Buffer;
                             }
                             Buffer[1] = unsignedByte;
 
-                            int unsignedValue = 0;
+                            int year = 0;
 
-                            if (!int.TryParse((dateTimeType.Year).ToString(), out unsignedValue))
+                            if (!int.TryParse((date.Year).ToString(), out year))
                             {
-                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {dateTimeType.Year} to Int32 type for the parameter {_Name}");
+                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {date.Year} to Int32 type for the parameter {_Name}");
                                 return Buffer;
                             }
 
                             // The year is stored as an offset from 1900 in one byte, e.g. 2024 is
                             // stored as 124. Years before 1900 or after 2155 fail the byte parse
                             // and leave that byte as zero.
-                            int intUnsignedValue = unsignedValue - 1900;
+                            int yearOffset = year - 1900;
 
-                            if (!byte.TryParse((intUnsignedValue).ToString(), out unsignedByte))
+                            if (!byte.TryParse((yearOffset).ToString(), out unsignedByte))
                             {
-                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {intUnsignedValue} to Byte type for the parameter {_Name}");
+                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {yearOffset} to Byte type for the parameter {_Name}");
                                 return Buffer;
                             }
                             Buffer[2] = unsignedByte;
@@ -343,26 +341,24 @@ namespace VT5_HART_ImportExportUIP
                                 return Buffer;
                             }
 
-                            DateTime dateTimeType = time;
-
-                            int intUnsignedValue;
-                            if (!int.TryParse((dateTimeType.Hour).ToString(), out intUnsignedValue))
+                            int hours;
+                            if (!int.TryParse((time.Hour).ToString(), out hours))
                             {
-                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {dateTimeType.Day} to Byte type for the parameter {_Name}");
+                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {time.Day} to Byte type for the parameter {_Name}");
                                 return Buffer;
                             }
 
-                            int intUnsignedValue1;
-                            if (!int.TryParse((dateTimeType.Minute).ToString(), out intUnsignedValue1))
+                            int minutes;
+                            if (!int.TryParse((time.Minute).ToString(), out minutes))
                             {
-                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {dateTimeType.Day} to Byte type for the parameter {_Name}");
+                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {time.Day} to Byte type for the parameter {_Name}");
                                 return Buffer;
                             }
 
-                            int unsignedValue = 0;
-                            if (!int.TryParse((dateTimeType.Second).ToString(), out unsignedValue))
+                            int seconds = 0;
+                            if (!int.TryParse((time.Second).ToString(), out seconds))
                             {
-                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {dateTimeType.Year} to Int32 type for the parameter {_Name}");
+                                _Log.Error($"HartParameter:: Pack :Failed to convert value from {time.Year} to Int32 type for the parameter {_Name}");
                                 return Buffer;
                             }
 
@@ -370,9 +366,9 @@ namespace VT5_HART_ImportExportUIP
                             // is 3600 * 32000 = 115,200,000. The largest value, 86399 * 32000, is
                             // about 2.76e9, which is larger than int.MaxValue, so late times wrap
                             // negative in this int.
-                            int packedValue = intUnsignedValue * 3600;
-                            packedValue = packedValue + (intUnsignedValue1 * 60);
-                            packedValue = packedValue + unsignedValue;
+                            int packedValue = hours * 3600;
+                            packedValue = packedValue + (minutes * 60);
+                            packedValue = packedValue + seconds;
                             packedValue = packedValue * 32000;
                             // Writes the least significant byte first, then Array.Reverse turns
                             // the buffer into big-endian order. With a 4-byte buffer all 32 bits
@@ -641,8 +637,7 @@ namespace VT5_HART_ImportExportUIP
                             // Divides out the 32000 ticks per second, leaving whole seconds since
                             // midnight. The value is unsigned, since times after about 18:38
                             // exceed int.MaxValue.
-                            int H = (int)(value / (32000));
-                            int remainder = H;
+                            int remainder = (int)(value / 32000);
                             int hours = remainder / 3600;
                             remainder %= 3600;
                             int minutes = remainder / 60;
