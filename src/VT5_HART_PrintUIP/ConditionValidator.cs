@@ -79,10 +79,7 @@ public class ConditionValidator
  }";
         strContent = String.Format("{0}{1}{2}", strHeader, strContent, strEnd);
 
-        Object objResult = ParseExpressionWithSourceValue(strContent);
-
-
-        return objResult;
+        return ParseExpressionWithSourceValue(strContent);
 
     }
 
@@ -168,13 +165,13 @@ public class ConditionValidator
             ReturnStatementSyntax returnSyntaxStatement = statementSyntax as ReturnStatementSyntax;
             if (returnSyntaxStatement.Expression != null)
             {
-                GetExpressionSyntax(returnSyntaxStatement.Expression);
+                ParseExpressionSyntax(returnSyntaxStatement.Expression);
             }
         }
         else if (statementSyntax is IfStatementSyntax)
         {
             IfStatementSyntax ifStatementSyntax = statementSyntax as IfStatementSyntax;
-            GetExpressionSyntax(ifStatementSyntax.Condition);
+            ParseExpressionSyntax(ifStatementSyntax.Condition);
             ParseStatementSyntax(ifStatementSyntax.Statement);
             if (ifStatementSyntax.Else != null)
             {
@@ -187,7 +184,7 @@ public class ConditionValidator
             ExpressionStatementSyntax exprSyntaxStatement = statementSyntax as ExpressionStatementSyntax;
             if (exprSyntaxStatement.Expression != null)
             {
-                GetExpressionSyntax(exprSyntaxStatement.Expression);
+                ParseExpressionSyntax(exprSyntaxStatement.Expression);
             }
         }
         else
@@ -208,19 +205,19 @@ public class ConditionValidator
                     SyntaxToken variableId = varSyntax.Identifier;
                     if (varSyntax.Initializer != null && varSyntax.Initializer.Value != null)
                     {
-                        GetExpressionSyntax(varSyntax.Initializer.Value);
+                        ParseExpressionSyntax(varSyntax.Initializer.Value);
                     }
                 }
             }
             else if (stmtSyntax is ExpressionStatementSyntax)
             {
                 ExpressionStatementSyntax exprStatementSyntax = stmtSyntax as ExpressionStatementSyntax;
-                GetExpressionSyntax(exprStatementSyntax.Expression);
+                ParseExpressionSyntax(exprStatementSyntax.Expression);
             }
             else if (stmtSyntax is IfStatementSyntax)
             {
                 IfStatementSyntax ifStatementSyntax = stmtSyntax as IfStatementSyntax;
-                GetExpressionSyntax(ifStatementSyntax.Condition);
+                ParseExpressionSyntax(ifStatementSyntax.Condition);
                 ParseStatementSyntax(ifStatementSyntax.Statement);
 
                 //here for else clause
@@ -238,9 +235,8 @@ public class ConditionValidator
                 }
                 if (forStatementSyntax.Condition != null)
                 {
-                    GetExpressionSyntax(forStatementSyntax.Condition);
+                    ParseExpressionSyntax(forStatementSyntax.Condition);
                 }
-                SeparatedSyntaxList<ExpressionSyntax> lstExpressionSyntax = forStatementSyntax.Incrementors;
                 IncrementorsParse(forStatementSyntax.Incrementors);
                 if (forStatementSyntax.Statement != null)
                 {
@@ -252,25 +248,25 @@ public class ConditionValidator
                 ReturnStatementSyntax returnSyntaxStatement = stmtSyntax as ReturnStatementSyntax;
                 if (returnSyntaxStatement.Expression != null)
                 {
-                    GetExpressionSyntax(returnSyntaxStatement.Expression);
+                    ParseExpressionSyntax(returnSyntaxStatement.Expression);
                 }
             }
             else if (stmtSyntax is WhileStatementSyntax)
             {
                 WhileStatementSyntax whileSyntax = stmtSyntax as WhileStatementSyntax;
-                GetExpressionSyntax(whileSyntax.Condition);
+                ParseExpressionSyntax(whileSyntax.Condition);
                 ParseStatementSyntax(whileSyntax.Statement);
             }
             else if (stmtSyntax is DoStatementSyntax)
             {
                 DoStatementSyntax doStatementSyntax = stmtSyntax as DoStatementSyntax;
-                GetExpressionSyntax(doStatementSyntax.Condition);
+                ParseExpressionSyntax(doStatementSyntax.Condition);
                 ParseStatementSyntax(doStatementSyntax.Statement);
             }
             else if (stmtSyntax is SwitchStatementSyntax)
             {
                 SwitchStatementSyntax switchStatementSyntax = stmtSyntax as SwitchStatementSyntax;
-                GetExpressionSyntax(switchStatementSyntax.Expression);
+                ParseExpressionSyntax(switchStatementSyntax.Expression);
                 foreach (SwitchSectionSyntax swiSecSyntax in switchStatementSyntax.Sections)
                 {
                     ParseCsharpStatements(swiSecSyntax.Statements);
@@ -294,7 +290,7 @@ public class ConditionValidator
             else if (stmtSyntax is ForEachStatementSyntax)
             {
                 ForEachStatementSyntax forEachStatementSyntax = stmtSyntax as ForEachStatementSyntax;
-                GetExpressionSyntax(forEachStatementSyntax.Expression);
+                ParseExpressionSyntax(forEachStatementSyntax.Expression);
             }
             else
             {
@@ -303,7 +299,7 @@ public class ConditionValidator
         }
     }
 
-    private void GetExpressionSyntax(ExpressionSyntax exprSyntax)
+    private void ParseExpressionSyntax(ExpressionSyntax exprSyntax)
     {
         if (exprSyntax is IdentifierNameSyntax)
         {
@@ -316,14 +312,14 @@ public class ConditionValidator
         else if (exprSyntax is BinaryExpressionSyntax)
         {
             BinaryExpressionSyntax binaryExprSyntax = exprSyntax as BinaryExpressionSyntax;
-            GetExpressionSyntax(binaryExprSyntax.Left);
-            GetExpressionSyntax(binaryExprSyntax.Right);
+            ParseExpressionSyntax(binaryExprSyntax.Left);
+            ParseExpressionSyntax(binaryExprSyntax.Right);
         }
             else if (exprSyntax is AssignmentExpressionSyntax)
             {
                 AssignmentExpressionSyntax assnExprSyntax = exprSyntax as AssignmentExpressionSyntax;
-                GetExpressionSyntax(assnExprSyntax.Left);
-                GetExpressionSyntax(assnExprSyntax.Right);
+                ParseExpressionSyntax(assnExprSyntax.Left);
+                ParseExpressionSyntax(assnExprSyntax.Right);
             }
             else if (exprSyntax is InvocationExpressionSyntax)
             {
@@ -332,16 +328,16 @@ public class ConditionValidator
             else if (exprSyntax is MemberAccessExpressionSyntax)
             {
                 MemberAccessExpressionSyntax mbrAccessExprSyntax = exprSyntax as MemberAccessExpressionSyntax;
-                GetExpressionSyntax(mbrAccessExprSyntax.Expression);
+                ParseExpressionSyntax(mbrAccessExprSyntax.Expression);
             }
             else if (exprSyntax is ParenthesizedExpressionSyntax)
             {
-                GetExpressionSyntax((exprSyntax as ParenthesizedExpressionSyntax).Expression);
+                ParseExpressionSyntax((exprSyntax as ParenthesizedExpressionSyntax).Expression);
             }
             else if (exprSyntax is PostfixUnaryExpressionSyntax)
             {
                 PostfixUnaryExpressionSyntax postFixExprSyntax = exprSyntax as PostfixUnaryExpressionSyntax;
-                GetExpressionSyntax(postFixExprSyntax.Operand);
+                ParseExpressionSyntax(postFixExprSyntax.Operand);
             }
             else if (exprSyntax is PredefinedTypeSyntax)
             {
@@ -350,7 +346,7 @@ public class ConditionValidator
             else if (exprSyntax is PrefixUnaryExpressionSyntax)
             {
                 PrefixUnaryExpressionSyntax prefixUnaryExprSyntax = exprSyntax as PrefixUnaryExpressionSyntax;
-                GetExpressionSyntax(prefixUnaryExprSyntax.Operand);
+                ParseExpressionSyntax(prefixUnaryExprSyntax.Operand);
             }
             else if (exprSyntax is ObjectCreationExpressionSyntax)
             {
@@ -361,29 +357,29 @@ public class ConditionValidator
                 InitializerExpressionSyntax initExprSyntax = exprSyntax as InitializerExpressionSyntax;
                 foreach (ExpressionSyntax exprInSyntax in initExprSyntax.Expressions)
                 {
-                    GetExpressionSyntax(exprInSyntax);
+                    ParseExpressionSyntax(exprInSyntax);
                 }
             }
             else if (exprSyntax is CastExpressionSyntax)
             {
                 CastExpressionSyntax castExprSyntax = exprSyntax as CastExpressionSyntax;
-                GetExpressionSyntax(castExprSyntax.Expression);
+                ParseExpressionSyntax(castExprSyntax.Expression);
             }
             else if (exprSyntax is ElementAccessExpressionSyntax)
             {
                 ElementAccessExpressionSyntax eleAccessExprSyntax = exprSyntax as ElementAccessExpressionSyntax;
-                GetExpressionSyntax(eleAccessExprSyntax.Expression);
+                ParseExpressionSyntax(eleAccessExprSyntax.Expression);
             }
             else if (exprSyntax is ArrayCreationExpressionSyntax)
             {
                 ArrayCreationExpressionSyntax arrCreationExprSyntax = exprSyntax as ArrayCreationExpressionSyntax;
-                GetExpressionSyntax(arrCreationExprSyntax.Initializer);
+                ParseExpressionSyntax(arrCreationExprSyntax.Initializer);
             }
             else if (exprSyntax is ConditionalExpressionSyntax)
             {
                 // conditionExpressionSyntax are calcculated as :: Condition ? a : b
                 ConditionalExpressionSyntax conditionExpressionSyntax = (ConditionalExpressionSyntax)exprSyntax;
-                GetExpressionSyntax(conditionExpressionSyntax.Condition);
+                ParseExpressionSyntax(conditionExpressionSyntax.Condition);
             }
             else
             {
@@ -394,7 +390,7 @@ public class ConditionValidator
     {
         foreach (var expression in lstExpression)
         {
-            GetExpressionSyntax(expression);
+            ParseExpressionSyntax(expression);
         }
     }
 
