@@ -76,7 +76,7 @@ namespace VT5_HART_ImportExportUIP
                 communication = true;
                 // Only a value whose text is "1" counts as write-protected. Every other value
                 // returns false.
-                if (results[0].GetValue().ToString().Equals("1") || results[0].GetValue().ToString().Equals("1"))
+                if (results[0].GetValue().ToString().Equals("1"))
                     return true;
                 else
                     return false;
@@ -447,7 +447,7 @@ namespace VT5_HART_ImportExportUIP
                             // "<Enumeration><EnumerationItems>…</EnumerationItems></Enumeration>".
                             String xml = rr.Value.ValXml.ToString().Replace("<Enumeration>", "<Enumeration><EnumerationItems>").Replace("</Enumeration>", "</EnumerationItems></Enumeration>");
 
-                            UidLayoutInformation enumStructure = Serializer<UidLayoutInformation>.DeserializeXmlText(xml.ToString());
+                            UidLayoutInformation enumStructure = Serializer<UidLayoutInformation>.DeserializeXmlText(xml);
 
                             if (!enumItemCollection.ContainsKey(vd.Name))
                             {
@@ -481,7 +481,7 @@ namespace VT5_HART_ImportExportUIP
                             // Same wrapping as for enumerations, here around BitEnumerationItems.
                             String xml = rr.Value.ValXml.ToString().Replace("<BitEnumeration>", "<BitEnumeration><BitEnumerationItems>").Replace("</BitEnumeration>", "</BitEnumerationItems></BitEnumeration>");
 
-                            UidLayoutInformation bitStructure = Serializer<UidLayoutInformation>.DeserializeXmlText(xml.ToString());
+                            UidLayoutInformation bitStructure = Serializer<UidLayoutInformation>.DeserializeXmlText(xml);
 
                             // First list per name wins, and the reference name gets the "_bit"
                             // suffix.

@@ -360,7 +360,6 @@ namespace VT5_HART_ImportExportUIP
         public virtual Byte[] PackData()
         {
             Byte[] dataBuffer = null;
-            Byte[] tempDataBuffer = null;
 
             if (_Requests == null)
             {
@@ -411,7 +410,6 @@ namespace VT5_HART_ImportExportUIP
                     if (param.Position != currentPosition)
                     {
                         Byte[] packedValue = param.Pack();
-                        tempDataBuffer = packedValue;
                         Array.Copy(packedValue, 0, dataBuffer, currentPacketIndex, param.Length);
 
                         parameterStartIndex = currentPacketIndex;

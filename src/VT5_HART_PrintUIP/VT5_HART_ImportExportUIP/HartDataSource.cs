@@ -162,7 +162,7 @@ namespace VT5_HART_ImportExportUIP
                 _Logger.Error("HartDataSource::Read:Failed to process the read request, input argument is null or invalid");
                 return;
             }
-            var requestItems = (DpiList<ReadSpecifier>)readRequest.ReadSpecifiers;
+            var requestItems = readRequest.ReadSpecifiers;
             // This must run before ValidateCache. It creates one Bad result per name, and
             // ValidateCache and the transaction loop then update those results in place. It also
             // removes locally sourced names from the request, so they never reach a command map.
@@ -245,7 +245,7 @@ namespace VT5_HART_ImportExportUIP
                         // BeginTransaction is followed at once by EndTransaction, so each
                         // transaction completes before the next one is packed. The callback does
                         // nothing.
-                        var cookie = _CommunicationChannel?.BeginTransaction(transactionRequest, (AsyncCallback)(asyncState => { }), null);
+                        var cookie = _CommunicationChannel?.BeginTransaction(transactionRequest, asyncState => { }, null);
 
                         var response = _CommunicationChannel?.EndTransaction(cookie);
                         // A null response is only logged. The items keep the status they already
@@ -325,7 +325,7 @@ namespace VT5_HART_ImportExportUIP
             // This is set before any work so that reads running meanwhile skip progress reporting.
             // It is cleared in the finally block and on the early return below.
             _isWriteInProgress = true;
-          var requestItems= (DpiList<WriteSpecifier>)writeRequest.WriteSpecifiers;
+          var requestItems= writeRequest.WriteSpecifiers;
             // This must run before GetWriteCommandMap. Locally sourced items are taken out of the
             // request list here, so they are cached with the value as given, never scaled and
             // never sent to the device. Every other name starts with StatusCode.Bad and only turns
@@ -355,7 +355,7 @@ namespace VT5_HART_ImportExportUIP
                     var items = commandMap[commandNumber];
                     HartCommand cmd = _HartCommandConfiguration.GetCommand(commandNumber);
 
-                    if (cmd == null || cmd == null)
+                    if (cmd == null)
                     {
                         _Logger.Error(string.Format("HartDataSource::Write:Command configuration is not avilable, failed to process the item for the command {0}", cmd));
                         continue;
@@ -393,7 +393,7 @@ namespace VT5_HART_ImportExportUIP
                         {
                             continue;
                         }
-                        var cookie = _CommunicationChannel?.BeginTransaction(transactionRequest, (AsyncCallback)(asyncState => { }), null);
+                        var cookie = _CommunicationChannel?.BeginTransaction(transactionRequest, asyncState => { }, null);
                         var response = _CommunicationChannel?.EndTransaction(cookie);
 
                         if (response == null)
