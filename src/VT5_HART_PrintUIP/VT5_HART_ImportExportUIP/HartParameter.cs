@@ -258,14 +258,14 @@ namespace VT5_HART_ImportExportUIP
                                     charArrayCount++;
                                 }
 
-                                byte[] temp = BitConverter.GetBytes(x);
+                                byte[] groupBytes = BitConverter.GetBytes(x);
 
                                 // BitConverter yields little-endian bytes here, so indices 2, 1, 0
                                 // write the 24 used bits most significant first; byte 3 is always
                                 // zero because only 24 bits were shifted in.
                                 for (int count = 2; count >= 0; count--)
                                 {
-                                    Buffer[index] = temp[count];
+                                    Buffer[index] = groupBytes[count];
                                     index++;
                                 }
 
