@@ -8,7 +8,7 @@ using System.Windows.Shapes;
 namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 {
     /// <summary>
-    /// Circular gauge of the Guage control: a dial from MinValue to MaxValue over ScaleSweepAngle degrees, starting
+    /// Circular gauge of the Gauge control: a dial from MinValue to MaxValue over ScaleSweepAngle degrees, starting
     /// at ScaleStartAngle, with a range indicator ring (below, within and above the optimal range), a scale with
     /// labels, a pointer at CurrentValue and the value as text. Derived gauges draw their own range indicator.
     /// </summary>
@@ -18,7 +18,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         public static readonly DependencyProperty MinValueProperty = DependencyProperty.Register("MinValue", typeof(double), typeof(CircularGaugeControl), new PropertyMetadata(0.0, OnGaugePropertyChanged));
         public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register("MaxValue", typeof(double), typeof(CircularGaugeControl), new PropertyMetadata(100.0, OnGaugePropertyChanged));
 
-        /// <summary>Set once the limits are known; until then SetGuageScale draws nothing.</summary>
+        /// <summary>Set once the limits are known; until then SetGaugeScale draws nothing.</summary>
         public bool _CanApplyScale;
 
         protected double _ArcRadius1;
@@ -92,7 +92,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         public bool IsFixedLimit { get; set; }
 
         /// <summary>Draws the dial for the current limits, once they are known.</summary>
-        public void SetGuageScale()
+        public void SetGaugeScale()
         {
             if (!_CanApplyScale)
                 return;
@@ -101,7 +101,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
         private static void OnGaugePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as CircularGaugeControl)?.SetGuageScale();
+            (d as CircularGaugeControl)?.SetGaugeScale();
         }
 
         private void Redraw()

@@ -618,7 +618,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// The attribute name is spelled "guageType", so layout files must use that spelling.
         /// </summary>
         [ConfigXMLFieldAttribute("guageType")]
-        public string GuageType { get; set; }
+        public string GaugeType { get; set; }
         [ConfigXMLFieldAttribute("lowerLimit")]
         public string LowerLimit { get; set; }
         [ConfigXMLFieldAttribute("upperLimit")]

@@ -11,36 +11,36 @@ using System.Windows.Media;
 namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 {
     /// <summary>
-    /// Interaction logic for Guage.xaml
+    /// Interaction logic for Gauge.xaml
     /// </summary>
-    public partial class Guage : DataControl
+    public partial class Gauge : DataControl
     {
 
         #region Public Methods
 
         /// <summary>
-        /// Initializes a new instance of Guage class
+        /// Initializes a new instance of Gauge class
         /// </summary>
-        public Guage()
+        public Gauge()
         {
             this.InitializeComponent();
             // Limits are applied again once the control is loaded, because Initialize applies only
             // Static limits and Dynamic ones need the controller and device.
-            this.Loaded += GuageControl_Loaded;
+            this.Loaded += GaugeControl_Loaded;
         }
 
         /// <summary>
-        /// Guage Control Loaded event to get refresh and sets its attributes 
+        /// Gauge Control Loaded event to get refresh and sets its attributes 
         /// after render is completed
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void GuageControl_Loaded(object sender, RoutedEventArgs e)
+        void GaugeControl_Loaded(object sender, RoutedEventArgs e)
         {
             // This runs on every Loaded, so adding the control to the tree again re-reads the
             // limits. While _GaugeType is still empty because Initialize has not run, this changes
             // nothing.
-            SetGuageType(_GaugeType);
+            SetGaugeType(_GaugeType);
             SetOptimalRanges();
             DataContext = this;
         }
@@ -59,7 +59,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // NaN goes to the dial directly and skips the float parse in ValueChanged.
             if (this.DataItem.DeviceValue.Equals(double.NaN))
             {
-                GuageText.CurrentValue = double.NaN;
+                GaugeText.CurrentValue = double.NaN;
                 return;
             }
              
@@ -89,8 +89,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // through Invoke, which blocks until it is done.
             if (Dispatcher.CheckAccess())
             {
-              GuageText.CurrentValue = value;
-              GuageText.UpdateLayout();
+              GaugeText.CurrentValue = value;
+              GaugeText.UpdateLayout();
             }
             else
             {
@@ -100,8 +100,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 }));
                 return;
             }
-            GuageText.CurrentValue = ((value != GuageText.CurrentValue) && (value != 0)) ? GuageText.CurrentValue : GuageText.CurrentValue += 0.00001;
-            GuageText.UpdateLayout();
+            GaugeText.CurrentValue = ((value != GaugeText.CurrentValue) && (value != 0)) ? GaugeText.CurrentValue : GaugeText.CurrentValue += 0.00001;
+            GaugeText.UpdateLayout();
         }
 
         /// <summary>
@@ -123,14 +123,14 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 _Log.Error("Gauge::Initialize: Failed to typecast Control Definition as Gauge Control Definition. Gauge Control Definition is Null", LogType.Debug);
                 return;
             }
-            GuageText.IsWaitingForCallback = false;
+            GaugeText.IsWaitingForCallback = false;
             //Initialize DataModel properties
             SetDataItem(Definition.DataItem);
 
             UpdateText();
 
             //save the gauge type
-            _GaugeType = (Definition as GaugeControlDefinition).GuageType;
+            _GaugeType = (Definition as GaugeControlDefinition).GaugeType;
 
             //Initialize Presentation properties
             SetMargin(gaugeControlDefinition);
@@ -141,7 +141,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // changes.
             if (_GaugeType == "Static")
             {
-                SetGuageType(_GaugeType);
+                SetGaugeType(_GaugeType);
             }
 
             // Every gauge type is reset to 0–100 here, including the Static limits set just above.
@@ -157,11 +157,11 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// limits. Empty or other type names change nothing, and names are compared
         /// case-sensitively.
         /// </summary>
-        private void SetGuageType(string guageType)
+        private void SetGaugeType(string gaugeType)
         {
-            if (!string.IsNullOrEmpty(guageType))
+            if (!string.IsNullOrEmpty(gaugeType))
             {
-                switch (guageType)
+                switch (gaugeType)
                 {
                     case "Static":
                         float lowerlimit = 0.0F, upperlimit = 0.0F;
@@ -169,12 +169,12 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                         // Definition the parse is skipped and that limit stays 0.
                         if (Definition != null && !float.TryParse((Definition as GaugeControlDefinition).LowerLimit, out lowerlimit))
                         {
-                            _Log.Debug(string.Format("Gauge::SetGuageType: Failed to set Gauge limit. Gauge Definition {0} lowerlimit value is not able to convert to float type", Definition.DataItem), LogType.Debug);
+                            _Log.Debug(string.Format("Gauge::SetGaugeType: Failed to set Gauge limit. Gauge Definition {0} lowerlimit value is not able to convert to float type", Definition.DataItem), LogType.Debug);
                             return;
                         }
                         if (Definition != null && !float.TryParse((Definition as GaugeControlDefinition).UpperLimit, out upperlimit))
                         {
-                            _Log.Debug(string.Format("Gauge::SetGuageType: Failed to set Gauge limit. Gauge Definition {0} upperlimit value is not able to convert to float type", Definition.DataItem), LogType.Debug);
+                            _Log.Debug(string.Format("Gauge::SetGaugeType: Failed to set Gauge limit. Gauge Definition {0} upperlimit value is not able to convert to float type", Definition.DataItem), LogType.Debug);
                             return;
                         }
                         SetLimits(lowerlimit, upperlimit);
@@ -183,16 +183,16 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     case "Dynamic":
                         // This is cleared before the checks below, so the gauge stops being
                         // fixed-limit even if reading the limits fails.
-                        GuageText.IsFixedLimit = false;
+                        GaugeText.IsFixedLimit = false;
                         if (Controller == null || Controller.Device == null)
                         {
-                            _Log.Error(string.Format("Gauge::SetGuageType : Failed to set the Gauge limit for variable {0}. Controller or Device is Null", DataItem.Name), LogType.Debug);
+                            _Log.Error(string.Format("Gauge::SetGaugeType : Failed to set the Gauge limit for variable {0}. Controller or Device is Null", DataItem.Name), LogType.Debug);
                             return;
                         }
                         VariableDefinition variableDefinition = Controller.Device.FDADeviceConfiguration.GetVariableDefinition(DataItem.Name);
                         if (variableDefinition == null)
                         {
-                            _Log.Error(string.Format("Gauge::SetGuageType : Failed to get variable definition for variable {0}. Variable definition is Null", DataItem.Name), LogType.Debug);
+                            _Log.Error(string.Format("Gauge::SetGaugeType : Failed to get variable definition for variable {0}. Variable definition is Null", DataItem.Name), LogType.Debug);
                             return;
                         }
                         _LowerLimitItemName = variableDefinition.LowerLimit;
@@ -211,24 +211,24 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                             float lowerLimit = 0.0F;
                             if (!(float.TryParse(lowerlimitvalue.ToString(), out lowerLimit)))
                             {
-                                _Log.Error(string.Format("Gauge::SetGuageType: Failed to set the Gauge limit. Gauge Definition {0} lowerlimit value {1} is not able to convert to float type", Definition.DataItem, lowerlimitvalue), LogType.Debug);
+                                _Log.Error(string.Format("Gauge::SetGaugeType: Failed to set the Gauge limit. Gauge Definition {0} lowerlimit value {1} is not able to convert to float type", Definition.DataItem, lowerlimitvalue), LogType.Debug);
                                 return;
                             }
                             float upperLimit;
                             if (!(float.TryParse(upperlimitvalue.ToString(), out upperLimit)))
                             {
-                                _Log.Error(string.Format("Gauge::SetGuageType: Failed to set the Gauge limit. Gauge Definition {0} upperlimit value {1} is not able to convert to float type", Definition.DataItem, upperlimitvalue), LogType.Debug);
+                                _Log.Error(string.Format("Gauge::SetGaugeType: Failed to set the Gauge limit. Gauge Definition {0} upperlimit value {1} is not able to convert to float type", Definition.DataItem, upperlimitvalue), LogType.Debug);
                                 return;
                             }
                             double lowerLimitDouble = 0.0d, upperLimitDouble = 0.0d;
                             if (!(double.TryParse(lowerlimitvalue.ToString(), out lowerLimitDouble)))
                             {
-                                _Log.Error(string.Format("Gauge::SetGuageType: Failed to set the Gauge limit. Gauge Definition {0} lowerlimit value {1} is not able to convert to double type", Definition.DataItem, lowerlimitvalue), LogType.Debug);
+                                _Log.Error(string.Format("Gauge::SetGaugeType: Failed to set the Gauge limit. Gauge Definition {0} lowerlimit value {1} is not able to convert to double type", Definition.DataItem, lowerlimitvalue), LogType.Debug);
                                 return;
                             }
                             if (!(double.TryParse(upperlimitvalue.ToString(), out upperLimitDouble)))
                             {
-                                _Log.Error(string.Format("Gauge::SetGuageType: Failed to set the Gauge limit. Gauge Definition {0} upperlimit value {1} is not able to convert to double type", Definition.DataItem, upperlimitvalue), LogType.Debug);
+                                _Log.Error(string.Format("Gauge::SetGaugeType: Failed to set the Gauge limit. Gauge Definition {0} upperlimit value {1} is not able to convert to double type", Definition.DataItem, upperlimitvalue), LogType.Debug);
                                 return;
                             }
                             // Reversed, equal or infinite limits fall back to 0–100. For example,
@@ -242,12 +242,12 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                             {
                                 if (!(float.TryParse(lowerlimitvalue.ToString(), out lowerLimit)))
                                 {
-                                    _Log.Error(string.Format("Gauge::SetGuageType: Failed to set the Gauge limit. Gauge Definition {0} lowerlimit value {1} is not able to convert to float type", Definition.DataItem, lowerLimit), LogType.Debug);
+                                    _Log.Error(string.Format("Gauge::SetGaugeType: Failed to set the Gauge limit. Gauge Definition {0} lowerlimit value {1} is not able to convert to float type", Definition.DataItem, lowerLimit), LogType.Debug);
                                     return;
                                 }
                                 if (!(float.TryParse(upperlimitvalue.ToString(), out upperLimit)))
                                 {
-                                    _Log.Error(string.Format("Gauge::SetGuageType: Failed to set the Gauge limit. Gauge Definition {0} upperlimit value {1} is not able to convert to float type", Definition.DataItem, upperLimit), LogType.Debug);
+                                    _Log.Error(string.Format("Gauge::SetGaugeType: Failed to set the Gauge limit. Gauge Definition {0} upperlimit value {1} is not able to convert to float type", Definition.DataItem, upperLimit), LogType.Debug);
                                     return;
                                 }
                                 // The scale is rebuilt only when this pair differs from the last
@@ -260,8 +260,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                                     _OldLowerLimit = lowerLimit;
                                     _OldUpperLimit = upperLimit;
                                     SetLimits(lowerLimit, upperLimit);
-                                    GuageText._CanApplyScale = true;
-                                    GuageText.SetGuageScale();
+                                    GaugeText._CanApplyScale = true;
+                                    GaugeText.SetGaugeScale();
                                 }
                             }
                         }
@@ -281,10 +281,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             MinimumValue = 0.0F;
             MaximumValue = 100.0F;
             _OldLowerLimit = _OldUpperLimit = 0.0F;
-            GuageText.MinValue = MinimumValue;
-            GuageText.MaxValue = MaximumValue;
-            GuageText._CanApplyScale = true;
-            GuageText.SetGuageScale();
+            GaugeText.MinValue = MinimumValue;
+            GaugeText.MaxValue = MaximumValue;
+            GaugeText._CanApplyScale = true;
+            GaugeText.SetGaugeScale();
         }
 
         /// <summary>
@@ -297,8 +297,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             MinimumValue = lowerLimit;
             MaximumValue = upperLimit;
 
-            GuageText.MinValue = MinimumValue;
-            GuageText.MaxValue = MaximumValue;
+            GaugeText.MinValue = MinimumValue;
+            GaugeText.MaxValue = MaximumValue;
 
             // The current reading is pushed again before the scale is rebuilt, so the needle is
             // placed against the new limits.
@@ -306,7 +306,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             {
                 ValueChanged(this.DataItem.DeviceValue);
             }
-            GuageText.SetGuageScale();
+            GaugeText.SetGaugeScale();
         }
 
         /// <summary>
@@ -318,7 +318,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // text to white, even if parsing then fails.
             if (Definition != null && !string.IsNullOrEmpty((Definition as GaugeControlDefinition).OptimalRangeLow))
             {
-                GuageText.DialTextColor = System.Windows.Media.Colors.White;
+                GaugeText.DialTextColor = System.Windows.Media.Colors.White;
                 float optimalrangelowvalue = 0.0F;
                 if (!(float.TryParse((Definition as GaugeControlDefinition).OptimalRangeLow, out optimalrangelowvalue)))
                 {
@@ -348,7 +348,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         {
             // Only the Loaded handler is detached here; the rest is left to the base.
             if(isDisposable)
-                this.Loaded -= GuageControl_Loaded;
+                this.Loaded -= GaugeControl_Loaded;
             base.Dispose(isDisposable);
         }
 
@@ -367,17 +367,17 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 // Only dynamic gauges take their range from the limit items.
                 if (_GaugeType == "Dynamic")
                 {
-                    // The notification may arrive off the UI thread. Invoke runs SetGuageType
+                    // The notification may arrive off the UI thread. Invoke runs SetGaugeType
                     // there and waits for it to finish.
                     if (Dispatcher.CheckAccess())
                     {
-                        SetGuageType(_GaugeType);
+                        SetGaugeType(_GaugeType);
                     }
                     else
                     {
                         Dispatcher.Invoke(new Action(delegate
                         {
-                            SetGuageType(_GaugeType);
+                            SetGaugeType(_GaugeType);
                         }));
                     }
                 }
@@ -400,13 +400,13 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 {
                     if (Dispatcher.CheckAccess())
                     {
-                        SetGuageType(_GaugeType);
+                        SetGaugeType(_GaugeType);
                     }
                     else
                     {
                         Dispatcher.Invoke(new Action(delegate
                         {
-                            SetGuageType(_GaugeType);
+                            SetGaugeType(_GaugeType);
                         }));
                     }
                    
@@ -414,15 +414,15 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
         }
 
-        private void GuageDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        private void GaugeDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             CircularGaugeControl ctrl = sender as CircularGaugeControl;
             if (ctrl != null)
             {
-                Guage guageControl = ctrl.DataContext as Guage;
-                if (guageControl != null)
+                Gauge gaugeControl = ctrl.DataContext as Gauge;
+                if (gaugeControl != null)
                 {
-                    this.DataItem = guageControl.DataItem;
+                    this.DataItem = gaugeControl.DataItem;
                 }
             }
         }
@@ -434,32 +434,32 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         #region DependencyProperty
 
         public static readonly DependencyProperty ValueProperty =
-           DependencyProperty.Register("Value", typeof(double), typeof(Guage), null);
+           DependencyProperty.Register("Value", typeof(double), typeof(Gauge), null);
 
         /// <summary>
         /// Dependency property for OptimalRangeMinValue
         /// </summary>
         public static readonly DependencyProperty OptimalRangeMinValueProperty =
-            DependencyProperty.Register("OptimalRangeMinValue", typeof(float), typeof(Guage), new UIPropertyMetadata());
+            DependencyProperty.Register("OptimalRangeMinValue", typeof(float), typeof(Gauge), new UIPropertyMetadata());
 
 
         /// <summary>
         /// Dependency property for OptimalRangeMaxValue
         /// </summary>
         public static readonly DependencyProperty OptimalRangeMaxValueProperty =
-            DependencyProperty.Register("OptimalRangeMaxValue", typeof(float), typeof(Guage), new UIPropertyMetadata());
+            DependencyProperty.Register("OptimalRangeMaxValue", typeof(float), typeof(Gauge), new UIPropertyMetadata());
 
         /// <summary>
         /// Dependency property for MinimumValue
         /// </summary>
         public static readonly DependencyProperty MinimumValueProperty =
-            DependencyProperty.Register("MinimumValue", typeof(float), typeof(Guage), new UIPropertyMetadata());
+            DependencyProperty.Register("MinimumValue", typeof(float), typeof(Gauge), new UIPropertyMetadata());
 
         /// <summary>
         /// Dependency property for MaximumValue
         /// </summary>
         public static readonly DependencyProperty MaximumValueProperty =
-            DependencyProperty.Register("MaximumValue", typeof(float), typeof(Guage), new UIPropertyMetadata());
+            DependencyProperty.Register("MaximumValue", typeof(float), typeof(Gauge), new UIPropertyMetadata());
 
         #endregion
 
@@ -467,7 +467,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         #region Properties
         
         /// <summary>
-        /// Value Property of guage 
+        /// Value Property of gauge 
         /// </summary>
         public double Value
         {
@@ -482,7 +482,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         }
 
         /// <summary>
-        /// Minimum Value Property of guage
+        /// Minimum Value Property of gauge
         /// </summary>
         public float MinimumValue
         {
@@ -497,7 +497,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         }
 
         /// <summary>
-        /// Maximum Value Property of guage
+        /// Maximum Value Property of gauge
         /// </summary>
         public float MaximumValue
         {
@@ -547,7 +547,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
         /// <summary>
         /// Holds "Static" or "Dynamic" from the definition and is set in Initialize. While it is
-        /// empty, SetGuageType does nothing.
+        /// empty, SetGaugeType does nothing.
         /// </summary>
         private string _GaugeType = string.Empty;
 
