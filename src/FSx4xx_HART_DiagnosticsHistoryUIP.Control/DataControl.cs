@@ -51,8 +51,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     if (!String.IsNullOrEmpty(this.Definition.UnitItem))
                         unitName = this.Definition.UnitItem;
                     else
-                        unitName = (DataItem as DataItem) != null ?
-                            (DataItem as DataItem).Definition.Unit :
+                        unitName = DataItem != null ?
+                            DataItem.Definition.Unit :
                             string.Empty;
 
                     if (!string.IsNullOrEmpty(unitName))
@@ -639,9 +639,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             if (this.Definition != null && DataItem != null)
             {
-                // Casting DataItem to DataItem is a no-op; this line needs a bound DataItem with a
-                // definition.
-                unitPropertyDef = (DataItem as DataItem).Definition.GetElement("Unit") as PropertyDefinition;
+                // This line needs a bound DataItem with a definition.
+                unitPropertyDef = DataItem.Definition.GetElement("Unit") as PropertyDefinition;
                 if (unitPropertyDef != null && unitPropertyDef.Value != null)
                 {
                     VariableDefinition unitVariableDefinition = Device.FDADeviceConfiguration.GetVariableDefinition(unitPropertyDef.Value);

@@ -582,10 +582,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     ReadAlarmCounterAndTimeStamp(SimlnBitOffsetValue);
 
                     strTimestampAndDuration[0] = this._strAlarmTimeStamp;
-                    strTimestampAndDuration[1] = Device.ResourceProvider.GetString((string)HtDiangnosisHistory[("ErrorCode")].ToString());
-                    strTimestampAndDuration[2] = Device.ResourceProvider.GetString((string)HtDiangnosisHistory[("Name")].ToString());
-                    strTimestampAndDuration[3] = Device.ResourceProvider.GetString((string)HtDiangnosisHistory[("PossibleCause")].ToString());
-                    strTimestampAndDuration[4] = Device.ResourceProvider.GetString((string)HtDiangnosisHistory[("SuggestedAction")].ToString());
+                    strTimestampAndDuration[1] = Device.ResourceProvider.GetString(HtDiangnosisHistory[("ErrorCode")].ToString());
+                    strTimestampAndDuration[2] = Device.ResourceProvider.GetString(HtDiangnosisHistory[("Name")].ToString());
+                    strTimestampAndDuration[3] = Device.ResourceProvider.GetString(HtDiangnosisHistory[("PossibleCause")].ToString());
+                    strTimestampAndDuration[4] = Device.ResourceProvider.GetString(HtDiangnosisHistory[("SuggestedAction")].ToString());
                     // The Totalizer column shows the alarm counter, formatted with the current
                     // culture.
                     strTimestampAndDuration[5] = Convert.ToString(this._dblAlarmCounter, NumberFormatInfo.CurrentInfo);

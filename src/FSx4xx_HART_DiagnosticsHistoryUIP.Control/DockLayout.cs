@@ -349,11 +349,11 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                         if (child == null)
                             continue;
 
-                        IControl disposeable = null;
+                        IControl control = null;
 
                         if (child is IControl)
                         {
-                            disposeable = child as IControl;
+                            control = child as IControl;
                         }
                         else if (child is ScrollViewer)
                         {
@@ -361,15 +361,15 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
                             if (sv != null)
                             {
-                                disposeable = sv.Content as IControl;
+                                control = sv.Content as IControl;
                             }
                         }
 
 
-                        if (disposeable != null)
+                        if (control != null)
                         {
-                            ((IDisposable)disposeable).Dispose();
-                            disposeable = null;
+                            control.Dispose();
+                            control = null;
                         }
                     }
 

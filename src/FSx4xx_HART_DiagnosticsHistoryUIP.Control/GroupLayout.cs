@@ -129,7 +129,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             {
                 // A child that is not a ControlDefinition makes this cast throw rather than yield
                 // null, so only null entries are skipped.
-                ControlDefinition controlDefinition = (ControlDefinition)(object)childDefinition;
+                ControlDefinition controlDefinition = (ControlDefinition)childDefinition;
                 if (controlDefinition == null)
                 {
                     Logger.Debug("GroupLayout::Initialize: Failed to Initialize Group Layout. Children control definition is null");
