@@ -197,11 +197,11 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                                     {
                                         if (_Device != null && readResponse != null)
                                         {
-                                            ReadResult readResult1 = readResponse.Find(R => R.Name.Equals(unitBindableItem.Name));
+                                            ReadResult unitReadResult = readResponse.Find(R => R.Name.Equals(unitBindableItem.Name));
 
-                                            if (unitBindableItem != null && readResult1 != null && readResult1.GetValue() != null)
+                                            if (unitBindableItem != null && unitReadResult != null && unitReadResult.GetValue() != null)
                                             {
-                                                unitBindableItem.Value = readResult1.GetValue();
+                                                unitBindableItem.Value = unitReadResult.GetValue();
                                                 SetValue(unitBindableItem.Text);
                                             }
                                         }

@@ -89,16 +89,16 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                                 }
                             }
 
-                            object offSet;
+                            object itemValue;
                             if (_Definition == null)
                             {
                                 continue;
                             }
 
-                            offSet = itemDefinition.Value;
+                            itemValue = itemDefinition.Value;
                             // Converts the textual item value to the variable's data type. For
                             // example, "3" becomes int 3 for Int16.
-                            SetUnitValue(_Definition.DataType, itemDefinition.Value, out offSet);
+                            SetUnitValue(_Definition.DataType, itemDefinition.Value, out itemValue);
                             string text = string.Empty;
                             if (!string.IsNullOrEmpty(itemDefinition.SpecialEnumName))
                             {
@@ -149,10 +149,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                                                     {
                                                         text = string.Format("{0} {1}", definition.PrefixLabel, text);
                                                     }
-                                                    // offSet is captured from the enclosing iteration:
+                                                    // itemValue is captured from the enclosing iteration:
                                                     // the value of the item that issued this read.
-                                                    EnumItem dataValue2 = new EnumItem(definition.Name, offSet, text, _Log);
-                                                    AddEnumItem(dataValue2);
+                                                    EnumItem specialEnumItem = new EnumItem(definition.Name, itemValue, text, _Log);
+                                                    AddEnumItem(specialEnumItem);
                                                 }
                                             }
                                         }
@@ -176,7 +176,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                                     // localizes it and adds a delimiter.
                                     text = string.Format("{0} {1}", itemDefinition.PrefixLabel, text);
                                 }
-                                EnumItem dataValue = new EnumItem(itemDefinition.Name, offSet, text, _Log);
+                                EnumItem dataValue = new EnumItem(itemDefinition.Name, itemValue, text, _Log);
                                 AddEnumItem(dataValue);
                             }
                         }

@@ -344,11 +344,11 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     {
                         if (!string.IsNullOrEmpty(elementValue))
                         {
-                            bool offValue = false;
+                            bool parsedValue = false;
                             
-                                Boolean.TryParse(elementValue, out offValue);
+                                Boolean.TryParse(elementValue, out parsedValue);
                             
-                            unitValue = offValue;
+                            unitValue = parsedValue;
                         }
                         break;
                     }
@@ -360,11 +360,11 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     {
                         if (!string.IsNullOrEmpty(elementValue))
                         {
-                            int offValue = 0;
+                            int parsedValue = 0;
 
-                                int.TryParse(elementValue, out offValue);
+                                int.TryParse(elementValue, out parsedValue);
 
-                            unitValue = offValue;
+                            unitValue = parsedValue;
                         }
                         break;
                     }
@@ -376,11 +376,11 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     {
                         if (!string.IsNullOrEmpty(elementValue))
                         {
-                            uint offValue = 0;
+                            uint parsedValue = 0;
 
-                                uint.TryParse(elementValue, out offValue);
+                                uint.TryParse(elementValue, out parsedValue);
 
-                            unitValue = offValue;
+                            unitValue = parsedValue;
                         }
                         break;
                     }
@@ -393,10 +393,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     {
                         if (!string.IsNullOrEmpty(elementValue))
                         {
-                            float offValue = 0;
+                            float parsedValue = 0;
 
-                                float.TryParse(elementValue, out offValue);
-                            unitValue = offValue;
+                                float.TryParse(elementValue, out parsedValue);
+                            unitValue = parsedValue;
                         }
                         break;
                     }
@@ -405,9 +405,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     {
                         if (!string.IsNullOrEmpty(elementValue))
                         {
-                            int unitvalue = 0;
-                            int.TryParse(elementValue, out unitvalue);
-                            unitValue = unitvalue;
+                            int parsedValue = 0;
+                            int.TryParse(elementValue, out parsedValue);
+                            unitValue = parsedValue;
                         }
                         break;
                     }
@@ -447,16 +447,16 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 }
 
 
-                object offSet;
+                object itemValue;
                 if (_Definition == null)
                 {
                     return;
                 }
 
-                offSet = itemDefinition.Value;
+                itemValue = itemDefinition.Value;
                 // The typed value lets SetValue and GetFormatedText compare item values with
                 // device values.
-                SetUnitValue(_Definition.DataType, itemDefinition.Value, out offSet);
+                SetUnitValue(_Definition.DataType, itemDefinition.Value, out itemValue);
 
                 string text = string.Empty;
                 if (!string.IsNullOrEmpty(itemDefinition.PrefixLabel))
@@ -467,7 +467,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     text += itemDefinition.Delimiter;
                 }
                 text += _ResourceProvider.GetString(itemDefinition.Label);
-                EnumItem dataValue = new EnumItem(itemDefinition.Name, offSet, text, _Log);
+                EnumItem dataValue = new EnumItem(itemDefinition.Name, itemValue, text, _Log);
                 dataValue.EnumItemDefinition = itemDefinition;
                 AddEnumItem(dataValue);
             }
@@ -589,8 +589,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <param name="name">Name of the EnumItem</param>
         public void SetCurrentDataItem(string name)
         {
-            EnumItem seletedItem = GetEnumItem(name);
-            SetCurrentDataItem(seletedItem);
+            EnumItem selectedItem = GetEnumItem(name);
+            SetCurrentDataItem(selectedItem);
         }
 
         /// <summary>
@@ -677,10 +677,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <param name="name">Name of the Enumitem to remove</param>
         public void RemoveEnumItem(string name)
         {
-            EnumItem seletedItem = GetEnumItem(name);
-            if (seletedItem != null)
+            EnumItem selectedItem = GetEnumItem(name);
+            if (selectedItem != null)
             {
-                RemoveEnumItem(seletedItem);
+                RemoveEnumItem(selectedItem);
             }
         }
 
