@@ -473,8 +473,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     // controllerValue starts as true, but a failed TryParse below sets it to
                     // false, as it does deviceValue.
                     bool controllerValue = true;
-                    string devValue = string.Empty;
-                    string proValue = string.Empty;
+                    string deviceValueText = string.Empty;
+                    string controllerValueText = string.Empty;
 
                     if (this.DataItem == null || this.DataItem.DeviceValue == null)
                     {
@@ -487,28 +487,28 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                         // equal.
                         if (this.DataItem.DeviceValue.ToString() == "1" || this.DataItem.DeviceValue.ToString() == "0")
                         {
-                            devValue = this.DataItem.DeviceValue.ToString() == "1" ? "true" : "false";
+                            deviceValueText = this.DataItem.DeviceValue.ToString() == "1" ? "true" : "false";
                         }
                         else
                         {
-                            devValue = this.DataItem.DeviceValue.ToString();
+                            deviceValueText = this.DataItem.DeviceValue.ToString();
                         }
 
                         if (this.DataItem.Value.ToString() == "1" || this.DataItem.Value.ToString() == "0")
                         {
-                            proValue = this.DataItem.Value.ToString() == "1" ? "true" : "false";
+                            controllerValueText = this.DataItem.Value.ToString() == "1" ? "true" : "false";
                         }
                         else
                         {
-                            proValue = this.DataItem.Value.ToString();
+                            controllerValueText = this.DataItem.Value.ToString();
                         }
 
-                        if (!bool.TryParse(devValue, out deviceValue))
+                        if (!bool.TryParse(deviceValueText, out deviceValue))
                         {
                             this._Log.Debug(string.Format("CheckBox:: OnDataChanged :Failed to get converted value. Value {0} is not able to convert to bool type", this.DataItem.DeviceValue));
                         }
 
-                        if (!bool.TryParse(proValue, out controllerValue))
+                        if (!bool.TryParse(controllerValueText, out controllerValue))
                         {
                             this._Log.Debug(string.Format("CheckBox:: OnDataChanged :Failed to get converted value. Value {0} is not able to convert to bool type", this.DataItem.Value));
                         }

@@ -841,11 +841,11 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         [ConfigXMLFieldAttribute("margin")]
         public string Margin { get { if(string.IsNullOrEmpty(_Margin)){ return "5,0,3,0"; }else { return _Margin; } } set { _Margin = value; } }
         /// <summary>
-        /// This property maps to the "fontWeight" attribute despite its name; it defaults to
+        /// This property maps to the "fontWeight" attribute; it defaults to
         /// "Bold", unlike the "Normal" default of the static text block.
         /// </summary>
         [ConfigXMLFieldAttribute("fontWeight")]
-        public string dFontWeight { get { return _FontWeight; } set { _FontWeight = value; } }
+        public string FontWeight { get { return _FontWeight; } set { _FontWeight = value; } }
         [ConfigXMLFieldAttribute("isHyperlink")]
         public bool IsHyperlink { get { return _IsHyperlink; } set { _IsHyperlink = value; } }
         public ImageStateInfoDefinition() : base() { }

@@ -371,29 +371,29 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     return;
                 }
 
-                DateTime x;
-                // On a failed parse x keeps DateTime.MinValue, and the comparison below still
+                DateTime valueDate;
+                // On a failed parse valueDate keeps DateTime.MinValue, and the comparison below still
                 // runs.
-                if (!DateTime.TryParse(this.DataItem.Value.ToString(), out x))
+                if (!DateTime.TryParse(this.DataItem.Value.ToString(), out valueDate))
                 {
                     _Log.Error(string.Format("Date :: OnComboSelectionChanged : Combo Selection changed event failed. Failed to convert Date value to DateTime format.", this.DataItem.Value), LogType.FileAndServer);
                 }
 
-                DateTime y;
-                if (!DateTime.TryParse(this.DataItem.DeviceValue.ToString(), out y))
+                DateTime deviceValueDate;
+                if (!DateTime.TryParse(this.DataItem.DeviceValue.ToString(), out deviceValueDate))
                 {
                     _Log.Error(string.Format("Date :: OnComboSelectionChanged : Combo Selection changed event failed. Failed to convert Date device value to DateTime format.", this.DataItem.DeviceValue), LogType.FileAndServer);
                 }
 
                 // Once the value matches the device value again, the pending edit is cleared.
-                if (selectedDate.HasValue && x == y && this.DataItem.IsHot)
+                if (selectedDate.HasValue && valueDate == deviceValueDate && this.DataItem.IsHot)
                 {
                     this.DataItem.IsHot = false;
                     this.DataItem.Status = IOStatus.Enable;
                 }
 
                 // A new value is stored only while the value still differs from the device value.
-                if ((selectedDate != currentValue) && x != y)
+                if ((selectedDate != currentValue) && valueDate != deviceValueDate)
                 {
                     this.DataItem.SetUserValue(selectedDate);
                 }

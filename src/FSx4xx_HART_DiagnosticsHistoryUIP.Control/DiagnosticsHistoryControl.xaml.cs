@@ -547,7 +547,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             ulong dwordbits;
             ulong ul = 1;
-            Hashtable HtDiangnosisHistory = new Hashtable();
+            Hashtable htDiagnosisHistory = new Hashtable();
             //Storing timestamp and duration
             string[] strTimestampAndDuration = new string[7];
 
@@ -569,12 +569,12 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     // device can set needs a DiagNode entry; otherwise the fields read below are
                     // absent or belong to an earlier bit.
                     if (_htReadHistory.ContainsKey(i))
-                        HtDiangnosisHistory = (Hashtable)_htReadHistory[i];
+                        htDiagnosisHistory = (Hashtable)_htReadHistory[i];
 
                     // SimulationValue minus 4 is the index into the per-alarm arrays. It must land
                     // in 0 to 47, or the array access throws. For example, SimulationValue 14
                     // reads AlarmCounter[10].
-                    Int32 SimlnBitOffsetValue = Convert.ToInt32(HtDiangnosisHistory[("SimulationValue")].ToString(), NumberFormatInfo.CurrentInfo);
+                    Int32 SimlnBitOffsetValue = Convert.ToInt32(htDiagnosisHistory[("SimulationValue")].ToString(), NumberFormatInfo.CurrentInfo);
                     SimlnBitOffsetValue -= 4;
 
                     // This call sets _dblAlarmCounter, _strAlarmTimeStamp and _strAlarmDuration as
@@ -582,10 +582,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     ReadAlarmCounterAndTimeStamp(SimlnBitOffsetValue);
 
                     strTimestampAndDuration[0] = this._strAlarmTimeStamp;
-                    strTimestampAndDuration[1] = Device.ResourceProvider.GetString(HtDiangnosisHistory[("ErrorCode")].ToString());
-                    strTimestampAndDuration[2] = Device.ResourceProvider.GetString(HtDiangnosisHistory[("Name")].ToString());
-                    strTimestampAndDuration[3] = Device.ResourceProvider.GetString(HtDiangnosisHistory[("PossibleCause")].ToString());
-                    strTimestampAndDuration[4] = Device.ResourceProvider.GetString(HtDiangnosisHistory[("SuggestedAction")].ToString());
+                    strTimestampAndDuration[1] = Device.ResourceProvider.GetString(htDiagnosisHistory[("ErrorCode")].ToString());
+                    strTimestampAndDuration[2] = Device.ResourceProvider.GetString(htDiagnosisHistory[("Name")].ToString());
+                    strTimestampAndDuration[3] = Device.ResourceProvider.GetString(htDiagnosisHistory[("PossibleCause")].ToString());
+                    strTimestampAndDuration[4] = Device.ResourceProvider.GetString(htDiagnosisHistory[("SuggestedAction")].ToString());
                     // The Totalizer column shows the alarm counter, formatted with the current
                     // culture.
                     strTimestampAndDuration[5] = Convert.ToString(this._dblAlarmCounter, NumberFormatInfo.CurrentInfo);

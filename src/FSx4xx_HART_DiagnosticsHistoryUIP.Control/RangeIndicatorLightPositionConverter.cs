@@ -13,15 +13,15 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             // A null binding value leaves the offset at 0. Any non-null value must be a boxed
             // double, or the cast throws.
-            double valueInInt = 0;
+            double offset = 0;
             if (value != null)
-                valueInInt = (double)value;
+                offset = (double)value;
             // The rotation is left at its default angle of 0, so only the vertical translation
             // changes the result.
             TransformGroup tg = new TransformGroup();
             RotateTransform rt = new RotateTransform();
             TranslateTransform ts = new TranslateTransform();
-            ts.Y = valueInInt;
+            ts.Y = offset;
             tg.Children.Add(rt);
             tg.Children.Add(ts);
             return tg;
