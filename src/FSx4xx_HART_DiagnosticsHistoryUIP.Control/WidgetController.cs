@@ -392,21 +392,21 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <summary>
         /// Method to Create DD subscription
         /// </summary>
-        /// <param name="subscriptionDefintion"></param>
+        /// <param name="subscriptionDefinition"></param>
         /// <returns></returns>
-        public IDeviceDataSubscription CreateDDSubscription(DDSubscriptionDefinition subscriptionDefintion)
+        public IDeviceDataSubscription CreateDDSubscription(DDSubscriptionDefinition subscriptionDefinition)
         {
-            if (subscriptionDefintion == null)
+            if (subscriptionDefinition == null)
             {
                 this._Log.Error("WidgetController :: CreateSubscription : Failed to create subscription, Device or subscriptionDefinition is null");
                 return null;
             }
             // The GUID suffix makes every subscription name unique, even for the same definition.
             // GetSubscription therefore needs the full suffixed name, not the definition name.
-            IDeviceDataSubscription subscription = new DDDataIntervalSubscription(string.Format("{0} : {1}", subscriptionDefintion.Name, Guid.NewGuid()), this._Device);
+            IDeviceDataSubscription subscription = new DDDataIntervalSubscription(string.Format("{0} : {1}", subscriptionDefinition.Name, Guid.NewGuid()), this._Device);
             if (subscription != null)
             {
-                foreach (IConfigurationElement element in subscriptionDefintion.Children)
+                foreach (IConfigurationElement element in subscriptionDefinition.Children)
                 {
                     if (element is IConfigurationElement == false)
                     {
@@ -477,19 +477,19 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <summary>
         /// API to create subscription using the subscriptionDefinition
         /// </summary>
-        /// <param name="subscriptionDefintion"></param>
+        /// <param name="subscriptionDefinition"></param>
         /// <returns></returns>
-        public IDeviceDataSubscription CreateSubscription(SubscriptionDefinition subscriptionDefintion)
+        public IDeviceDataSubscription CreateSubscription(SubscriptionDefinition subscriptionDefinition)
         {
-            if (subscriptionDefintion == null)
+            if (subscriptionDefinition == null)
             {
                 this._Log.Error("WidgetController :: CreateSubscription : Failed to create subscription, Device or subscriptionDefinition is null");
                 return null;
             }
-            IDeviceDataSubscription subscription = new DeviceDataIntervalSubscription(string.Format("{0} : {1}", subscriptionDefintion.Name, Guid.NewGuid()), this._Device, subscriptionDefintion.PublishingInterval);
+            IDeviceDataSubscription subscription = new DeviceDataIntervalSubscription(string.Format("{0} : {1}", subscriptionDefinition.Name, Guid.NewGuid()), this._Device, subscriptionDefinition.PublishingInterval);
             if (subscription != null)
             {
-                foreach (IConfigurationElement element in subscriptionDefintion.Children)
+                foreach (IConfigurationElement element in subscriptionDefinition.Children)
                 {
                     if (element is IConfigurationElement == false)
                     {
@@ -501,7 +501,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 subscription.OperationMode = _Widget.Mode;
                 // The configured priority text must name a Priorities member exactly. Enum.Parse
                 // is case-sensitive here and throws otherwise.
-                subscription.Priority = (Priorities)Enum.Parse(typeof(Priorities), subscriptionDefintion.Priority);
+                subscription.Priority = (Priorities)Enum.Parse(typeof(Priorities), subscriptionDefinition.Priority);
                 lock (_SubscriptionLock)
                 {
                     if (_SubscriptionCollection != null && !_SubscriptionCollection.Contains(subscription))
@@ -1227,26 +1227,26 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             // Values are copied with ToList so the dictionary is not enumerated while controls
             // react to state changes.
-            this._ControlDictionary.Values.ToList().ForEach(LV =>
+            this._ControlDictionary.Values.ToList().ForEach(controls =>
             {
-                if (LV != null && LV.Count > 0)
+                if (controls != null && controls.Count > 0)
                 {
-                    foreach (IControl controlL in LV)
+                    foreach (IControl control in controls)
                     {
-                        if (controlL == null || controlL.Definition == null)
+                        if (control == null || control.Definition == null)
                         {
                             this._Log.Error("WidgetController :: RefreshControl:: Failed to get control definition. control object or ControlDefintion is Null");
                             continue;
                         }
                         // Only controls with an EnableIf or IncludeIf expression are changed. All
                         // others keep their current state.
-                        if (string.IsNullOrEmpty(controlL.Definition.EnableIf) == false)
+                        if (string.IsNullOrEmpty(control.Definition.EnableIf) == false)
                         {
-                            controlL.Enabled = CanEnable(controlL.Definition.EnableIf);
+                            control.Enabled = CanEnable(control.Definition.EnableIf);
                         }
-                        if (string.IsNullOrEmpty(controlL.Definition.IncludeIf) == false)
+                        if (string.IsNullOrEmpty(control.Definition.IncludeIf) == false)
                         {
-                            controlL.Visible = CanInclude(controlL.Definition.IncludeIf);
+                            control.Visible = CanInclude(control.Definition.IncludeIf);
                         }
                     }
                 }
@@ -2319,7 +2319,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             this.OnBeforeWrite(valueCollection);
 
             OperationContext context = new OperationContext() { Priority = priority, OperationMode = _Widget.Mode };
-            IAsyncResult returnValue = this._Device.Write(context, valueCollection,
+            return this._Device.Write(context, valueCollection,
                 (DpiList<WriteResult> writeResponse) =>
                 {
                     if (writeResponse != null)
@@ -2342,7 +2342,6 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     }
 
                 }, null, null);
-            return returnValue;
         }
 
         /// <summary>
@@ -2411,8 +2410,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                         continue;
                     }
 
-                    IDataItem device = this._Device.GetOrCreateDataItem(itemResult.Name, this._Widget.Mode);
-                    if (device == null)
+                    IDataItem deviceItem = this._Device.GetOrCreateDataItem(itemResult.Name, this._Widget.Mode);
+                    if (deviceItem == null)
                     {
                         this._Log.Error(string.Format("WidgetController :: UpdateVariableCollection : Failed to update variable, unable to get variable for Parameter {0} ", itemResult.Name));
                         continue;
@@ -2421,11 +2420,11 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     // Names are matched with an ordinal, case-sensitive comparison, and the first
                     // match wins. The value stored is the one from the request, because the write
                     // result carries only a status.
-                    WriteSpecifier responseItem = itemsToWrite.Find(I => I.Name.Equals(itemResult.Name));
-                    if (responseItem != null && responseItem.GetValue() != null)
+                    WriteSpecifier writtenItem = itemsToWrite.Find(I => I.Name.Equals(itemResult.Name));
+                    if (writtenItem != null && writtenItem.GetValue() != null)
                     {
-                        object oldValue = responseItem.GetValue();
-                        device.SetValue(oldValue);
+                        object writtenValue = writtenItem.GetValue();
+                        deviceItem.SetValue(writtenValue);
                     }
                 }
             }
@@ -2533,25 +2532,25 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 {
                     continue;
                 }
-                VariableDefinition variabledefinition = _Device?.FDADeviceConfiguration?.GetVariableDefinition(element.Name);
+                VariableDefinition variableDefinition = _Device?.FDADeviceConfiguration?.GetVariableDefinition(element.Name);
                 // Unknown variables are logged and dropped.
-                if (variabledefinition == null)
+                if (variableDefinition == null)
                 {
                     this._Log.Error("DeviceModel::FilterReadItems:VariableDefinition is not found for the item " + element.Name);
                     continue;
                 }
-                if (variabledefinition is DDVariableDefinition)
+                if (variableDefinition is DDVariableDefinition)
                 {
                     if (ddItems == null)
                     {
                         ddItems = new DpiList<ReadSpecifier>();
                     }
-                    DDVariableDefinition tempDefinition = variabledefinition as DDVariableDefinition;
+                    DDVariableDefinition ddDefinition = variableDefinition as DDVariableDefinition;
                     // Access is compared to the enum names without regard to case. Items that are
                     // not readable are dropped, but the list is still created, so an empty list
                     // can result; RefreshWidgetItems skips it through its Count check.
-                    if (tempDefinition.Access.ToLower() == AccessType.Read.ToString().ToLower() ||
-                        tempDefinition.Access.ToLower() == AccessType.ReadWrite.ToString().ToLower())
+                    if (ddDefinition.Access.ToLower() == AccessType.Read.ToString().ToLower() ||
+                        ddDefinition.Access.ToLower() == AccessType.ReadWrite.ToString().ToLower())
                     {
                         ddItems.Add(element);
                     }
@@ -2562,8 +2561,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     {
                         deviceItems = new DpiList<ReadSpecifier>();
                     }
-                    if (variabledefinition.Access.ToLower() == AccessType.Read.ToString().ToLower() ||
-                        variabledefinition.Access.ToLower() == AccessType.ReadWrite.ToString().ToLower())
+                    if (variableDefinition.Access.ToLower() == AccessType.Read.ToString().ToLower() ||
+                        variableDefinition.Access.ToLower() == AccessType.ReadWrite.ToString().ToLower())
                     {
                         deviceItems.Add(element);
                     }
@@ -2594,7 +2593,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // The widget mode overwrites the caller's OperationMode; context must not be null.
             context.OperationMode = this._Widget.Mode;
 
-            IAsyncResult returnValue = this._Device.Read(context, itemsToRead,
+            return this._Device.Read(context, itemsToRead,
                 (DpiList<ReadResult> readResponse) =>
                 {
                     // The device copy is updated before the UI callback is queued. Bindable items
@@ -2602,8 +2601,6 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     UpdateVariableCollection(readResponse);
                     _Dispatcher.BeginInvoke(deviceReadcallback, readResponse);
                 }, null, null);
-
-            return returnValue;
         }
 
         /// <summary>
@@ -2624,10 +2621,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     }
                     if (this._Device != null && this._Widget != null && !string.IsNullOrEmpty(itemResult.Name))
                     {
-                        IDataItem device = this._Device.GetOrCreateDataItem(itemResult.Name, this._Widget.Mode);
-                        if (device != null)
+                        IDataItem deviceItem = this._Device.GetOrCreateDataItem(itemResult.Name, this._Widget.Mode);
+                        if (deviceItem != null)
                         {
-                            device.SetValue(itemResult.GetValue());
+                            deviceItem.SetValue(itemResult.GetValue());
                         }
                     }
                 }
@@ -2701,13 +2698,13 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <summary>
         /// Check if the enable expression of the control matches device feature
         /// </summary>
-        /// <param name="controlState">ControlDefinition</param>
+        /// <param name="controlDefinition">ControlDefinition</param>
         /// <returns>bool</returns>
-        protected bool CanEnable(ControlDefinition controlState)
+        protected bool CanEnable(ControlDefinition controlDefinition)
         {
-            if (controlState != null)
+            if (controlDefinition != null)
             {
-                return CanEnable(controlState.EnableIf);
+                return CanEnable(controlDefinition.EnableIf);
             }
             return false;
         }
@@ -2729,13 +2726,13 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <summary>
         /// Check if expression match device feature
         /// </summary>
-        /// <param name="controlDefintion">ControlDefinition</param>
+        /// <param name="controlDefinition">ControlDefinition</param>
         /// <returns>bool</returns>
-        protected bool CanInclude(ControlDefinition controlDefintion)
+        protected bool CanInclude(ControlDefinition controlDefinition)
         {
-            if (controlDefintion != null)
+            if (controlDefinition != null)
             {
-                return CanInclude(controlDefintion.IncludeIf);
+                return CanInclude(controlDefinition.IncludeIf);
             }
             return false;
         }
@@ -2752,8 +2749,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 IDataItem dataItem = null;
                 if (_BindableItemCollection.Contains(dataItemName))
                 {
-                    dataItem = _BindableItemCollection[dataItemName];
-                    return dataItem;
+                    return _BindableItemCollection[dataItemName];
                 }
                 if (this._Device == null)
                 {
@@ -2768,7 +2764,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     this._Log.Error(string.Format("WidgetController :: GetorCreateBindableDataItem : Error while creating BindableDataItem {0}", dataItemName));
                     return null;
                 }
-                IDataItem item = dataItem as IDataItem;
+                IDataItem item = dataItem;
                 if (item != null)
                 {
                     item.UserChangedDataItem += new DataItemValueChangedEventDelegate(OnItemValueUserChanged);
@@ -2970,14 +2966,14 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // returns true when either box was shown.
             if (this._Device != null && this._Device.ResourceProvider != null && string.IsNullOrEmpty(errorBuilder.ToString()) == false)
             {
-                string message = this._Device.ResourceProvider.GetString("res_ApplicationTitle");
-                this._Device.ShowMessageBox(errorBuilder.ToString(), message, MessageButtons.OK, MessageType.Exclamation, MessageBoxResult.Yes);
+                string title = this._Device.ResourceProvider.GetString("res_ApplicationTitle");
+                this._Device.ShowMessageBox(errorBuilder.ToString(), title, MessageButtons.OK, MessageType.Exclamation, MessageBoxResult.Yes);
                 returnValue = true;
             }
             if (this._Device != null && this._Device.ResourceProvider != null && string.IsNullOrEmpty(warningBuilder.ToString()) == false)
             {
-                string message = this._Device.ResourceProvider.GetString("res_ApplicationTitle");
-                this._Device.ShowMessageBox(warningBuilder.ToString(), message, MessageButtons.OK, MessageType.Information, MessageBoxResult.Yes);
+                string title = this._Device.ResourceProvider.GetString("res_ApplicationTitle");
+                this._Device.ShowMessageBox(warningBuilder.ToString(), title, MessageButtons.OK, MessageType.Information, MessageBoxResult.Yes);
                 returnValue = true;
             }
             return returnValue;
@@ -3047,14 +3043,14 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             if (this._Device != null && this._Device.ResourceProvider != null && string.IsNullOrEmpty(errorBuilder.ToString()) == false)
             {
-                string message = this._Device.ResourceProvider.GetString("res_ApplicationTitle");
-                this._Device.ShowMessageBox(errorBuilder.ToString(), message, MessageButtons.OK, MessageType.Exclamation, MessageBoxResult.Yes);
+                string title = this._Device.ResourceProvider.GetString("res_ApplicationTitle");
+                this._Device.ShowMessageBox(errorBuilder.ToString(), title, MessageButtons.OK, MessageType.Exclamation, MessageBoxResult.Yes);
                 returnValue = true;
             }
             if (this._Device != null && this._Device.ResourceProvider != null && string.IsNullOrEmpty(warningBuilder.ToString()) == false)
             {
-                string message = this._Device.ResourceProvider.GetString("res_ApplicationTitle");
-                this._Device.ShowMessageBox(warningBuilder.ToString(), message, MessageButtons.OK, MessageType.Information, MessageBoxResult.Yes);
+                string title = this._Device.ResourceProvider.GetString("res_ApplicationTitle");
+                this._Device.ShowMessageBox(warningBuilder.ToString(), title, MessageButtons.OK, MessageType.Information, MessageBoxResult.Yes);
                 returnValue = true;
             }
             return returnValue;
@@ -3453,7 +3449,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     {
                         continue;
                     }
-                    IDataItem item = element as IDataItem;
+                    IDataItem item = element;
                     if (item != null)
                     {
                         item.UserChangedDataItem -= new DataItemValueChangedEventDelegate(OnItemValueUserChanged);
