@@ -219,15 +219,15 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 return pageDefinition;
             }
 
-            MethodPagesDefinition methodPagesDefintion = configurationElement as MethodPagesDefinition;
-            if (methodPagesDefintion == null)
+            MethodPagesDefinition methodPagesDefinition = configurationElement as MethodPagesDefinition;
+            if (methodPagesDefinition == null)
             {
                 Logger.Error($"MethodWidget::GetPageDefinition:Failed to Get Method page definition for {pageName}. Unable to type cast ConfigurationElement to MethodPagesDefintion", LogType.UserLogType);
                 return pageDefinition;
             }
 
             //Get PageLayout Definition from methodPages definition
-            pageDefinition = methodPagesDefintion.GetElement(pageName) as MethodPageDefinition;
+            pageDefinition = methodPagesDefinition.GetElement(pageName) as MethodPageDefinition;
             if (pageDefinition == null)
             {
                 Logger.Error($"MethodWidget::GetPageDefinition:Failed to typecast methodPaths path name as MethodPath definition for {pageName}. Method path definition is Null", LogType.UserLogType);
@@ -240,11 +240,11 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <summary>
         /// Builds the method page layout. Inits the method controller, loads the controls and adds to method controller collection
         /// </summary>
-        /// <param name="methodPage">method page name</param>
-        private void BuildMethodPageLayout(string methodPage)
+        /// <param name="pageName">method page name</param>
+        private void BuildMethodPageLayout(string pageName)
         {
             // Add MethodPage to PageList
-            AddMethodPage(methodPage);
+            AddMethodPage(pageName);
 
             //Reset the method Buttons state before load new page.
             SetActionButtonState(MethodPageButtonState.Default);
@@ -381,14 +381,14 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         {
             PageNode pageNode = null;
 
-            LinkedListNode<PageNode> getNewNode = GetNode(pageName);
-            if (getNewNode == null)
+            LinkedListNode<PageNode> node = GetNode(pageName);
+            if (node == null)
             {
                 Logger.Error($"MethodWidget :: GetPageNode : Failed to get node for {pageName}. Node is null", LogType.UserLogType);
                 return pageNode;
             }
 
-            pageNode = getNewNode.Value;
+            pageNode = node.Value;
             return pageNode;
         }
 
@@ -447,10 +447,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // Removes the existing occurrence before re-adding it at the front. Without this, the
             // same PageNode object would be unlinked from its old position anyway, but the lookup
             // makes the intent explicit and avoids duplicates by name.
-            PageNode PN = _PageList.Where(P => P.PageLayoutDefinition.Name.Equals(pageName)).FirstOrDefault();
-            if (PN != null)
+            PageNode existingNode = _PageList.Where(P => P.PageLayoutDefinition.Name.Equals(pageName)).FirstOrDefault();
+            if (existingNode != null)
             {
-                _PageList.Remove(PN);
+                _PageList.Remove(existingNode);
             }
 
             _PageList.AddFirst(newNode); // add the pagenode to the first in the pageList
@@ -474,10 +474,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             // A fresh node replaces any node with the same layout name. Its old Page and View are
             // dropped without Dispose, so the page is re-created on its next Load.
-            PageNode PN = _PageList.Where(P => P.PageLayoutDefinition.Name.Equals(pageName)).FirstOrDefault();
-            if (PN != null)
+            PageNode existingNode = _PageList.Where(P => P.PageLayoutDefinition.Name.Equals(pageName)).FirstOrDefault();
+            if (existingNode != null)
             {
-                _PageList.Remove(PN);
+                _PageList.Remove(existingNode);
             }
 
             _PageList.AddLast(newNode);
@@ -525,10 +525,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             // When the page is already in the list, it is not moved next to afterPage. Only its
             // configured next and previous pages are inserted around its current position.
-            PageNode PN = _PageList.Where(P => P.PageLayoutDefinition.Name.Equals(pageName)).FirstOrDefault();
-            if (PN != null)
+            PageNode existingNode = _PageList.Where(P => P.PageLayoutDefinition.Name.Equals(pageName)).FirstOrDefault();
+            if (existingNode != null)
             {
-                AddNextPreviousPage(PN);
+                AddNextPreviousPage(existingNode);
             }
             else
             {
@@ -607,13 +607,13 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // Add previous page
             if (!string.IsNullOrEmpty(pageNode.PageDefinition.PreviousPage))
             {
-                PageNode nextPageNode = CreatePageNode(pageNode.PageDefinition.PreviousPage);
-                if (nextPageNode == null)
+                PageNode previousPageNode = CreatePageNode(pageNode.PageDefinition.PreviousPage);
+                if (previousPageNode == null)
                 {
                     Logger.Error($"MethodWidget::AddNextPreviousPage:Failed to create nextpage node {pageNode.PageDefinition.PreviousPage}. Unable to add previous page to the PageList", LogType.UserLogType);
                     return;
                 }
-                _PageList.AddBefore(newElementPosition, nextPageNode);
+                _PageList.AddBefore(newElementPosition, previousPageNode);
             }
         }
 
@@ -713,10 +713,10 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             // Takes the first page flagged IsLast in list order. When a cancel page was inserted
             // after the current page, that page must be the first IsLast in the list for it to be
             // the one shown.
-            PageNode pageDefinition = _PageList.Where(p => p.PageDefinition.IsLast).FirstOrDefault();
-            if (pageDefinition != null)
+            PageNode lastPageNode = _PageList.Where(p => p.PageDefinition.IsLast).FirstOrDefault();
+            if (lastPageNode != null)
             {
-                _MethodCompletePage = _PageList.Find(pageDefinition);
+                _MethodCompletePage = _PageList.Find(lastPageNode);
                 Load(_MethodCompletePage);
             }
             else
@@ -1061,7 +1061,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 ///////////////////////////////////////////////////////////////////////////////////////////////////
                 if (_CurrentPage != null && _CurrentPage.Value != null && _CurrentPage.Value.Page != null)
                 {
-                    IMethodPage methodPage = _CurrentPage.Value.Page as IMethodPage;
+                    IMethodPage methodPage = _CurrentPage.Value.Page;
                     methodPage.OnNext(LoadNextCallbackHandler);
                 }
             }));
@@ -1124,7 +1124,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             /////////////////////////////////////////////////////////////////////////////////////////////////
             if (_CurrentPage != null && _CurrentPage.Value != null && _CurrentPage.Value.Page != null)
             {
-                IMethodPage methodPage = _CurrentPage.Value.Page as IMethodPage;
+                IMethodPage methodPage = _CurrentPage.Value.Page;
                 methodPage.OnBack();
             }
 
@@ -1162,7 +1162,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         {
             if (_CurrentPage != null && _CurrentPage.Value != null && _CurrentPage.Value.Page != null)
             {
-                IMethodPage methodPage = _CurrentPage.Value.Page as IMethodPage;
+                IMethodPage methodPage = _CurrentPage.Value.Page;
                 methodPage.OnFinish();
             }
 
@@ -1192,7 +1192,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             if (_CurrentPage != null && _CurrentPage.Value != null && _CurrentPage.Value.Page != null)
             {
-                IMethodPage methodPage = _CurrentPage.Value.Page as IMethodPage;
+                IMethodPage methodPage = _CurrentPage.Value.Page;
                 methodPage.OnCancel(LoadCancelCallbackHandler);
             }
         }
@@ -1240,37 +1240,37 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
         private MethodPageDefinition GetCancelPageDefinition()
         {
-            MethodPageDefinition cancelPagedDfinition = null;
+            MethodPageDefinition cancelPageDefinition = null;
             IConfigurationElement configurationElement = Definition.Children.FirstOrDefault();
             if (configurationElement == null)
             {
                 System.Diagnostics.Debug.Assert(false, "MethodWidget::LoadCancelCallbackHandler:Failed to Get Method page definition for {0}. MethodWidget have no childrens");
-                return cancelPagedDfinition;
+                return cancelPageDefinition;
             }
 
             if (!(configurationElement is MethodPagesDefinition))
             {
                 Logger.Error($"MethodWidget::LoadCancelCallbackHandler:Failed to load Cancel Page. Children is not a MethodPagesDefintion", LogType.UserLogType);
-                return cancelPagedDfinition;
+                return cancelPageDefinition;
             }
 
-            MethodPagesDefinition methodPagesDefintion = configurationElement as MethodPagesDefinition;
-            if (methodPagesDefintion == null)
+            MethodPagesDefinition methodPagesDefinition = configurationElement as MethodPagesDefinition;
+            if (methodPagesDefinition == null)
             {
                 Logger.Error($"MethodWidget::LoadCancelCallbackHandler:Failed to load Cancel Page. Unable to type cast ConfigurationElement to MethodPagesDefintion", LogType.UserLogType);
-                return cancelPagedDfinition;
+                return cancelPageDefinition;
             }
 
             //Get PageDefinition from definition
-            cancelPagedDfinition = methodPagesDefintion.Children.Where(PD => PD is MethodPageDefinition ? (PD as MethodPageDefinition).IsCancelPage : false).FirstOrDefault()
+            cancelPageDefinition = methodPagesDefinition.Children.Where(PD => PD is MethodPageDefinition ? (PD as MethodPageDefinition).IsCancelPage : false).FirstOrDefault()
                  as MethodPageDefinition;
-            if (cancelPagedDfinition == null)
+            if (cancelPageDefinition == null)
             {
                 System.Diagnostics.Debug.Assert(false, $"MethodWidget::LoadCancelCallbackHandler:Failed to load Cancel Page. CancelPage is not defined for the method");
                 Logger.Error($"MethodWidget::LoadCancelCallbackHandler:Failed to load Cancel Page. CancelPage is not defined for the method", LogType.UserLogType);
-                return cancelPagedDfinition;
+                return cancelPageDefinition;
             }
-            return cancelPagedDfinition;
+            return cancelPageDefinition;
         }
 
 
@@ -1361,7 +1361,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 // queue order is not guaranteed to be insertion order.
                 var methodName = _AbortMethodCollection.Keys.First();
                 var hasGUI = _AbortMethodCollection[methodName];
-                ProcessAbortMethod(methodName, hasGUI, resultCallback =>
+                ProcessAbortMethod(methodName, hasGUI, result =>
                {
                    if (_AbortMethodCollection != null)
                    {
@@ -1371,7 +1371,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                    }
 
                    //Abort methods are not expected to return value
-                   if (resultCallback)
+                   if (result)
                    {
                        //process queue of methods
                        if (_AbortMethodCollection.Count > 0)
@@ -1427,8 +1427,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     return;
                 }
 
-                Type methodPageType = Device.TypeLoader.LoadType(_MethodWidgetDefinition.AbortMethodType);
-                if (methodPageType == null)
+                Type abortMethodType = Device.TypeLoader.LoadType(_MethodWidgetDefinition.AbortMethodType);
+                if (abortMethodType == null)
                 {
                     Logger.Error($"MethodWidget::ProcessAbortMethods:Failed to initialize the type {_MethodWidgetDefinition.AbortMethodType}",
                         LogType.UserLogType);
@@ -1437,7 +1437,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
                 // The abort type must have a constructor taking the controller and a logger. Any
                 // other signature makes CreateInstance throw, and nothing here catches that.
-                _AbortMethod = Activator.CreateInstance(methodPageType, Controller, Logger);
+                _AbortMethod = Activator.CreateInstance(abortMethodType, Controller, Logger);
                 if (_AbortMethod == null)
                 {
                     Logger.Error($"MethodWidget::ProcessAbortMethods:Failed to create instance of DTMAbortMethods", LogType.UserLogType);
@@ -1451,7 +1451,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     // touches the page list and buttons.
                     ThreadPool.QueueUserWorkItem((state) =>
                     {
-                        (_AbortMethod as AbortMethod).ExecuteAbortMethod(_AbortMethod, name, resultCallback =>
+                        (_AbortMethod as AbortMethod).ExecuteAbortMethod(_AbortMethod, name, result =>
                         {
                             if (_AbortMethodCollection != null)
                             {
