@@ -21,7 +21,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
     /// <summary>
     /// Delegate for closing a method overlay; the argument is passed through untyped.
     /// </summary>
-    public delegate void CloseMethodOverlayEventHandler(Object val);
+    public delegate void CloseMethodOverlayEventHandler(Object sender);
 
     /// <summary>
     /// Delegate SelectionChangedDelegate which is associated with Tab Selection change event.

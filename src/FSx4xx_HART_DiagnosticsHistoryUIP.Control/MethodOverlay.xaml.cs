@@ -127,8 +127,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             }
             // Any mode other than the exact, case-sensitive string "Online" (including null)
             // launches the method offline.
-            OperationMode om = mode == "Online" ? OperationMode.Online : OperationMode.Offline;
-            MethodWidget mw = _Device.ControlFactory.CreateWidget(_Device, mwd, om) as MethodWidget;
+            OperationMode operationMode = mode == "Online" ? OperationMode.Online : OperationMode.Offline;
+            MethodWidget mw = _Device.ControlFactory.CreateWidget(_Device, mwd, operationMode) as MethodWidget;
             if (mw == null)
             {
                 Logger.Error(string.Format("MethodOverlayWidget :: LaunchMethodWidget : Failed to create method widget."), LogType.Exception);

@@ -534,7 +534,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 // returning to zero for that write.
                 _NoOfWidgetsBeingWritten--;
 
-                bool response = controller.HandleErrorWarningMessages(writeResponse);
+                controller.HandleErrorWarningMessages(writeResponse);
                 // The callback may run on any thread; the hot-style and button updates touch UI
                 // state, so they are posted through the dispatcher when this thread has no access.
                 if (this.Dispatcher.CheckAccess())
@@ -662,7 +662,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             {
                 errorMsg = _Device.ResourceProvider.GetString("res_CharacterDoesNotMatchInputMask");
                 string title = _Device.ResourceProvider.GetString("res_ApplicationTitle");
-                MessageBoxResult result = _Device.ShowMessageBox(string.Format("{0} \n\n {1}", errorMsg, invalidItems), title,
+                _Device.ShowMessageBox(string.Format("{0} \n\n {1}", errorMsg, invalidItems), title,
                     MessageButtons.OK, MessageType.ERROR, MessageBoxResult.OK);
             }
         }
@@ -703,7 +703,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 {
                     if (_SelectedLauncher.ActiveWidget != null)
                     {
-                        IWidget activeWidget = _SelectedLauncher.ActiveWidget as IWidget;
+                        IWidget activeWidget = _SelectedLauncher.ActiveWidget;
                         if (activeWidget != null || !string.IsNullOrEmpty(activeWidget.WidgetName))
                         {
                             IsApplyButtonEnabled = activeWidget.IsDirty;
@@ -714,7 +714,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     // of them has unsaved changes.
                     if (_SelectedLauncher.Widgets != null && _SelectedLauncher.Widgets.Count > 1)
                     {
-                        List<IWidget> widgetSet = _SelectedLauncher.Widgets as List<IWidget>;
+                        List<IWidget> widgetSet = _SelectedLauncher.Widgets;
                         foreach (IWidget widget in widgetSet)
                         {
                             if (widget != null && widget.IsDirty)

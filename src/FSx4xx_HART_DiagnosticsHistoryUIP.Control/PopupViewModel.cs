@@ -373,7 +373,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// </summary>
         public virtual void OnApplyAll()
         {
-            bool isHotItemsExist = false;
+            bool isInvalidItemsExist = false;
 
             if (_SelectedLauncher == null)
             {
@@ -395,12 +395,12 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             _NoOfWidgetsBeingWritten = 0;
             if (widgets != null)
             {
-                isHotItemsExist = IsInvalidHotItemsExist(widgets, out errorMsg);                
+                isInvalidItemsExist = IsInvalidHotItemsExist(widgets, out errorMsg);                
             }
 
             // Invalid items are reported but writing still goes on; WriteWidgetItem skips widgets
             // that are not dirty.
-            if (isHotItemsExist)
+            if (isInvalidItemsExist)
             {
                 string invalidItems = errorMsg.ToString();
                 ShowInvalidItems(invalidItems);
@@ -444,9 +444,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
             List<IWidget> widgets = new List<IWidget>();
             widgets.Add(_SelectedLauncher.ActiveWidget);
             StringBuilder errorMsg = null;
-            bool isHotItemsExist = IsInvalidHotItemsExist(widgets, out errorMsg);
+            bool isInvalidItemsExist = IsInvalidHotItemsExist(widgets, out errorMsg);
 
-            if (isHotItemsExist)
+            if (isInvalidItemsExist)
             {
                 string invalidItems = errorMsg.ToString();
                 ShowInvalidItems(invalidItems);               
@@ -648,12 +648,12 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// <returns>returns true if IsHot and Validation Error exists for any widget items further more defines the error</returns>
         private bool IsInvalidHotItemsExist(List<IWidget> widgets, out StringBuilder errorMsg)
         {
-            bool isHotItemsExist = false;            
+            bool isInvalidItemsExist = false;            
             errorMsg = new StringBuilder();            
 
             if (widgets == null)
             {
-                return isHotItemsExist;
+                return isInvalidItemsExist;
             }
 
             // The loop casts each entry to WidgetControl; an IWidget of another type would throw here
@@ -668,15 +668,15 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
                 // Only DataItem instances flagged IsInvalidData are collected; other IDataItem
                 // kinds are ignored.
-                List<IDataItem> hotItem = eachWidget.Controller.BindableItemCollection.Where(D => (D is DataItem) && (D as DataItem).IsInvalidData).ToList();
+                List<IDataItem> invalidItemList = eachWidget.Controller.BindableItemCollection.Where(D => (D is DataItem) && (D as DataItem).IsInvalidData).ToList();
 
-                if (hotItem == null)
+                if (invalidItemList == null)
                 {
                     _Log.Error(string.Format("PopupViewModel::IsInvalidHotItemsExist: Failed to get invalid items from widget {0}. Invalid Items is Null", eachWidget), LogType.General);
                     continue;
                 }
 
-                foreach (DataItem item in hotItem)
+                foreach (DataItem item in invalidItemList)
                 {                   
                     if (item == null)
                     {
@@ -698,9 +698,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     // Each invalid item adds one line, e.g. two items give "Parameter : A
                     // \nParameter : B \n".
                     errorMsg.Append(String.Format("{0} : {1} \n", resItem, itemName));
-                    if (!isHotItemsExist)
+                    if (!isInvalidItemsExist)
                     {
-                        isHotItemsExist = true;
+                        isInvalidItemsExist = true;
                     }
 
                     // While a close is in progress, invalid entries are rolled back to the device
@@ -718,7 +718,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     }
                 }
             }
-            return isHotItemsExist;
+            return isInvalidItemsExist;
         }
 
         /// <summary>
@@ -736,7 +736,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 // The warning uses an OK button only, so its result does not change the flow;
                 // without a resource provider no box is shown, but the parent window handler is
                 // still raised.
-                MessageBoxResult result = _Device.ShowMessageBox(string.Format("{0} \n\n{1}", message, invalidItems), applicationTitle, MessageButtons.OK, MessageType.Warning, MessageBoxResult.No);                                
+                _Device.ShowMessageBox(string.Format("{0} \n\n{1}", message, invalidItems), applicationTitle, MessageButtons.OK, MessageType.Warning, MessageBoxResult.No);                                
             }
 
             if (_ParentWindowHandler != null)
