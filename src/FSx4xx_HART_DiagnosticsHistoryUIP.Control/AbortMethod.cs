@@ -34,8 +34,8 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             // GetMethod finds only a public method of that name and throws AmbiguousMatchException
             // if it is overloaded.
-            MethodInfo getDtmLogMethod = methodType.GetMethod(methodName);
-            if (getDtmLogMethod == null)
+            MethodInfo methodInfo = methodType.GetMethod(methodName);
+            if (methodInfo == null)
             {
                 _Log.Error(string.Format(
                     "AbortMethod::ExecuteAbortMethod:Failed to execute {0} method, unable to retrieve from DTM BL", methodName),
@@ -45,7 +45,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
             // Called with no arguments; its exceptions surface as TargetInvocationException. A
             // result that is not an IAsyncResult ends silently.
-            System.IAsyncResult result = getDtmLogMethod.Invoke(method, (object[])null) as System.IAsyncResult;
+            System.IAsyncResult result = methodInfo.Invoke(method, null) as System.IAsyncResult;
             if (result != null && result.AsyncWaitHandle != null)
             {
                 // Blocks the calling thread with no timeout until the operation signals.

@@ -54,9 +54,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                 {
                     // FindResource searches this control's resources, including the merged
                     // dictionary loaded in Initialize, and throws when the key is not found.
-                    object o = FindResource(ctrlDefinition.TypeOf);
-                    if (null != o) 
-                        ret = o as DataTemplate;
+                    object resource = FindResource(ctrlDefinition.TypeOf);
+                    if (null != resource) 
+                        ret = resource as DataTemplate;
                 }
                 catch (ResourceReferenceKeyNotFoundException ex)
                 {

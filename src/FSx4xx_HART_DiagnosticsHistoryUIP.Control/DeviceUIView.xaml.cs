@@ -222,14 +222,14 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                         {
                             continue;
                         }
-                        DpiList<WriteSpecifier> param = widget.Controller.GetHotItems() as DpiList<WriteSpecifier>;
+                        DpiList<WriteSpecifier> hotItems = widget.Controller.GetHotItems();
                         OperationContext operationContext = new OperationContext
                         {
                             OperationMode = widget.Mode,
                             Priority = Priorities.SYNCHRONOUS
                         };
                         //params:- Operation, success/failure, widget(for extended widget)
-                        IAsyncResult result = _Device.Write(operationContext, param,
+                        IAsyncResult result = _Device.Write(operationContext, hotItems,
                         (DpiList<WriteResult> writeResult) =>
                         {
                         });

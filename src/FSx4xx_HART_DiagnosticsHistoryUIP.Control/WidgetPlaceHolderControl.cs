@@ -44,9 +44,9 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
 
                 // Only the exact, case-sensitive string "Online" selects online mode. Any other
                 // value, including null, means offline.
-                OperationMode m = mode == "Online" ? OperationMode.OnlineMode : OperationMode.OfflineMode;
+                OperationMode operationMode = mode == "Online" ? OperationMode.OnlineMode : OperationMode.OfflineMode;
 
-                IWidget widget = Device.ControlFactory.CreateWidget(Device, wd, m);
+                IWidget widget = Device.ControlFactory.CreateWidget(Device, wd, operationMode);
 
                 if (widget != null)
                 {
@@ -101,8 +101,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                         IWidget widget = e.Current as IWidget;
                         if (widget != null)
                         {
-                            IDisposable i = (IDisposable)widget;
-                            i.Dispose();
+                            widget.Dispose();
                             widget = null;
                         }
                     }
