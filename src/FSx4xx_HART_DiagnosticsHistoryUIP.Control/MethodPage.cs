@@ -161,23 +161,23 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
                     if (SubscriptionDef == null)
                         continue;
 
-                    IDeviceDataSubscription Subscriptions = null;
+                    IDeviceDataSubscription deviceSubscription = null;
                     if (SubscriptionDef is SubscriptionDefinition)
                     {
                         // Only these two definition kinds produce a subscription.
-                        Subscriptions = Controller.CreateSubscription(SubscriptionDef as SubscriptionDefinition);
+                        deviceSubscription = Controller.CreateSubscription(SubscriptionDef as SubscriptionDefinition);
                     }
                     else if (SubscriptionDef is DDSubscriptionDefinition)
                     {
-                        Subscriptions = Controller.CreateDDSubscription(SubscriptionDef as DDSubscriptionDefinition);
+                        deviceSubscription = Controller.CreateDDSubscription(SubscriptionDef as DDSubscriptionDefinition);
                     }
 
-                    if (Subscriptions == null)
+                    if (deviceSubscription == null)
                         continue;
-                    Controller.Subscribe(Subscriptions);
+                    Controller.Subscribe(deviceSubscription);
                     // Each subscription is recorded as it is subscribed, so Leave and ReEnter act
                     // on the same objects.
-                    _PageSubscriptions.Add(Subscriptions);
+                    _PageSubscriptions.Add(deviceSubscription);
                 }
             }
         }
