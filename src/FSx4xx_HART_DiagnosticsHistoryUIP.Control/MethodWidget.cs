@@ -32,7 +32,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// Creates the widget controller
         /// </summary>
         /// <returns></returns>
-        protected override IWidgetController CreateDeviceWidget()
+        protected override IWidgetController CreateController()
         {
             return Device != null ? new MethodWidgetController(Device, Device.Logger) : null;
         }

@@ -50,7 +50,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// Creates the device widget.
         /// </summary>
         /// <returns></returns>
-        protected override IWidgetController CreateDeviceWidget()
+        protected override IWidgetController CreateController()
         {
             // Without a Device there is no controller, so Initialize logs an error and stops.
             return Device != null ?  new WidgetController(Device, Logger) : null;

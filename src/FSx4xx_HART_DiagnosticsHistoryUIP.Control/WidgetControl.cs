@@ -107,7 +107,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// Subclasses override this to supply their own controller; without a device there is no
         /// controller.
         /// </summary>
-        protected virtual IWidgetController CreateDeviceWidget()
+        protected virtual IWidgetController CreateController()
         {
             return Device != null ? new WidgetController(Device, Device.Logger) : null;
         }
@@ -117,7 +117,7 @@ namespace FSx4xx_HART_DiagnosticsHistoryUIP.Control
         /// </summary>
         public virtual void Initialize()
         {
-            Controller = CreateDeviceWidget();
+            Controller = CreateController();
             if (Controller != null) Controller.WidgetHotStateChanged += OnWidgetHotStateChanged;
 
             if (Controller != null && Device != null)
