@@ -66,11 +66,11 @@ namespace DTMFSx400HART.Ui.ViewModel
         {
             add
             {
-                _OnHandleActionRequest = (HandleActionRequest)Delegate.Combine(_OnHandleActionRequest, value);
+                _OnHandleActionRequest += value;
             }
             remove
             {
-                _OnHandleActionRequest = (HandleActionRequest)Delegate.Remove(_OnHandleActionRequest, value);
+                _OnHandleActionRequest -= value;
             }
         }
         #endregion
@@ -290,15 +290,15 @@ namespace DTMFSx400HART.Ui.ViewModel
                 info.MonitoredItemIds.AddRange(ids);
                 // Entries are matched by SubscriptionId.Id, so repeated Subscribe calls on the
                 // same subscription fold into one entry.
-                var activeSubscriptioninfo = _ActiveSubscription.Find(s => s.SubscriptionId.Id == info.SubscriptionId.Id);
-                if (activeSubscriptioninfo == null)
+                var activeSubscriptionInfo = _ActiveSubscription.Find(s => s.SubscriptionId.Id == info.SubscriptionId.Id);
+                if (activeSubscriptionInfo == null)
                 {
                     _ActiveSubscription.Add(info);
                 }
-                else if (activeSubscriptioninfo.IsUipRequested == false)
+                else if (activeSubscriptionInfo.IsUipRequested == false)
                 {
-                    activeSubscriptioninfo.MonitoredItemIds.AddRange(info.MonitoredItemIds);
-                    activeSubscriptioninfo.MonitoredItemSpecifiers.AddRange(info.MonitoredItemSpecifiers);
+                    activeSubscriptionInfo.MonitoredItemIds.AddRange(info.MonitoredItemIds);
+                    activeSubscriptionInfo.MonitoredItemSpecifiers.AddRange(info.MonitoredItemSpecifiers);
                 }
                 _SubscriptionIdMap.Remove(operation);
             }
@@ -915,13 +915,13 @@ namespace DTMFSx400HART.Ui.ViewModel
                 {
                     if (subscriptionInfo != null)
                     {
-                        var subscriptioninfo = _ActiveSubscription.Find(s => s == subscriptionInfo);
-                        if (subscriptioninfo != null)
+                        var activeSubscriptionInfo = _ActiveSubscription.Find(s => s == subscriptionInfo);
+                        if (activeSubscriptionInfo != null)
                         {
                             // The flag is set before BeginUnsubscribe runs. That way
                             // BeginUnsubscribe skips this entry and does not strip its saved items
                             // or remove it.
-                            subscriptioninfo.IsUipRequested = true;
+                            activeSubscriptionInfo.IsUipRequested = true;
                             BeginUnsubscribe(instanceId, subscriptionInfo.SubscriptionId, subscriptionInfo.MonitoredItemIds, (asyncResult) =>
                             {
                                 this.EndUnsubscribe(asyncResult);
@@ -937,8 +937,8 @@ namespace DTMFSx400HART.Ui.ViewModel
                 {
                     if (subscriptionInfo != null)
                     {
-                        var subscriptioninfo = _ActiveSubscription.Find(s => s == subscriptionInfo);
-                        if (subscriptioninfo != null)
+                        var activeSubscriptionInfo = _ActiveSubscription.Find(s => s == subscriptionInfo);
+                        if (activeSubscriptionInfo != null)
                         {
                             // The callback runs after EndSubscribe, which skips merging into a
                             // paused entry. It then overwrites this entry's ids with the newly
