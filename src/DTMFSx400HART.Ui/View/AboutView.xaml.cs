@@ -131,7 +131,7 @@ namespace DTMFSx400HART.Ui.View
         #region Constructor / Destructor
         public AboutView(ILogger log, DtmInfo dtmInfo, IUDtmUIConnector2 dtmUIConnector)
         {
-            _Resources = GetResourceManger(CultureInfo.GetCultureInfo((int)dtmInfo.LanguageID));
+            _Resources = GetResourceManager(CultureInfo.GetCultureInfo((int)dtmInfo.LanguageID));
             // Read once here, because CloseText is readonly and raises no change notification.
             _CloseText = _Resources.GetString("Res_Close");
             _DtmInfo = dtmInfo;
@@ -221,7 +221,7 @@ namespace DTMFSx400HART.Ui.View
         /// Picks string resources by exact culture name, so only these eight cultures are matched.
         /// Any other, for example "en-GB" or "de-AT", falls back to the English strings.
         /// </summary>
-        private ResourceManager GetResourceManger(CultureInfo culture)
+        private ResourceManager GetResourceManager(CultureInfo culture)
         {
             if (culture.Name == "en-US")
             {

@@ -71,7 +71,7 @@ namespace DTMFSx400HART.Ui.ViewModel
             this._DtmInfo = dtmInfo;
             // The resource set is chosen from the DTM language ID. Every text read below comes
             // from this single ResourceManager, so the culture cannot change after construction.
-            this._Resources = this.GetResourceManger(CultureInfo.GetCultureInfo((int)dtmInfo.LanguageID));
+            this._Resources = this.GetResourceManager(CultureInfo.GetCultureInfo((int)dtmInfo.LanguageID));
             this._ApplyText = this._Resources.GetString("Res_Apply");
             this._CloseText = this._Resources.GetString("Res_Close");
             this._RevertText = this._Resources.GetString("Res_Revert");
@@ -266,7 +266,7 @@ namespace DTMFSx400HART.Ui.ViewModel
         /// Only these eight exact culture names get their own resource set. Any other culture,
         /// including a neutral one such as "de", falls back to the English resources.
         /// </summary>
-        private ResourceManager GetResourceManger(CultureInfo culture)
+        private ResourceManager GetResourceManager(CultureInfo culture)
         {
             if (culture.Name == "en-US")
             {
@@ -317,7 +317,7 @@ namespace DTMFSx400HART.Ui.ViewModel
         /// The command is created lazily on first access and then reused, so OnDispose only has to
         /// dispose it if a binding actually read it.
         /// </summary>
-        public ICommand RevertCommnad 
+        public ICommand RevertCommand 
         {
             get 
             {
@@ -330,7 +330,7 @@ namespace DTMFSx400HART.Ui.ViewModel
             }
         }
 
-        public ICommand ApplyCommnad
+        public ICommand ApplyCommand
         {
             get
             {
