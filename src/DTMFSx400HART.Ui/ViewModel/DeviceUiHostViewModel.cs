@@ -34,8 +34,8 @@ namespace DTMFSx400HART.Ui.ViewModel
         private ICommand _RevertCommand;
         private DtmInfo _DtmInfo;
         private bool _IsNavigationUnpinned;
-        private IDefaultUipManagerClientSite _UipManagerClientSide;
-        private IDeviceInstanceUiManagerClientSite _DeviceInstanceUiManagerClientSide;
+        private IDefaultUipManagerClientSite _UipManagerClientSite;
+        private IDeviceInstanceUiManagerClientSite _DeviceInstanceUiManagerClientSite;
         private IDeviceInstanceUiManager _DeviceInstanceUiManager;
         private IUipManager _UIPManager;
         private IDeviceWindowFactory _DeviceWindowFactory;
@@ -385,7 +385,7 @@ namespace DTMFSx400HART.Ui.ViewModel
             // first page starts loading as soon as the view model is built. If NetworkList is
             // empty, FirstOrDefault returns null and OnMenuSelected returns without loading
             // anything.
-            this.SelectedNetworkItem = this.NetworkList.FirstOrDefault<DeviceUiHostContent>();
+            this.SelectedNetworkItem = this.NetworkList.FirstOrDefault();
             this._Log.Info("DeviceUiHostViewModelBase::Initialize: Returing true");
 
             return true;
@@ -612,8 +612,8 @@ namespace DTMFSx400HART.Ui.ViewModel
                         {
                             // When rendering fails, the edit context created for this page is
                             // closed, so it is not left open without a view.
-                            IAsyncResult asyncResult1 = this._EditContextManager?.BeginCloseEditContext(editContext, null, null);
-                            this._EditContextManager?.EndCloseEditContext(asyncResult1);
+                            IAsyncResult closeResult = this._EditContextManager?.BeginCloseEditContext(editContext, null, null);
+                            this._EditContextManager?.EndCloseEditContext(closeResult);
                             this._Log.Exception("DeviceUiHostViewModel::CreateUIDRender:Failed to load the request menu " + ex.Message, ex);
                         }
                         finally
