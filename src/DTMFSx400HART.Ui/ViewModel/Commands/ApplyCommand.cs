@@ -24,13 +24,13 @@ namespace DTMFSx400HART.Ui.ViewModel.Commands
         /// </summary>
         public event System.EventHandler CanExecuteChanged;
 
-        public ApplyCommand(Dispatcher dispatcher, EditContextManager editContextManager, ILogger _Log)
+        public ApplyCommand(Dispatcher dispatcher, EditContextManager editContextManager, ILogger log)
         {
             this.editContextManager = editContextManager;
             // The manager must be non-null; it is dereferenced here without a check.
             this.editContextManager.ActiveEditContextChanged += this.ActiveEditContextChanged;
             this.dispatcher = dispatcher;
-            this._Log = _Log;
+            this._Log = log;
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace DTMFSx400HART.Ui.ViewModel.Commands
     /// </summary>
     internal class RevertCommand : ICommand, IDisposable
     {
-        private EditContextManager deviceUiHostViewModel;
+        private EditContextManager editContextManager;
         private Dispatcher dispatcher;
         private EditContext _activeEditContext;
         private ILogger _Log;
@@ -23,13 +23,13 @@ namespace DTMFSx400HART.Ui.ViewModel.Commands
         /// </summary>
         public event EventHandler CanExecuteChanged;
 
-        public RevertCommand(Dispatcher dispatcher, EditContextManager deviceUiHostViewModel, ILogger _Log)
+        public RevertCommand(Dispatcher dispatcher, EditContextManager editContextManager, ILogger log)
         {
-            this.deviceUiHostViewModel = deviceUiHostViewModel;
+            this.editContextManager = editContextManager;
             // The manager must be non-null; it is dereferenced here without a check.
-            this.deviceUiHostViewModel.ActiveEditContextChanged += this.ActiveEditContextChanged;
+            this.editContextManager.ActiveEditContextChanged += this.ActiveEditContextChanged;
             this.dispatcher = dispatcher;
-            this._Log = _Log;
+            this._Log = log;
         }
 
         private void ActiveEditContextChanged(EditContext oldContext, EditContext newContext)
@@ -152,10 +152,10 @@ namespace DTMFSx400HART.Ui.ViewModel.Commands
         {
             if (isDisposable)
             {
-                if (this.deviceUiHostViewModel != null)
+                if (this.editContextManager != null)
                 {
-                    this.deviceUiHostViewModel.ActiveEditContextChanged -= this.ActiveEditContextChanged;
-                    this.deviceUiHostViewModel = null;
+                    this.editContextManager.ActiveEditContextChanged -= this.ActiveEditContextChanged;
+                    this.editContextManager = null;
                 }
 
                 if (this._activeEditContext != null)
