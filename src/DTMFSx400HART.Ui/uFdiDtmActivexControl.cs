@@ -68,7 +68,7 @@ namespace DTMFSx400HART.Ui
 
         private UIDeviceModel _UIDeviceModel;
 
-        private OperationMode _OpreationMode;
+        private OperationMode _OperationMode;
 
         /// <summary>
         /// The xml that is received during Init and passed on to OnActiveXInit
@@ -185,7 +185,7 @@ namespace DTMFSx400HART.Ui
             // The mode set by OnActiveXInit is converted through its decimal string. Enum.Parse
             // accepts numeric strings, so 42 becomes (OperationMode)42 even when no member has
             // that value. If the DTM leaves mode alone, it stays Unknown.
-            _OpreationMode = (OperationMode)(Enum.Parse(typeof(OperationMode), mode.ToString()));
+            _OperationMode = (OperationMode)(Enum.Parse(typeof(OperationMode), mode.ToString()));
 
             //Get the DTM information, used by the UI as well.
             string dtmInformation = _DtmUIConnector.GetDtmInfo();
@@ -274,10 +274,10 @@ namespace DTMFSx400HART.Ui
             //check if one or more transactions are in progress
             if (_ElementHost != null && _ElementHost.Child != null)
             {
-                IDeviceUIView v = _ElementHost.Child as IDeviceUIView;
-                if (v != null)
+                IDeviceUIView view = _ElementHost.Child as IDeviceUIView;
+                if (view != null)
                 {
-                    retVal = v.PrepareToRelease();
+                    retVal = view.PrepareToRelease();
                     if (!retVal)
                         return retVal;
                 }
@@ -351,13 +351,13 @@ namespace DTMFSx400HART.Ui
             {
                 if (_ElementHost != null && _ElementHost.Child != null)
                 {
-                    IDeviceUIView v = _ElementHost.Child as IDeviceUIView;
-                    if (v != null)
+                    IDeviceUIView view = _ElementHost.Child as IDeviceUIView;
+                    if (view != null)
                     {
                         _Log.Error("uFDIDTMActivexControl::PrepareToRelease:QueueUserWorkItem inside");
                         // If the view refuses, the flag stays false and no close request reaches
                         // the frame.
-                        if (!v.PrepareToRelease())
+                        if (!view.PrepareToRelease())
                         {
                             return;
                         }
