@@ -137,7 +137,7 @@ namespace DTMFSx400HART.Ui
 
         public void NotifyCommunicationProgrss(bool value)
         {
-            (_View as DeviceUiHost)?.NotifyCommunicationProgrss(value);
+            (_View as DeviceUiHost)?.NotifyCommunicationProgress(value);
         }
 
         public void OnOnlineStateChanged(bool state)

@@ -236,10 +236,10 @@ namespace DTMFSx400HART.Ui.View
         }
 
         /// <summary>
-        /// NotifyCommunicationProgrss.
+        /// NotifyCommunicationProgress.
         /// </summary>
         /// <param name="value">true if going to monitor device otherwise false</param>
-        public void NotifyCommunicationProgrss(bool value)
+        public void NotifyCommunicationProgress(bool value)
         {
             if (this._DeviceUiHostViewModel == null || this._DeviceUiHostViewModel.FdtStatusBarViewModel == null)
             {
@@ -358,18 +358,18 @@ namespace DTMFSx400HART.Ui.View
         /// </summary>
         public void Dispose()
         {
-            this.Disposable(true);
+            this.Dispose(true);
         }
 
         /// <summary>
         /// Releases the progress control, the view model and the event subscribers.
         /// </summary>
-        /// <param name="IsDisposable">indicates whether to dispose or not.</param>
-        protected void Disposable(bool IsDisposable)
+        /// <param name="isDisposable">indicates whether to dispose or not.</param>
+        protected void Dispose(bool isDisposable)
         {
             // Releases the spinner (stopping its timer), the view model, the Close subscribers and
             // the logger. Fields are nulled, so a repeat call does nothing more.
-            if (IsDisposable == true)
+            if (isDisposable == true)
             {
                 if (this.progressCtrl != null)
                 {
