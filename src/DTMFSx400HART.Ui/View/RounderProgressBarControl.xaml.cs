@@ -103,7 +103,7 @@ namespace DTMFSx400HART.Ui.View
         {
             // System.Timers.Timer raises Elapsed on a thread-pool thread, so the angle change is
             // marshalled to the canvas Dispatcher, whose thread owns the RotateTransform.
-            this.rotationCanvas.Dispatcher.BeginInvoke(new VoidDelegete(() =>
+            this.rotationCanvas.Dispatcher.BeginInvoke(new VoidDelegate(() =>
             {
                 this.SpinnerRotate.Angle += 30;
                 // Starting at 0, the angle steps 30, 60 … 360 and then resets to 0, so it stays
@@ -148,9 +148,9 @@ namespace DTMFSx400HART.Ui.View
         #region Private Delegates
 
         /// <summary>
-        /// This a delegate called VoidDelegete.
+        /// This a delegate called VoidDelegate.
         /// </summary>
-        private delegate void VoidDelegete();
+        private delegate void VoidDelegate();
 
         #endregion Private Delegates
     }
