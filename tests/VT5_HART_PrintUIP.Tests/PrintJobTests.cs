@@ -91,7 +91,7 @@ namespace VT5_HART_PrintUIP.Tests
         }
 
         [Fact]
-        public void CreateVariableDefinaion_GivesArithmeticParametersTheTypeOfTheirSize()
+        public void CreateVariableDefinition_GivesArithmeticParametersTheTypeOfTheirSize()
         {
             var device = new HartDevice();
             device.SetParameter("offset/UID", "<UidLayoutInformation><Parameter><NodePath>/ParameterSet/offset</NodePath><UITemplate size=\"4\"><Arithmetic dataType=\"SignedInteger\" /></UITemplate></Parameter></UidLayoutInformation>");
